@@ -1,0 +1,13 @@
+using System.IO;
+using ThreadNetwork;
+
+namespace Belvizo.Interfaces
+{
+    /// <summary>
+    /// Receives finished downloads; data is whatever object the caller attached to the request.
+    /// </summary>
+    public interface INetworkListener
+    {
+        void DownloadComplete(Stream stream, ConnectionType type, object data);
+    }
+}
