@@ -244,6 +244,12 @@ namespace Belvizo
 
         }
 
+        public enum CalendarTypeID
+        {
+            APPOINTMENT = 0,
+            TASK = 1
+        }
+
         /// <summary>
         /// ERR_SUCCESS is 0, so a default or unset response reads as success.
         /// </summary>

@@ -98,7 +98,7 @@ namespace Belvizo
 
                     // iconImg is used only when the icon matches none of the categories below.
                     Bitmap img = li.iconImg;
-                    if (li.icon == BelvizoIcon.phone)
+                    if (li.icon == BelvizoIcon.callLogs)
                         img = Resources.phone16;
                     else if (li.icon == BelvizoIcon.messages)
                         img = Resources.mail16;

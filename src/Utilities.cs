@@ -25,11 +25,11 @@ namespace Belvizo
         #region Structs
 
         /// <summary>
-        /// Explicit layout mirrors the native 48-byte call log record. The two 8-byte file times
+        /// Explicit layout mirrors the native 64-byte call log record. The two 8-byte file times
         /// sit at offsets 4 and 12, without padding, so moving any offset shifts every field after
         /// it.
         /// </summary>
-        [StructLayout(LayoutKind.Explicit, Size=48)]
+        [StructLayout(LayoutKind.Explicit, Size=64)]
         public struct CALLLOGENTRY
         {
             [FieldOffset(0)]      public uint cbSize;
@@ -42,9 +42,9 @@ namespace Belvizo
             [FieldOffset(24)]     public byte flags;
             [FieldOffset(28)]     public Int16 cidt;
             [FieldOffset(32)] public IntPtr pszNumber; //The phone number
-            [FieldOffset(36)] public IntPtr pszName; //Name of contact if known
-            [FieldOffset(40)] public IntPtr pszNameType; //Type of number i.e. Work/Home or Person/Org
-            [FieldOffset(44)] public IntPtr pszNote;
+            [FieldOffset(40)] public IntPtr pszName; //Name of contact if known
+            [FieldOffset(48)] public IntPtr pszNameType; //Type of number i.e. Work/Home or Person/Org
+            [FieldOffset(56)] public IntPtr pszNote;
         };
 
         #endregion

@@ -43,7 +43,7 @@ namespace Belvizo
             // the start, which gives a zero-length appointment.
             if (app.Start > app.End)
             {
-                Utilities.DisplayError(RSEVEN_MelnoNex_R1v1.Constants.ErrorLevel.INFORMATION, "End Date must be the same or later than Start Date...");
+                Utilities.DisplayError(Constants.ErrorLevel.INFORMATION, "End Date must be the same or later than Start Date...");
                 app.End = DLCalendar.startDateTime;
             }
 
@@ -649,7 +649,7 @@ namespace Belvizo
                     }
                     catch (Exception excep)
                     {
-                        Utilities.DisplayError(RSEVEN_MelnoNex_R1v1.Constants.ErrorLevel.ERROR, rm.GetString("FAILED_SAVE", ci) + "\r\n" + excep.Message);
+                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, rm.GetString("FAILED_SAVE", ci) + "\r\n" + excep.Message);
                     }
                     finally
                     {

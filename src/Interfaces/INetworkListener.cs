@@ -1,5 +1,5 @@
 using System.IO;
-using ThreadNetwork;
+using ConnectionType = Belvizo.ThreadNetwork.ConnectionType;
 
 namespace Belvizo.Interfaces
 {
