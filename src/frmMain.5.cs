@@ -32,7 +32,7 @@ namespace Belvizo
                 {
                     return;
                 }
-                base.Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CONTACT", ci) });
+                this.Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CONTACT", ci) });
                 isContactRunning = true;
                 this.isSearch[5] = true;
                 Database database = new Database();
@@ -114,7 +114,7 @@ namespace Belvizo
                             // from the front of the list in scan order, ahead of anything already
                             // there.
                             Utilities.ContactsList.Insert(num3, items);
-                            base.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
+                            this.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
                             num3++;
                         }
                         else if (((items.status == 2) && (num5 != items.checkSum)) && (items.checkSum > 0))
@@ -125,7 +125,7 @@ namespace Belvizo
                             items.status = 1;
                             database.UpdateContact(num4, "status", 1);
                             database.UpdateContact(num4, "checksum", Convert.ToInt32(num5));
-                            base.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
+                            this.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
                             num3++;
                         }
                         if (items.status == 1)
@@ -180,8 +180,8 @@ namespace Belvizo
                     // to make sure the worker thread never throws.
                     try
                     {
-                        base.Invoke(new EventHandler(FinishThreadProcessing), new object[] { "" });
-                        base.Invoke(new EventHandler(UpdateEmptyContactUI));
+                        this.Invoke(new EventHandler(FinishThreadProcessing), new object[] { "" });
+                        this.Invoke(new EventHandler(UpdateEmptyContactUI));
                         database.CloseCn();
                     }
                     catch
@@ -200,7 +200,7 @@ namespace Belvizo
         {
             if (!isContactRunning)
             {
-                base.Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CONTACT", ci) });
+                this.Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CONTACT", ci) });
                 isContactRunning = true;
                 // Replays the contacts recorded in the local database instead of enumerating the
                 // whole Outlook store, and lists them without reading checksums or photos.
@@ -281,8 +281,8 @@ namespace Belvizo
                     }
                     try
                     {
-                        base.Invoke(new EventHandler(FinishThreadProcessing), new object[] { "" });
-                        base.Invoke(new EventHandler(UpdateEmptyContactUI));
+                        this.Invoke(new EventHandler(FinishThreadProcessing), new object[] { "" });
+                        this.Invoke(new EventHandler(UpdateEmptyContactUI));
                         database.CloseCn();
                     }
                     catch
@@ -296,7 +296,7 @@ namespace Belvizo
                 // over from earlier runs, because the list is not cleared here.
                 foreach (Contacts contacts3 in Utilities.ContactsList)
                 {
-                    base.Invoke(new EventHandler(UpdateContactUI), new object[] { contacts3 });
+                    this.Invoke(new EventHandler(UpdateContactUI), new object[] { contacts3 });
                 }
                 isContactRunning = false;
             }
@@ -481,7 +481,7 @@ namespace Belvizo
                                     }
                                     if (flag)
                                     {
-                                        base.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + task.Subject.ToString() });
+                                        this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + task.Subject.ToString() });
                                         task.Delete();
                                         numberDownloaded++;
                                     }
@@ -505,7 +505,7 @@ namespace Belvizo
                                     }
                                     if (flag)
                                     {
-                                        base.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + appointment.Subject.ToString() });
+                                        this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + appointment.Subject.ToString() });
                                         appointment.Delete();
                                         numberDownloaded++;
                                     }
@@ -615,7 +615,7 @@ namespace Belvizo
                                     }
                                     if (flag)
                                     {
-                                        base.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + contact2.FileAs.ToString() });
+                                        this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + contact2.FileAs.ToString() });
                                         contact2.Delete();
                                         numberDownloaded++;
                                     }
@@ -719,7 +719,7 @@ namespace Belvizo
             string syncRespNominal = null;
             Belvizo.Database db = new Belvizo.Database();
             string fileNamepath = Path.Combine(Utilities.GetDir(), "0SyncUpdate.xml");
-            base.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { 
+            this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { 
                 this.rm.GetString("SYNC_CONTACT", this.ci)
              });
             // An unconfirmed 0SyncUpdate.xml from an earlier run must be sent first, so the server
@@ -897,7 +897,7 @@ namespace Belvizo
                                     db.UpdateContact(num4, "checksum", num3);
                                     numberDownloaded++;
                                     downloadList.Add(hashtable3);
-                                    base.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("ADDING", this.ci) + contact2.FileAs.ToString() });
+                                    this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("ADDING", this.ci) + contact2.FileAs.ToString() });
                                 }
                             }
                             catch (NullReferenceException)

@@ -169,8 +169,7 @@ namespace Belvizo
                     v[i] = (int)summary[i];
                 }
                 string media = rm.GetString("IMAGES", ci) + "/" + rm.GetString("AUDIO", ci) + "/" + rm.GetString("VIDEOS", ci);
-                string txt = rm.GetString("SUMMARY_ARCHIVED", ci) + "\r\n";
-                txt += rm.GetString("CALLHISTORY", ci) + ": " + v[0] + "\r\n";
+                string txt = rm.GetString("CALLHISTORY", ci) + ": " + v[0] + "\r\n";
                 txt += rm.GetString("MESSAGES", ci) + ": " + v[1] + "\r\n";
                 txt += rm.GetString("IMAGES", ci) + ": " + v[2] + "\r\n";
                 txt += rm.GetString("AUDIO", ci) + ": " + v[3] + "\r\n";
@@ -208,7 +207,7 @@ namespace Belvizo
                 {
                     txt += "\r\n" + rm.GetString("QUOTA_WARNING", ci) + " " + (v[17] / 1000) + " " + rm.GetString("KBYTES", ci) + "\r\n";
                 }
-                MessageBox.Show(txt, "Rseven", MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
+                MessageBox.Show(txt, rm.GetString("START_ARCHIVING", ci), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, MessageBoxDefaultButton.Button1);
             }
             catch
             {
