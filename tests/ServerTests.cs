@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using Belvizo;
 using Microsoft.WindowsMobile.PocketOutlook;
 using PackedData;
@@ -16,30 +15,20 @@ namespace Belvizo.Tests
     // read with the client's own parsers.
     public class ServerTests : IDisposable
     {
-        private readonly string data = Path.Combine(Path.GetTempPath(), "belvizo-server-" + Guid.NewGuid().ToString("N"));
-        private readonly BackupServer.Server server;
-        private readonly string oldUrl = Constants.URL_SERVER;
+        private readonly TestServer server;
+        private readonly string data;
 
         public ServerTests()
         {
             TestPhone.Reset();
-            Directory.CreateDirectory(this.data);
-            File.WriteAllText(Path.Combine(this.data, "accounts.txt"), "alice|secret|100000\nbob|pw|3000\n");
+            this.server = new TestServer("alice|secret|100000\nbob|pw|3000\n");
+            this.data = this.server.Data;
             File.WriteAllText(Path.Combine(this.data, "groups.txt"), "5|Family|alice,bob\n");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            this.server = new BackupServer.Server(port, this.data);
-            this.server.Start();
-            Constants.URL_SERVER = "http://127.0.0.1:" + port + "/app/servlet/mobileServlet";
         }
 
         public void Dispose()
         {
-            this.server.Stop();
-            Constants.URL_SERVER = this.oldUrl;
-            Directory.Delete(this.data, true);
+            this.server.Dispose();
         }
 
         private static Stream Copy(Stream reply)
