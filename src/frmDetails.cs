@@ -34,6 +34,26 @@ namespace Belvizo
             this.item = item;
             InitializeComponent();
             this.Text = openType.ToString();
+            // An image is opened without text: the picture itself is shown.
+            if (openType == OpenType.Galery && item is Gallery)
+            {
+                ShowPicture((Gallery)item);
+            }
+        }
+
+        private void ShowPicture(Gallery image)
+        {
+            PictureBox picture = new PictureBox();
+            picture.Dock = DockStyle.Fill;
+            picture.SizeMode = PictureBoxSizeMode.Zoom;
+            using (System.IO.Stream stream = System.IO.File.OpenRead(image.fullPath))
+            using (Image read = Image.FromStream(stream))
+            {
+                picture.Image = new Bitmap(read);
+            }
+            this.Controls.Remove(this.txtDetails);
+            this.Controls.Add(picture);
+            this.Text = image.fileName;
         }
 
         private void InitializeComponent()

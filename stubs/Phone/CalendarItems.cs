@@ -101,6 +101,11 @@ namespace Microsoft.WindowsMobile.PocketOutlook
     {
         internal const string File = "tasks.txt";
 
+        /// <summary>
+        /// A task's ItemId is its Id in tasks.txt plus this, apart from the appointments' ids.
+        /// </summary>
+        internal const int FirstId = 1000000;
+
         public Task()
         {
         }
@@ -109,13 +114,18 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         /// Loads the stored task with that id; throws when there is none.
         /// </summary>
         public Task(ItemId itemId)
-            : base(itemId, File)
+            : base(new ItemId(itemId.Value - FirstId), File)
         {
         }
 
         internal Task(int id, Record record)
             : base(id, record)
         {
+        }
+
+        internal override int IdOffset
+        {
+            get { return FirstId; }
         }
 
         internal override string FileName

@@ -155,7 +155,8 @@ namespace Microsoft.WindowsMobile.PocketOutlook
     }
 
     /// <summary>
-    /// The number of an item in its record file (its "Id:" line); 0 for an item not stored yet.
+    /// The number of an item in its record file (its "Id:" line; a task's plus Task.FirstId); 0 for
+    /// an item not stored yet.
     /// </summary>
     public class ItemId
     {
@@ -224,9 +225,18 @@ namespace Microsoft.WindowsMobile.PocketOutlook
 
         internal abstract string FileName { get; }
 
+        /// <summary>
+        /// Added to the file's Id to make the ItemId, so ids are unique across the store as on a
+        /// phone (tasks: Task.FirstId).
+        /// </summary>
+        internal virtual int IdOffset
+        {
+            get { return 0; }
+        }
+
         public ItemId ItemId
         {
-            get { return new ItemId(this.id); }
+            get { return new ItemId(this.id > 0 ? this.id + this.IdOffset : 0); }
         }
 
         /// <summary>
