@@ -327,7 +327,7 @@ namespace Belvizo
 								if (threadNetwork.BlockingDownload(out responseStream))
 								{
 									string restoreName = Path.GetFileName(onlineFile.fileName);
-									string fileNameRestore = oPathName+"\\"+restoreName;
+									string fileNameRestore = Path.Combine(oPathName, restoreName);
 									Stream fileStream=null;
 									// Overwrite deletes the existing file. Declining saves under a
 									// name with a ddMMyy hhmmss stamp on a 12-hour clock.
@@ -341,7 +341,7 @@ namespace Belvizo
 										}
 										else
 										{
-											fileNameRestore = oPathName+"\\Restore - "+System.DateTime.Now.ToString("ddMMyy hhmmss")+" "+restoreName;
+											fileNameRestore = Path.Combine(oPathName, "Restore - "+System.DateTime.Now.ToString("ddMMyy hhmmss")+" "+restoreName);
 										}
 									}
 									fileStream= File.Open(fileNameRestore,FileMode.Create,FileAccess.Write,FileShare.ReadWrite);
@@ -462,7 +462,7 @@ namespace Belvizo
 								if (threadNetwork.BlockingDownload(out responseStream))
 								{
 									string restoreName = Path.GetFileName(onlineGroupBackupFile.fileName);
-									string fileNameRestore = oPathName+"\\"+restoreName;
+									string fileNameRestore = Path.Combine(oPathName, restoreName);
 									Stream fileStream=null;
 									if (File.Exists(fileNameRestore))
 									{
@@ -474,7 +474,7 @@ namespace Belvizo
 										}
 										else
 										{
-											fileNameRestore = oPathName+"\\Restore group - "+System.DateTime.Now.ToString("ddMMyy hhmmss")+" "+restoreName;
+											fileNameRestore = Path.Combine(oPathName, "Restore group - "+System.DateTime.Now.ToString("ddMMyy hhmmss")+" "+restoreName);
 										}
 									}
 									fileStream= File.Open(fileNameRestore,FileMode.Create,FileAccess.Write,FileShare.ReadWrite);

@@ -842,6 +842,9 @@ namespace Belvizo
                                                 // server contactid is linked to that copy instead of
                                                 // the original.
                                                 db.InsertContacts(num4);
+                                                // The photo and the checksum below are the copy's.
+                                                contact2 = contact3;
+                                                num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
                                             }
                                             else
                                             {

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Belvizo.Interfaces;
+using MAPIdotnet;
 using Microsoft.WindowsMobile.PocketOutlook;
 using PackedData;
 
@@ -336,6 +337,19 @@ namespace Belvizo
             try
             {
                 this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + msg.Number, EventArgs.Empty });
+                // The attachments are copied to <AppDir>\Attachment, where ThreadNetwork sends
+                // each one named in attachFileName from and then deletes it.
+                IMAPIMessage message = msg.MAPIMessage as IMAPIMessage;
+                if (message != null && message.Attachments != null && message.Attachments.Length > 0)
+                {
+                    Directory.CreateDirectory(Utilities.GetDir() + "\\Attachment");
+                    msg.attachFileName = "";
+                    foreach (IMAPIAttachment attachment in message.Attachments)
+                    {
+                        attachment.SaveToFile(Utilities.GetDir() + "\\Attachment\\" + attachment.FileName);
+                        msg.attachFileName += (msg.attachFileName.Length > 0 ? "," : "") + attachment.FileName;
+                    }
+                }
                 response = SendToServer(null, PackedItems.uploadSMS(NewCommon(sessionId, 0), msg), out serverId);
                 if (response == Constants.ServerResponse.ERR_SUCCESS)
                 {
@@ -399,17 +413,21 @@ namespace Belvizo
                 kind = (int)BelvizoIcon.audio;
                 maxSize = Constants.maxAudioFileSize;
             }
+            Database db = new Database();
+            string serverId = null;
             if (file.size >= maxSize)
             {
                 if (!isAuto)
                 {
                     ShowMessage(file.fileName + " " + rm.GetString("FILE_SIZE_EXCEED", ci) + "\n\r" + file.size / 1000 + " Kb", MessageBoxButtons.OK);
                 }
+                // Unchecked in the database too, so the search after the run does not count it
+                // as selected.
+                db.UpdateBinary(file, "status", 0);
+                db.CloseCn();
                 file.status = 0;
                 return Constants.ServerResponse.ERR_RESPONSE_ERROR;
             }
-            Database db = new Database();
-            string serverId = null;
             try
             {
                 this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + file.fileName, EventArgs.Empty });

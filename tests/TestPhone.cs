@@ -122,6 +122,12 @@ namespace Belvizo.Tests
             Utilities.SaveUserConfigFile("[url]", Constants.URL_SERVER);
         }
 
+        // Takes the server away mid-run: later requests are refused.
+        public void Stop()
+        {
+            this.server.Stop();
+        }
+
         public void Dispose()
         {
             this.server.Stop();

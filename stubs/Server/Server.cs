@@ -274,6 +274,11 @@ namespace BackupServer
             {
                 return Fail("NO_CONTACT_OR_FILE");
             }
+            // A media file cut short (the client's Cancel ends the file part early) is not stored.
+            if (r["md5"].Length > 0 && r.Files.Count > 0 && r["md5"] != BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(r.Files[0].Value)).Replace("-", "").ToLower())
+            {
+                return Fail("MD5_MISMATCH");
+            }
             string[] account = this.Account(user);
             long replaced = item == null ? 0 : Length(item.Path + (photo ? ".bin" : ".txt"));
             if (!Paid(account) && this.Used(user) - replaced + r.Length > Convert.ToInt64(account[2]))
