@@ -601,7 +601,7 @@ namespace Belvizo
                                 }
                                 else if (contact.Picture != null)
                                 {
-                                    contact.SetPicture(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName) + @"\empty.JPG");
+                                    contact.SetPicture(Utilities.GetDir() + @"\empty.JPG");
                                 }
                                 checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(contact));
                                 Hashtable hashtable = new Hashtable();

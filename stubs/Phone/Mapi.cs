@@ -118,7 +118,7 @@ namespace MAPIdotnet
         DateTime LocalDeliveryTime { get; }
 
         /// <summary>
-        /// Not called by the program yet: the attachment files named on the "Attachments" line.
+        /// The attachment files named on the "Attachments" line (the message upload sends them).
         /// </summary>
         IMAPIAttachment[] Attachments { get; }
 
@@ -137,7 +137,7 @@ namespace MAPIdotnet
         string FileName { get; }
 
         /// <summary>
-        /// Not called by the program yet: copies the attachment file to path.
+        /// Copies the attachment file to path.
         /// </summary>
         void SaveToFile(string path);
     }

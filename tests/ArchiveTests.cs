@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Belvizo;
+using Xunit;
+
+namespace Belvizo.Tests
+{
+    // A manual archive as the home screen's archive row starts it (StartSyncing, then ThreadUpload
+    // on mBW), against the server stand-in, with the account stored so no logon dialog appears.
+    // Message boxes are answered as they open (Yes to the confirmation, OK to the rest).
+    public class ArchiveTests : IDisposable
+    {
+        private readonly List<string> messages = new List<string>();
+        private readonly Timer answer = new Timer();
+
+        public ArchiveTests()
+        {
+            TestPhone.UseSample();
+            this.answer.Interval = 50;
+            this.answer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    this.messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                    box.DialogResult = this.messages.Count == 1 ? DialogResult.Yes : DialogResult.OK;
+                }
+            };
+            this.answer.Start();
+        }
+
+        public void Dispose()
+        {
+            this.answer.Dispose();
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        private static List<object> Items()
+        {
+            List<object> items = new List<object>();
+            items.AddRange(Utilities.CallLogsList);
+            items.AddRange(Utilities.MessageList);
+            items.AddRange(Utilities.ImageList);
+            items.AddRange(Utilities.AudioList);
+            items.AddRange(Utilities.VideoList);
+            items.AddRange(Utilities.ContactsList);
+            items.AddRange(Utilities.CalendarList);
+            return items;
+        }
+
+        private static int Status(object item)
+        {
+            Contacts contact = item as Contacts;
+            return contact != null ? contact.status : (int)item.GetType().GetProperty("status").GetValue(item, null);
+        }
+
+        // Starts the program with the user's account stored, archives as the archive row does, and
+        // waits until the run has ended and the lists are searched again.
+        private static void Archive(string user, Action<frmMain> beforeRun, out frmSummary home)
+        {
+            Utilities.SaveUserConfigFile(Constants.USERNAME_SECTION, user);
+            Utilities.SaveUserConfigFile(Constants.PASSWORD_SECTION, "secret");
+            frmMain main = TestPhone.Start(out home);
+            if (beforeRun != null)
+            {
+                beforeRun(main);
+            }
+            main.StartSyncing();
+            TestPhone.Pump(() => !(bool)Field(main, "isUploadThreadRunning"));
+            TestPhone.WaitForSearches(main);
+        }
+
+        // The kinds of the items stored on the server for the user.
+        private static string[] ServerKinds(TestServer server, string user)
+        {
+            string folder = Path.Combine(server.Data, "items", user);
+            return Directory.GetFiles(folder, "*.txt").Select(f => File.ReadAllLines(f).First(l => l.StartsWith("kind=")).Substring(5)).OrderBy(k => k).ToArray();
+        }
+
+        [Fact]
+        public void ArchiveSendsOneItemOfEachKindAndMarksItArchived()
+        {
+            // One item of each kind: John Smith (with his photo), an appointment, a call, the MMS
+            // with its picture, and one image, audio and video file.
+            string dir = TestPhone.Dir;
+            File.WriteAllText(Path.Combine(dir, "contacts.txt"), File.ReadAllText(Path.Combine(dir, "contacts.txt")).Split(new[] { "\n\n" }, StringSplitOptions.None)[0]);
+            File.WriteAllText(Path.Combine(dir, "appointments.txt"), File.ReadAllText(Path.Combine(dir, "appointments.txt")).Split(new[] { "\n\n" }, StringSplitOptions.None)[0]);
+            File.Delete(Path.Combine(dir, "tasks.txt"));
+            File.WriteAllText(Path.Combine(dir, "calllog.txt"), File.ReadAllLines(Path.Combine(dir, "calllog.txt"))[0]);
+            Directory.Delete(Path.Combine(dir, "messages", "SMS"), true);
+            File.Delete(Path.Combine(dir, "image", "b.png"));
+            File.Delete(Path.Combine(dir, "audio", "b.wav"));
+            File.Delete(Path.Combine(dir, "video", "b.mp4"));
+            using (TestServer server = new TestServer("alice|secret|1000000\n"))
+            {
+                List<object> items = null;
+                frmSummary home;
+                Archive("alice", main => items = Items(), out home);
+                try
+                {
+                    Assert.Equal(7, items.Count);
+                    Assert.All(items, item => Assert.Equal(2, Status(item)));
+                    Assert.Equal(new[] { "calendar", "calllog", "contact", "media", "media", "media", "sms" }, ServerKinds(server, "alice"));
+                    string folder = Path.Combine(server.Data, "items", "alice");
+                    Assert.Equal(4, Directory.GetFiles(folder, "*.bin").Length);
+                    Assert.Single(Directory.GetFiles(folder, "*.a*"), f => !f.EndsWith(".ack"));
+                    // The summary counts each kind once; the searches after the run list nothing
+                    // left to archive, so a second archive would send nothing.
+                    Assert.StartsWith("1,1,1,1,1,1,1,0,0,0,0,0,0,0,0,", Utilities.GetAutoBackupLastItem());
+                    Assert.Equal(2, this.messages.Count);
+                    Assert.Empty(Items());
+                }
+                finally
+                {
+                    home.Close();
+                    home.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void UploadPastTheQuotaIsRefusedAndReported()
+        {
+            using (TestServer server = new TestServer("bob|secret|4000\n"))
+            {
+                frmSummary home;
+                Archive("bob", null, out home);
+                try
+                {
+                    string[] summary = Utilities.GetAutoBackupLastItem().Split(',');
+                    Assert.Equal("1", summary[16]);
+                    Assert.True(Convert.ToInt32(summary[15]) <= 4000);
+                    Assert.Contains(Items(), item => item is CallLogs && Status(item) == 1);
+                }
+                finally
+                {
+                    home.Close();
+                    home.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void ServerLostMidRunStopsAtTheNextItem()
+        {
+            TestServer server = new TestServer("alice|secret|1000000\n");
+            List<string> uploads = new List<string>();
+            List<object> items = null;
+            frmSummary home;
+            try
+            {
+                // The server goes away as the first call log is about to be sent.
+                Archive("alice", main =>
+                {
+                    items = Items();
+                    // Opening the lists (frmMain's Load) builds the progress form.
+                    main.Show();
+                    Label status = (Label)Field(Field(main, "formConnection"), "labelDisplayText");
+                    status.TextChanged += delegate
+                    {
+                        if (status.Text.StartsWith("Upload : "))
+                        {
+                            uploads.Add(status.Text);
+                            if (uploads.Count == 4)
+                            {
+                                server.Stop();
+                            }
+                        }
+                    };
+                }, out home);
+            }
+            finally
+            {
+                server.Dispose();
+            }
+            try
+            {
+                Assert.Equal(4, uploads.Count);
+                Assert.All(items.OfType<Contacts>(), item => Assert.Equal(2, Status(item)));
+                Assert.All(items.Where(item => !(item is Contacts)), item => Assert.Equal(1, Status(item)));
+                Assert.StartsWith("0,0,0,0,0,3,0,", Utilities.GetAutoBackupLastItem());
+            }
+            finally
+            {
+                home.Close();
+                home.Dispose();
+            }
+        }
+    }
+}
