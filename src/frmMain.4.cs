@@ -381,6 +381,8 @@ namespace Belvizo
         private void smsStore_NewMessage(IMAPIMessageID newMessageID, EMessageFlags flags)
         {
             IMAPIMessage message = newMessageID.OpenMessage();
+            string text = message.Subject + ", from " + message.Sender;
+            MessageBox.Show(text, "New message: " + flags.ToString());
         }
 
         private void AddNewMessagetoBD(IMAPIFolderID folderId)

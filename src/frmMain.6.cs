@@ -301,9 +301,9 @@ namespace Belvizo
                     return result;
                 }
                 formConnection.resetProgressValue();
-                // Server deletions of contacts and calendar entries are fetched before any upload,
-                // except on an automatic run, which asks nothing. Their counts go into the summary.
-                deletedContacts = isAuto ? 0 : DownloadDeletedContact(sessionId);
+                // Server deletions of contacts and calendar entries are fetched before any upload.
+                // Their counts go into the summary.
+                deletedContacts = DownloadDeletedContact(sessionId);
                 formConnection.resetProgressValue();
                 if (!isUploadThreadRunning)
                 {
@@ -311,7 +311,7 @@ namespace Belvizo
                     result = false;
                     return result;
                 }
-                deletedCalendar = isAuto ? 0 : DownloadDeleteCalendar(sessionId);
+                deletedCalendar = DownloadDeleteCalendar(sessionId);
                 // The progress bar is scaled to g_totalSize only for the upload phase. It is reset
                 // to 0 once every list has been sent.
                 formConnection.setMaxProgressValue = g_totalSize;

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Belvizo;
+using Xunit;
+
+namespace Belvizo.Tests
+{
+    // What runs without the user: the scheduled automatic backup and a message arriving while
+    // the program runs.
+    public class AutoTests
+    {
+        // Closes every window other than the program's own two while it runs and notes its text.
+        private static Timer WatchDialogs(List<string> shown)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.Visible && !(form is frmSummary) && !(form is frmMain))
+                    {
+                        Form dialog = form;
+                        shown.Add(dialog.Text);
+                        dialog.BeginInvoke(new MethodInvoker(dialog.Close));
+                    }
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        private static void PumpFor(int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            TestPhone.Pump(() => DateTime.Now >= end);
+        }
+
+        [Fact]
+        public void ScheduleDueNowRunsTheAutomaticBackupOnceWithoutADialog()
+        {
+            TestPhone.UseSample();
+            using (TestServer server = new TestServer("alice|secret|50000000\n"))
+            {
+                Utilities.SaveUserConfigFile(Constants.USERNAME_SECTION, "alice");
+                Utilities.SaveUserConfigFile(Constants.PASSWORD_SECTION, "secret");
+                Utilities.SetUploadItemType("all");
+                frmSummary home;
+                frmMain main = TestPhone.Start(out home);
+                List<string> dialogs = new List<string>();
+                Timer watch = WatchDialogs(dialogs);
+                Schedule scheduler = (Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+                int raised = 0;
+                object itemType = null;
+                scheduler.SchedulerRaised += delegate(object sender, SchedulerEventArgs e)
+                {
+                    raised++;
+                    itemType = e.Itemtype;
+                };
+                try
+                {
+                    // The frmMain of every earlier test reads the settings just after each minute
+                    // starts, so the schedule is on only within one minute.
+                    TestPhone.Pump(() => DateTime.Now.Second >= 2 && DateTime.Now.Second < 40);
+                    scheduler.Stop();
+                    Utilities.SetScheduler("1", Schedule.DAILY, "", DateTime.Now.ToString("HH:mm"));
+                    scheduler.Start();
+                    TestPhone.Pump(() => Utilities.GetAutoBackupLastItem().Length > 0);
+                    // The run ends by starting the scheduler again, which must not raise the same time.
+                    PumpFor(1500);
+                    TestPhone.WaitForSearches(main);
+                    Utilities.SetScheduler("0", Schedule.DAILY, "", "");
+
+                    Assert.Equal(1, raised);
+                    Assert.Equal("all", itemType);
+                    Assert.Empty(dialogs);
+                    Assert.StartsWith("6,6,2,2,2,3,4,", Utilities.GetAutoBackupLastItem());
+                    Assert.Equal(25, Directory.GetFiles(Path.Combine(server.Data, "items/alice"), "*.txt").Length);
+                }
+                finally
+                {
+                    Utilities.SetScheduler("0", Schedule.DAILY, "", "");
+                    watch.Dispose();
+                    home.Close();
+                    home.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void MessageArrivingWhileRunningIsAddedWithItsCell()
+        {
+            TestPhone.UseSample();
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            List<string> dialogs = new List<string>();
+            Timer watch = WatchDialogs(dialogs);
+            try
+            {
+                File.AppendAllText(Path.Combine(TestPhone.Dir, "messages/SMS/Inbox.txt"), "\n\nId: 4\nFrom: Mary Jones <+15550177>\n"
+                    + "To: +15550100\nSubject: Call me back\nDelivered: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\n");
+                Database db = new Database();
+                Messages found = new Messages();
+                TestPhone.Pump(() => db.IsMessageExist("SMS-Inbox-4", ref found));
+                List<Messages> rows = new List<Messages>();
+                db.LoadMessage(rows);
+                db.CloseCn();
+                Messages row = rows.Find(m => m.ItemID == "SMS-Inbox-4");
+                PumpFor(1000);
+
+                Assert.Equal(1, found.status);
+                Assert.Equal(new[] { "502", "12", "1234", "5678" }, new[] { row.MCC, row.MNC, row.LAC, row.CellId });
+                Assert.Single(dialogs, text => text.StartsWith("New message"));
+            }
+            finally
+            {
+                watch.Dispose();
+                home.Close();
+                home.Dispose();
+            }
+        }
+    }
+}
