@@ -11,30 +11,20 @@ namespace Belvizo.Tests
 {
     // A manual archive as the home screen's archive row starts it (StartSyncing, then ThreadUpload
     // on mBW), against the server stand-in, with the account stored so no logon dialog appears.
-    // Message boxes are answered as they open (Yes to the confirmation, OK to the rest).
+    // Message boxes are answered as they open (DialogAnswers).
     public class ArchiveTests : IDisposable
     {
-        private readonly List<string> messages = new List<string>();
-        private readonly Timer answer = new Timer();
+        private readonly DialogAnswers answers;
 
         public ArchiveTests()
         {
             TestPhone.UseSample();
-            this.answer.Interval = 50;
-            this.answer.Tick += delegate
-            {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    this.messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                    box.DialogResult = this.messages.Count == 1 ? DialogResult.Yes : DialogResult.OK;
-                }
-            };
-            this.answer.Start();
+            this.answers = new DialogAnswers();
         }
 
         public void Dispose()
         {
-            this.answer.Dispose();
+            this.answers.Dispose();
         }
 
         private static object Field(object owner, string name)
@@ -114,13 +104,12 @@ namespace Belvizo.Tests
                     // The summary counts each kind once; the searches after the run list nothing
                     // left to archive, so a second archive would send nothing.
                     Assert.StartsWith("1,1,1,1,1,1,1,0,0,0,0,0,0,0,0,", Utilities.GetAutoBackupLastItem());
-                    Assert.Equal(2, this.messages.Count);
+                    Assert.Equal(2, this.answers.Shown.Count);
                     Assert.Empty(Items());
                 }
                 finally
                 {
-                    home.Close();
-                    home.Dispose();
+                    TestPhone.Close(home);
                 }
             }
         }
@@ -141,8 +130,7 @@ namespace Belvizo.Tests
                 }
                 finally
                 {
-                    home.Close();
-                    home.Dispose();
+                    TestPhone.Close(home);
                 }
             }
         }
@@ -189,8 +177,7 @@ namespace Belvizo.Tests
             }
             finally
             {
-                home.Close();
-                home.Dispose();
+                TestPhone.Close(home);
             }
         }
     }

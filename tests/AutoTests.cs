@@ -12,27 +12,6 @@ namespace Belvizo.Tests
     // the program runs.
     public class AutoTests
     {
-        // Closes every window other than the program's own two while it runs and notes its text.
-        private static Timer WatchDialogs(List<string> shown)
-        {
-            Timer timer = new Timer();
-            timer.Interval = 100;
-            timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                {
-                    if (form.Visible && !(form is frmSummary) && !(form is frmMain))
-                    {
-                        Form dialog = form;
-                        shown.Add(dialog.Text);
-                        dialog.BeginInvoke(new MethodInvoker(dialog.Close));
-                    }
-                }
-            };
-            timer.Start();
-            return timer;
-        }
-
         private static void PumpFor(int milliseconds)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
@@ -50,8 +29,7 @@ namespace Belvizo.Tests
                 Utilities.SetUploadItemType("all");
                 frmSummary home;
                 frmMain main = TestPhone.Start(out home);
-                List<string> dialogs = new List<string>();
-                Timer watch = WatchDialogs(dialogs);
+                DialogAnswers dialogs = new DialogAnswers();
                 Schedule scheduler = (Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
                 int raised = 0;
                 object itemType = null;
@@ -62,8 +40,8 @@ namespace Belvizo.Tests
                 };
                 try
                 {
-                    // The frmMain of every earlier test reads the settings just after each minute
-                    // starts, so the schedule is on only within one minute.
+                    // The schedule is set to the current minute, so that minute must not end before
+                    // the scheduler has looked.
                     TestPhone.Pump(() => DateTime.Now.Second >= 2 && DateTime.Now.Second < 40);
                     scheduler.Stop();
                     Utilities.SetScheduler("1", Schedule.DAILY, "", DateTime.Now.ToString("HH:mm"));
@@ -76,16 +54,15 @@ namespace Belvizo.Tests
 
                     Assert.Equal(1, raised);
                     Assert.Equal("all", itemType);
-                    Assert.Empty(dialogs);
+                    Assert.Empty(dialogs.Shown);
                     Assert.StartsWith("6,6,2,2,2,3,4,", Utilities.GetAutoBackupLastItem());
                     Assert.Equal(25, Directory.GetFiles(Path.Combine(server.Data, "items/alice"), "*.txt").Length);
                 }
                 finally
                 {
                     Utilities.SetScheduler("0", Schedule.DAILY, "", "");
-                    watch.Dispose();
-                    home.Close();
-                    home.Dispose();
+                    dialogs.Dispose();
+                    TestPhone.Close(home);
                 }
             }
         }
@@ -96,8 +73,7 @@ namespace Belvizo.Tests
             TestPhone.UseSample();
             frmSummary home;
             frmMain main = TestPhone.Start(out home);
-            List<string> dialogs = new List<string>();
-            Timer watch = WatchDialogs(dialogs);
+            DialogAnswers dialogs = new DialogAnswers();
             try
             {
                 File.AppendAllText(Path.Combine(TestPhone.Dir, "messages/SMS/Inbox.txt"), "\n\nId: 4\nFrom: Mary Jones <+15550177>\n"
@@ -113,13 +89,12 @@ namespace Belvizo.Tests
 
                 Assert.Equal(1, found.status);
                 Assert.Equal(new[] { "502", "12", "1234", "5678" }, new[] { row.MCC, row.MNC, row.LAC, row.CellId });
-                Assert.Single(dialogs, text => text.StartsWith("New message"));
+                Assert.Single(dialogs.Shown, text => text.StartsWith("Call me back, from Mary Jones"));
             }
             finally
             {
-                watch.Dispose();
-                home.Close();
-                home.Dispose();
+                dialogs.Dispose();
+                TestPhone.Close(home);
             }
         }
     }

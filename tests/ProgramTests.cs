@@ -80,8 +80,7 @@ namespace Belvizo.Tests
             }
             finally
             {
-                home.Close();
-                home.Dispose();
+                TestPhone.Close(home);
             }
         }
 
@@ -104,8 +103,7 @@ namespace Belvizo.Tests
             }
             finally
             {
-                home.Close();
-                home.Dispose();
+                TestPhone.Close(home);
             }
             main = TestPhone.Start(out home);
             try
@@ -114,8 +112,7 @@ namespace Belvizo.Tests
             }
             finally
             {
-                home.Close();
-                home.Dispose();
+                TestPhone.Close(home);
             }
         }
 
@@ -138,8 +135,7 @@ namespace Belvizo.Tests
             }
             finally
             {
-                home.Close();
-                home.Dispose();
+                TestPhone.Close(home);
             }
         }
     }

@@ -21,7 +21,7 @@ namespace Belvizo.Tests
     {
         private readonly TestServer server;
         private readonly string phone1 = Path.Combine(Path.GetTempPath(), "belvizo-phone1");
-        private readonly string images = Path.Combine(TestPhone.Dir, "image");
+        private readonly string images;
         private frmSummary home;
         private frmMain main;
         private DialogAnswers dialogs;
@@ -29,6 +29,7 @@ namespace Belvizo.Tests
         public RestoreTests()
         {
             TestPhone.Reset();
+            this.images = Path.Combine(TestPhone.Dir, "image");
             this.server = new TestServer("alice|secret|50000000\nbob|pw|50000000\n");
             File.WriteAllText(Path.Combine(this.server.Data, "groups.txt"), "5|Family|alice,bob\n");
             if (Directory.Exists(this.phone1))
@@ -45,8 +46,7 @@ namespace Belvizo.Tests
             }
             if (this.home != null)
             {
-                this.home.Close();
-                this.home.Dispose();
+                TestPhone.Close(this.home);
             }
             Environment.SetEnvironmentVariable("PHONE_DIR", TestPhone.Dir);
             this.server.Dispose();
@@ -299,66 +299,6 @@ namespace Belvizo.Tests
             Assert.Equal("+1 555 0202", Assert.Single(PhoneContacts()).MobileTelephoneNumber);
             Assert.False(File.Exists(Path.Combine(Utilities.GetDir(), "SyncDeleteContacts.xml")));
             Assert.Contains(this.Acks()[ann.contactId.ToString()], l => l.EndsWith("|deleted"));
-        }
-    }
-
-    // Answers the dialogs a run shows (message boxes, frmConflict) from a timer on the UI thread,
-    // on the thread that shows each one, and keeps their texts.
-    internal sealed class DialogAnswers : IDisposable
-    {
-        public readonly List<string> Shown = new List<string>();
-        public DialogResult ConflictAnswer = DialogResult.Yes;
-        public int Conflicts;
-        private readonly Timer timer = new Timer();
-
-        public DialogAnswers()
-        {
-            this.timer.Interval = 50;
-            this.timer.Tick += this.Answer;
-            this.timer.Start();
-        }
-
-        private void Answer(object sender, EventArgs e)
-        {
-            Form[] forms;
-            try
-            {
-                forms = Application.OpenForms.Cast<Form>().ToArray();
-            }
-            catch (InvalidOperationException)
-            {
-                return;
-            }
-            foreach (Form form in forms)
-            {
-                bool conflict = form is frmConflict;
-                if (form.Tag == this || !form.Visible || !form.IsHandleCreated || !(conflict || form.GetType().Name == "MessageBoxForm"))
-                {
-                    continue;
-                }
-                form.Tag = this;
-                DialogResult answer = DialogResult.Yes;
-                if (conflict)
-                {
-                    this.Conflicts++;
-                    answer = this.ConflictAnswer;
-                }
-                else
-                {
-                    FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    string text = field == null ? form.Text : Convert.ToString(field.GetValue(form));
-                    this.Shown.Add(text);
-                    // The question about a newer build is answered No, which keeps the program running.
-                    answer = text.Contains("newer version") ? DialogResult.No : DialogResult.Yes;
-                }
-                form.BeginInvoke(new MethodInvoker(delegate { form.DialogResult = answer; }));
-            }
-        }
-
-        public void Dispose()
-        {
-            this.timer.Stop();
-            this.timer.Dispose();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -12,14 +14,24 @@ namespace Belvizo.Tests
     // starts the program on it and waits for its searches.
     internal static class TestPhone
     {
-        public static readonly string Dir = Path.Combine(Path.GetTempPath(), "belvizo-phone");
+        // Each test's phone has a folder of its own: the programs that earlier tests started
+        // still watch theirs.
+        public static string Dir { get; private set; }
+
+        // The programs that earlier tests started keep pool threads waiting on their windows;
+        // the in-process server and the client's requests need pool threads at once.
+        static TestPhone()
+        {
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+        }
 
         public static void Reset()
         {
-            if (Directory.Exists(Dir))
+            if (Dir != null && Directory.Exists(Dir))
             {
                 Directory.Delete(Dir, true);
             }
+            Dir = Path.Combine(Path.GetTempPath(), "belvizo-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("PHONE_DIR", Dir);
             Directory.CreateDirectory("/rsevenShared");
@@ -74,10 +86,26 @@ namespace Belvizo.Tests
         public static frmMain Start(out frmSummary home)
         {
             home = new frmSummary(new string[0]);
-            frmMain main = (frmMain)typeof(frmSummary).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home);
+            frmMain main = MainOf(home);
             home.Show();
             WaitForSearches(main);
             return main;
+        }
+
+        private static frmMain MainOf(frmSummary home)
+        {
+            return (frmMain)typeof(frmSummary).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home);
+        }
+
+        // Ends the program as leaving it does: the forms close and its schedule stops, so that
+        // it runs no backup during a later test.
+        public static void Close(frmSummary home)
+        {
+            frmMain main = MainOf(home);
+            ((Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Stop();
+            home.Close();
+            home.Dispose();
+            main.Dispose();
         }
 
         public static void WaitForSearches(frmMain main)
@@ -107,15 +135,23 @@ namespace Belvizo.Tests
         public readonly string Data = Path.Combine(Path.GetTempPath(), "belvizo-server-" + Guid.NewGuid().ToString("N"));
         private readonly BackupServer.Server server;
         private readonly string oldUrl = Constants.URL_SERVER;
+        private static readonly HashSet<int> usedPorts = new HashSet<int>();
 
         public TestServer(string accounts)
         {
             Directory.CreateDirectory(this.Data);
             File.WriteAllText(Path.Combine(this.Data, "accounts.txt"), accounts);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            // A port is used once: the client keeps connections to a port alive, and one left
+            // open to an earlier test's server would never be answered.
+            int port;
+            do
+            {
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            while (!usedPorts.Add(port));
             this.server = new BackupServer.Server(port, this.Data);
             this.server.Start();
             Constants.URL_SERVER = "http://127.0.0.1:" + port + "/app/servlet/mobileServlet";
@@ -133,6 +169,66 @@ namespace Belvizo.Tests
             this.server.Stop();
             Constants.URL_SERVER = this.oldUrl;
             Directory.Delete(this.Data, true);
+        }
+    }
+
+    // Answers the dialogs a run shows (message boxes, frmConflict) from a timer on the UI thread,
+    // on the thread that shows each one, and keeps their texts.
+    internal sealed class DialogAnswers : IDisposable
+    {
+        public readonly List<string> Shown = new List<string>();
+        public DialogResult ConflictAnswer = DialogResult.Yes;
+        public int Conflicts;
+        private readonly Timer timer = new Timer();
+
+        public DialogAnswers()
+        {
+            this.timer.Interval = 50;
+            this.timer.Tick += this.Answer;
+            this.timer.Start();
+        }
+
+        private void Answer(object sender, EventArgs e)
+        {
+            Form[] forms;
+            try
+            {
+                forms = Application.OpenForms.Cast<Form>().ToArray();
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
+            foreach (Form form in forms)
+            {
+                bool conflict = form is frmConflict;
+                if (form.Tag == this || !form.Visible || !form.IsHandleCreated || !(conflict || form.GetType().Name == "MessageBoxForm"))
+                {
+                    continue;
+                }
+                form.Tag = this;
+                DialogResult answer = DialogResult.Yes;
+                if (conflict)
+                {
+                    this.Conflicts++;
+                    answer = this.ConflictAnswer;
+                }
+                else
+                {
+                    FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    string text = field == null ? form.Text : Convert.ToString(field.GetValue(form));
+                    this.Shown.Add(text);
+                    // The question about a newer build is answered No, which keeps the program running.
+                    answer = text.Contains("newer version") ? DialogResult.No : DialogResult.Yes;
+                }
+                form.BeginInvoke(new MethodInvoker(delegate { form.DialogResult = answer; }));
+            }
+        }
+
+        public void Dispose()
+        {
+            this.timer.Stop();
+            this.timer.Dispose();
         }
     }
 }
