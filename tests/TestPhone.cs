@@ -106,6 +106,9 @@ namespace Belvizo.Tests
             home.Close();
             home.Dispose();
             main.Dispose();
+            // The test thread was the program's UI thread; a later test's blocking requests on it
+            // must not have Mono's network code post its continuations to that dead UI context.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
 
         public static void WaitForSearches(frmMain main)
