@@ -18,8 +18,6 @@ namespace Belvizo
         private int itemHeight = 16;
         private int selectedIndex = -1;
 
-        public event EventHandler SelectedIndexChanged;
-
         public OwnerDrawnList()
         {
             vScroll.Dock = DockStyle.Right;
@@ -90,10 +88,6 @@ namespace Belvizo
                 selectedIndex = value;
                 EnsureVisible(selectedIndex);
                 this.Invalidate();
-                if (SelectedIndexChanged != null)
-                {
-                    SelectedIndexChanged(this, EventArgs.Empty);
-                }
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Threading;
 
 namespace Belvizo
 {
@@ -10,7 +9,8 @@ namespace Belvizo
     /// day name for Weekly or a day of the month (1-31, cut to the month's last day) for Monthly;
     /// time "HH:mm". The settings are read again once a minute, so changes apply without a restart.
     /// Each due time raises once; a due time in the minute Start is called counts. The event is
-    /// raised on a thread-pool thread, with the [backup type] setting as Itemtype.
+    /// raised by a Windows Forms timer on the thread that called Start (the UI thread), with the
+    /// [backup type] setting as Itemtype.
     /// </summary>
     public class Schedule
     {
@@ -20,7 +20,7 @@ namespace Belvizo
 
         public event SchedulerEventHandler SchedulerRaised;
 
-        private System.Threading.Timer timer;
+        private System.Windows.Forms.Timer timer;
         private object sync = new object();
         // Due times before this one are past; it only moves forward.
         private DateTime checkFrom;
@@ -39,7 +39,10 @@ namespace Belvizo
                     return;
                 }
                 checkFrom = TruncateToMinute(DateTime.Now);
-                timer = new System.Threading.Timer(new TimerCallback(this.Check), null, 0, Timeout.Infinite);
+                timer = new System.Windows.Forms.Timer();
+                timer.Interval = 1;
+                timer.Tick += new EventHandler(this.Check);
+                timer.Start();
             }
         }
 
@@ -118,7 +121,7 @@ namespace Belvizo
             return new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, 0, value.Kind);
         }
 
-        private void Check(object state)
+        private void Check(object sender, EventArgs e)
         {
             bool raise = false;
             try
@@ -141,7 +144,7 @@ namespace Belvizo
                         checkFrom = TruncateToMinute(now).AddMinutes(1);
                     }
                     // The next check is just after the next minute begins.
-                    timer.Change(60500 - now.Second * 1000 - now.Millisecond, Timeout.Infinite);
+                    timer.Interval = 60500 - now.Second * 1000 - now.Millisecond;
                 }
                 if (raise && SchedulerRaised != null)
                 {

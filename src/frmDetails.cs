@@ -25,13 +25,8 @@ namespace Belvizo
         private System.Windows.Forms.MenuItem menuClose;
         private System.Windows.Forms.TextBox txtDetails;
 
-        private OpenType openType;
-        private object item;
-
         public frmDetails(OpenType openType, object item)
         {
-            this.openType = openType;
-            this.item = item;
             InitializeComponent();
             this.Text = openType.ToString();
             // An image is opened without text: the picture itself is shown.

@@ -155,7 +155,7 @@ namespace Belvizo
                     if (this.formConnection == null)
                     {
 
-                        this.formConnection = (FormNetworkConnection)this.Invoke(new Func<object>(delegate { return new FormNetworkConnection(rm.GetString("ARCHIVING_WAIT", ci)); }));
+                        this.formConnection = new FormNetworkConnection(rm.GetString("ARCHIVING_WAIT", ci));
                     }
 
                     // This is set before starting the worker, because ThreadUpload stops at once

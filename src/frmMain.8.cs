@@ -256,7 +256,7 @@ namespace Belvizo
             string serverId = null;
             try
             {
-                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + contact.name, EventArgs.Empty });
+                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + contact.name });
                 Contact device = new Contact(new ItemId(Convert.ToInt32(contact.itemID)));
                 PackedCommon common = NewCommon(sessionId, (int)Constants.typeID.Contact);
                 response = SendToServer(PackedContacts.uploadContacts(common, device, contact), null, out serverId);
@@ -306,7 +306,7 @@ namespace Belvizo
             string serverId = null;
             try
             {
-                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + call.Number, EventArgs.Empty });
+                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + call.Number });
                 response = SendToServer(PackedItems.uploadCallLogs(NewCommon(sessionId, 0), call), null, out serverId);
                 if (response == Constants.ServerResponse.ERR_SUCCESS)
                 {
@@ -336,7 +336,7 @@ namespace Belvizo
             string serverId = null;
             try
             {
-                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + msg.Number, EventArgs.Empty });
+                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + msg.Number });
                 // The attachments are copied to <AppDir>\Attachment, where ThreadNetwork sends
                 // each one named in attachFileName from and then deletes it.
                 IMAPIMessage message = msg.MAPIMessage as IMAPIMessage;
@@ -430,7 +430,7 @@ namespace Belvizo
             }
             try
             {
-                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + file.fileName, EventArgs.Empty });
+                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + file.fileName });
                 response = SendToServer(null, file.PackedData(NewCommon(sessionId, file.typeID)), out serverId);
                 if (response == Constants.ServerResponse.ERR_SUCCESS)
                 {
@@ -460,7 +460,7 @@ namespace Belvizo
             string serverId = null;
             try
             {
-                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + cal.subject, EventArgs.Empty });
+                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { "Upload : " + cal.subject });
                 response = SendToServer(cal.PackedData(NewCommon(sessionId, (int)Constants.typeID.Calendar)), null, out serverId);
                 if (response == Constants.ServerResponse.ERR_SUCCESS)
                 {
@@ -523,7 +523,7 @@ namespace Belvizo
             string parseError = null;
             Database db = new Database();
             string fileNamepath = Path.Combine(Utilities.GetDir(), "2SyncUpdate.xml");
-            this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { rm.GetString("SYNC_GROUP", ci), EventArgs.Empty });
+            this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { rm.GetString("SYNC_GROUP", ci) });
             if (File.Exists(fileNamepath) && !UpdateLastPendingItems(fileNamepath, Constants.updateGroupContactLocalID, sessionID))
             {
                 return numberDownloaded;
@@ -613,7 +613,7 @@ namespace Belvizo
                                 db.UpdateContact(itemId, "checksum", checksum);
                                 numberDownloaded++;
                                 downloadList.Add(hashtable);
-                                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { rm.GetString("ADDING", ci) + contact.FileAs, EventArgs.Empty });
+                                this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[] { rm.GetString("ADDING", ci) + contact.FileAs });
                             }
                             catch (Exception)
                             {

@@ -62,30 +62,22 @@ namespace Belvizo
         private void InitBW()
         {
             mBW = new BackgroundWorker();
-            mBW.DoWork += (s, e) =>
-            {
-                try
-                {
-                    ThreadUpload((BackgroundWorker)s, e);
-                }
-                finally
-                {
-                    EndUploadThread();
-                }
-            };
+            mBW.DoWork += new DoWorkEventHandler(bw_DoWork);
 
             mBWAutoUpload = new BackgroundWorker();
-            mBWAutoUpload.DoWork += (s, e) =>
+            mBWAutoUpload.DoWork += new DoWorkEventHandler(bw_DoWork);
+        }
+
+        private void bw_DoWork(object sender, DoWorkEventArgs e)
+        {
+            try
             {
-                try
-                {
-                    ThreadUpload((BackgroundWorker)s, e);
-                }
-                finally
-                {
-                    EndUploadThread();
-                }
-            };
+                ThreadUpload((BackgroundWorker)sender, e);
+            }
+            finally
+            {
+                EndUploadThread();
+            }
         }
 
         private void EndUploadThread()

@@ -10,7 +10,7 @@ namespace PackedData
     public static class PackedLogon
     {
         /// <summary>
-        /// command is Constants.Login, Constants.FirstTimeLogin or Constants.Registration. The
+        /// command is Constants.Login or Constants.FirstTimeLogin. The
         /// server opens a session for the phone named by phoneID.
         /// </summary>
         public static string logon(string command, string userName, string password, PackedCommon common)

@@ -182,13 +182,11 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         public bool ReminderSet
         {
             get { return this.GetBool(); }
-            set { this.SetBool(value); }
         }
 
         public bool Complete
         {
             get { return this.GetBool(); }
-            set { this.SetBool(value); }
         }
     }
 }

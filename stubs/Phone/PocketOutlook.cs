@@ -176,17 +176,6 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         {
             return this.value.ToString(CultureInfo.InvariantCulture);
         }
-
-        public override bool Equals(object obj)
-        {
-            ItemId other = obj as ItemId;
-            return other != null && other.value == this.value;
-        }
-
-        public override int GetHashCode()
-        {
-            return this.value;
-        }
     }
 
     /// <summary>

@@ -141,9 +141,9 @@ namespace BackupServer
         private string Dispatch(Request r)
         {
             string cmd = r["command"];
-            if (cmd == "mobileLogin" || cmd == "mobileFirstLogin" || cmd == "mobileRegister")
+            if (cmd == "mobileLogin" || cmd == "mobileFirstLogin")
             {
-                return this.Login(r, cmd == "mobileRegister");
+                return this.Login(r);
             }
             if (cmd == "getApplicationVersion")
             {
@@ -201,21 +201,11 @@ namespace BackupServer
         // ---- accounts and sessions ----
 
         /// <summary>
-        /// Login checks accounts.txt and opens a session for the phone; register appends an account (10 MB, unpaid).
+        /// Login checks accounts.txt and opens a session for the phone.
         /// </summary>
-        private string Login(Request r, bool register)
+        private string Login(Request r)
         {
             string[] account = this.Account(r["userName"]);
-            if (register)
-            {
-                if (account != null || r["userName"].Length == 0 || r["password"].Length == 0)
-                {
-                    return Fail(account != null ? "USER_EXISTS" : "MISSING_USER_OR_PASSWORD");
-                }
-                account = new string[] { r["userName"], r["password"], "10485760", "0" };
-                File.AppendAllText(this.DataFile("accounts.txt"), string.Join("|", account) + "\n");
-                return this.Figures(account, "");
-            }
             if (account == null || account.Length < 3 || account[1] != r["password"])
             {
                 return Fail("INVALID_USER_OR_PASSWORD");
@@ -343,16 +333,16 @@ namespace BackupServer
         }
 
         /// <summary>
-        /// The acknowledgement file (§1.7) comes as a file part or as a field; each record's contactid/calendarid/allitemid
+        /// The acknowledgement file (§1.7) comes as the file part; each record's contactid/calendarid/allitemid
         /// gets this phone's item1 and item64 at the item's current revision (deletions: the phone let it go).
         /// </summary>
         private string Acknowledge(Request r, string phone, bool deletion)
         {
-            string xml = r.Files.Count > 0 ? Encoding.UTF8.GetString(r.Files[0].Value) : r.Fields.Select(f => f.Value).FirstOrDefault(v => v.TrimStart().StartsWith("<"));
-            if (xml == null)
+            if (r.Files.Count == 0)
             {
                 return Fail("NO_ACKNOWLEDGEMENT_XML");
             }
+            string xml = Encoding.UTF8.GetString(r.Files[0].Value);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml.Trim().TrimStart('\uFEFF'));
             Dictionary<string, Item> items = this.Items().ToDictionary(i => i.Id);
