@@ -404,6 +404,7 @@ namespace Belvizo
                 lvCalendar.Items.Add(lvItm).Checked = false;
             }
 
+            this.UpdateArchiveStatus(this.g_totalSize);
             this.ToggleNoItemDisplay(lvCalendar, rm.GetString("DEFAULT_REFRESH_CAL", ci));
         }
 

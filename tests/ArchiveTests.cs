@@ -62,6 +62,7 @@ namespace Belvizo.Tests
             {
                 beforeRun(main);
             }
+            TestPhone.Expect();
             main.StartSyncing();
             TestPhone.Pump(() => !(bool)Field(main, "isUploadThreadRunning"));
             TestPhone.WaitForSearches(main);
@@ -104,7 +105,13 @@ namespace Belvizo.Tests
                     // The summary counts each kind once; the searches after the run list nothing
                     // left to archive, so a second archive would send nothing.
                     Assert.StartsWith("1,1,1,1,1,1,1,0,0,0,0,0,0,0,0,", Utilities.GetAutoBackupLastItem());
-                    Assert.Equal(2, this.answers.Shown.Count);
+                    // The question counts the checked items; the summary counts what went up.
+                    Assert.Equal(new[]
+                    {
+                        "Archive 7 items (2 Kb) to the backup server?",
+                        "Call History: 1\r\nMessages: 1\r\nImages: 1\r\nAudio: 1\r\nVideos: 1\r\nContacts: 1\r\nCalendar & Tasks: 1\r\n"
+                            + "\r\nTotal: 5 KB\r\n\r\nYour storage is nearly full. Space left: 994 KB\r\n",
+                    }, this.answers.Shown);
                     Assert.Empty(Items());
                 }
                 finally
@@ -119,14 +126,20 @@ namespace Belvizo.Tests
         {
             using (TestServer server = new TestServer("bob|secret|4000\n"))
             {
+                List<object> items = null;
                 frmSummary home;
-                Archive("bob", null, out home);
+                Archive("bob", main => items = Items(), out home);
                 try
                 {
+                    // The contacts (John with his photo) and the first call fit in the quota; the
+                    // server refused the next call, and each later item, for the quota.
+                    Assert.Equal(new[] { "calllog", "contact", "contact", "contact" }, ServerKinds(server, "bob"));
+                    Assert.Equal(4, items.Count(item => Status(item) == 2));
+                    Assert.Equal(2, Status(items[0]));
+                    Assert.Equal(1, Status(items[1]));
+                    // The summary's limit flag is set by the server's EXCEED_LIMIT answer.
                     string[] summary = Utilities.GetAutoBackupLastItem().Split(',');
-                    Assert.Equal("1", summary[16]);
-                    Assert.True(Convert.ToInt32(summary[15]) <= 4000);
-                    Assert.Contains(Items(), item => item is CallLogs && Status(item) == 1);
+                    Assert.Equal(new[] { "1", "0", "0", "0", "0", "3", "0", "1" }, summary.Take(7).Concat(summary.Skip(16).Take(1)));
                 }
                 finally
                 {

@@ -26,18 +26,12 @@ namespace Belvizo.Tests
             {
                 Utilities.SaveUserConfigFile(Constants.USERNAME_SECTION, "alice");
                 Utilities.SaveUserConfigFile(Constants.PASSWORD_SECTION, "secret");
-                Utilities.SetUploadItemType("all");
                 frmSummary home;
                 frmMain main = TestPhone.Start(out home);
                 DialogAnswers dialogs = new DialogAnswers();
                 Schedule scheduler = (Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
                 int raised = 0;
-                object itemType = null;
-                scheduler.SchedulerRaised += delegate(object sender, SchedulerEventArgs e)
-                {
-                    raised++;
-                    itemType = e.Itemtype;
-                };
+                scheduler.SchedulerRaised += delegate { raised++; };
                 try
                 {
                     // The schedule is set to the current minute, so that minute must not end before
@@ -45,6 +39,7 @@ namespace Belvizo.Tests
                     TestPhone.Pump(() => DateTime.Now.Second >= 2 && DateTime.Now.Second < 40);
                     scheduler.Stop();
                     Utilities.SetScheduler("1", Schedule.DAILY, "", DateTime.Now.ToString("HH:mm"));
+                    TestPhone.Expect();
                     scheduler.Start();
                     TestPhone.Pump(() => Utilities.GetAutoBackupLastItem().Length > 0);
                     // The run ends by starting the scheduler again, which must not raise the same time.
@@ -53,7 +48,6 @@ namespace Belvizo.Tests
                     Utilities.SetScheduler("0", Schedule.DAILY, "", "");
 
                     Assert.Equal(1, raised);
-                    Assert.Equal("all", itemType);
                     Assert.Empty(dialogs.Shown);
                     Assert.StartsWith("6,6,2,2,2,3,4,", Utilities.GetAutoBackupLastItem());
                     Assert.Equal(25, Directory.GetFiles(Path.Combine(server.Data, "items/alice"), "*.txt").Length);

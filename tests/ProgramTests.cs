@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -7,36 +9,39 @@ using Xunit;
 
 namespace Belvizo.Tests
 {
-    // The start: frmSummary creates frmMain and the searches fill the lists from the phone's files;
-    // then frmMain's tabs and menus as the user works them.
+    // The start: frmSummary creates frmMain and the searches fill the home screen and the tabs
+    // from the phone's files; then frmMain's tabs and menus as the user works them.
     public class ProgramTests
     {
         private static object Field(object owner, string name)
         {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return owner.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
-        // Opens a tab as the home screen's row does and waits until its list is searched again.
-        private static ListView OpenTab(frmMain main, int tab, string list, int count)
+        private static void Click(object owner, string menu)
         {
-            main.SetTabIndex(tab);
-            main.Show();
-            ListView view = (ListView)Field(main, list);
-            TestPhone.Pump(() => view.Items.Count == count);
-            TestPhone.WaitForSearches(main);
-            return view;
+            ((MenuItem)Field(owner, menu)).PerformClick();
         }
 
-        private static bool[] Checks(ListView list)
+        // Each row as the list view shows it: its text, with the second column after " | ".
+        private static string[] Rows(frmMain main, string list)
         {
-            return list.Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
+            return ((ListView)Field(main, list)).Items.Cast<ListViewItem>()
+                .Select(item => string.Join(" | ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text))).ToArray();
+        }
+
+        private static bool[] Checks(frmMain main, string list)
+        {
+            return ((ListView)Field(main, list)).Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
         }
 
         // Chooses Open with a row selected; returns the shown details' title and text ("picture"
         // for a picture), read while the dialog is open, and closes it.
-        private static string Open(frmMain main, ListView list, int row)
+        private static string Open(frmMain main, string list, int tab, int row)
         {
-            list.Items[row].Selected = true;
+            main.SetTabIndex(tab);
+            main.Show();
+            ((ListView)Field(main, list)).Items[row].Selected = true;
             string details = null;
             EventHandler idle = delegate
             {
@@ -53,7 +58,7 @@ namespace Belvizo.Tests
             Application.Idle += idle;
             try
             {
-                ((MenuItem)Field(main, "menuOpen")).PerformClick();
+                Click(main, "menuOpen");
             }
             finally
             {
@@ -62,21 +67,47 @@ namespace Belvizo.Tests
             return details;
         }
 
+        // Opens Settings from the menu; act works the dialog while it is open and closes it.
+        private static void Settings(frmMain main, Action<frmSettings> act)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                frmSettings form = Application.OpenForms.OfType<frmSettings>().FirstOrDefault(f => f.Visible);
+                if (form != null)
+                {
+                    timer.Stop();
+                    act(form);
+                }
+            };
+            timer.Start();
+            Click(main, "menuSettings");
+            timer.Dispose();
+        }
+
         [Fact]
-        public void StartFillsEveryListFromThePhone()
+        public void HomeScreenShowsEachKindsFigures()
         {
             TestPhone.UseSample();
             frmSummary home;
-            frmMain main = TestPhone.Start(out home);
+            TestPhone.Start(out home);
             try
             {
-                Assert.Equal(6, Utilities.CallLogsList.Count);
-                Assert.Equal(6, Utilities.MessageList.Count);
-                Assert.Equal(2, Utilities.ImageList.Count);
-                Assert.Equal(2, Utilities.AudioList.Count);
-                Assert.Equal(2, Utilities.VideoList.Count);
-                Assert.Equal(3, Utilities.ContactsList.Count);
-                Assert.Equal(4, Utilities.CalendarList.Count);
+                object list = Field(home, "summaryList");
+                IList rows = (IList)list.GetType().GetProperty("Items").GetValue(list, null);
+                string[] lines = rows.Cast<object>().Select(row => Field(row, "line1") + ": " + Field(row, "line2")).ToArray();
+                Assert.Equal(new[]
+                {
+                    "Call History: 6 items , 6 selected, 0 KB",
+                    "Messages: 6 items, 6 selected, 3 KB",
+                    "Images: 2 items , 2 selected, 0 KB",
+                    "Audio: 2 items , 2 selected, 0 KB",
+                    "Videos: 2 items , 2 selected, 0 KB",
+                    "Contacts: 3 items , 3 selected, 3 KB",
+                    "Calendar & Tasks: 4 items , 4 selected, 2KB",
+                    "Archive (Total: 9 Kb): ",
+                }, lines);
             }
             finally
             {
@@ -84,31 +115,66 @@ namespace Belvizo.Tests
             }
         }
 
-        // The user unchecks the first appointment: the tasks after it, numbered from 1 in their
-        // own file as the appointments are, keep their check, after Refresh and after a restart.
         [Fact]
-        public void AnUncheckedRowStaysUncheckedAfterRefreshAndRestart()
+        public void EachTabListsItsKindsRows()
         {
             TestPhone.UseSample();
             frmSummary home;
             frmMain main = TestPhone.Start(out home);
             try
             {
-                ListView calendar = OpenTab(main, 6, "lvCalendar", 4);
-                calendar.Items[0].Checked = false;
-                ((MenuItem)Field(main, "menuRefresh")).PerformClick();
-                TestPhone.Pump(() => calendar.Items.Count == 4);
-                TestPhone.WaitForSearches(main);
-                Assert.Equal(new[] { false, true, true, true }, Checks(calendar));
+                Assert.Equal(new[] { "John Smith", "John Smith", "Mei Ling Tan", "+60198887777", "Ahmad Razak", "John Smith" }, Rows(main, "lstvCallLogs"));
+                // Oldest first: received messages by their sender, sent ones by their recipients.
+                Assert.Equal(new[]
+                {
+                    "John Smith | Running 10 minutes late, sorry!",
+                    "John Smith | No problem, see you soon.",
+                    "Anna Garcia | Dinner on Friday at 7?",
+                    "Anna Garcia,John Smith | Friday at 7 works for me.",
+                    "+15550199 | Your parcel will arrive tomorrow between 9 and 12.",
+                    "Anna Garcia | Look at the view from the hotel!",
+                }, Rows(main, "lvMessages"));
+                Assert.Equal(new[] { "a.jpg", "b.png" }, Rows(main, "lvGallery"));
+                Assert.Equal(new[] { "a.mp3", "b.wav" }, Rows(main, "lvAudio"));
+                Assert.Equal(new[] { "a.3gp", "b.mp4" }, Rows(main, "lvVideo"));
+                Assert.Equal(new[] { "Smith, John", "Garcia, Anna", "Dentist" }, Rows(main, "lvContacts"));
+                Assert.Equal(new[] { "Dentist check-up", "Team meeting", "Buy birthday present for John", "Send quarterly report" }, Rows(main, "lvCalendar"));
             }
             finally
             {
                 TestPhone.Close(home);
             }
-            main = TestPhone.Start(out home);
+        }
+
+        // Select all, Unselect all and Toggle on the Calendar & Tasks tab: the rows' checks and
+        // the statuses that the next archive reads, which a refresh reads back from the database.
+        // The tasks are numbered from 1 in their own file, as the appointments are.
+        [Fact]
+        public void SelectAllUnselectAllAndToggleStoreEachRowsStatus()
+        {
+            TestPhone.UseSample();
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            Func<int[]> statuses = () => Utilities.CalendarList.Select(item => item.status).ToArray();
             try
             {
-                Assert.Equal(new[] { false, true, true, true }, Checks((ListView)Field(main, "lvCalendar")));
+                main.SetTabIndex(6);
+                main.Show();
+                Click(main, "menuUnselectAll");
+                Assert.Equal(new[] { false, false, false, false }, Checks(main, "lvCalendar"));
+                Assert.Equal(new[] { 0, 0, 0, 0 }, statuses());
+                Click(main, "menuSelectAll");
+                Assert.Equal(new[] { true, true, true, true }, Checks(main, "lvCalendar"));
+                Assert.Equal(new[] { 1, 1, 1, 1 }, statuses());
+                ((ListView)Field(main, "lvCalendar")).Items[2].Selected = true;
+                Click(main, "menuToggleSelect");
+                Assert.Equal(new[] { true, true, false, true }, Checks(main, "lvCalendar"));
+
+                TestPhone.Expect(6);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+                Assert.Equal(new[] { true, true, false, true }, Checks(main, "lvCalendar"));
+                Assert.Equal(new[] { 1, 1, 0, 1 }, statuses());
             }
             finally
             {
@@ -124,17 +190,64 @@ namespace Belvizo.Tests
             frmMain main = TestPhone.Start(out home);
             try
             {
-                string call = Open(main, OpenTab(main, 0, "lstvCallLogs", 6), 2);
+                string call = Open(main, "lstvCallLogs", 0, 2);
                 Assert.StartsWith("CallLogs\n", call);
                 Assert.Contains("Mei Ling Tan", call);
                 Assert.Contains("+60387654321", call);
                 Assert.Contains(" 12 min 43 s", call);
                 // An image is shown as the picture.
-                string image = Open(main, OpenTab(main, 2, "lvGallery", 2), 1);
+                string image = Open(main, "lvGallery", 2, 1);
                 Assert.Equal(Utilities.ImageList[1].fileName + "\npicture", image);
             }
             finally
             {
+                TestPhone.Close(home);
+            }
+        }
+
+        // Settings: OK with another image folder lists the Images tab from it; OK with the
+        // automatic backup on and a time that isn't HH:mm is refused and saves nothing.
+        [Fact]
+        public void SettingsChangeTheImageFolderAndRefuseABadTime()
+        {
+            TestPhone.UseSample();
+            string photos = Path.Combine(TestPhone.Dir, "photos");
+            Directory.CreateDirectory(photos);
+            File.Copy(Path.Combine(TestPhone.Dir, "john.png"), Path.Combine(photos, "c.png"));
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            DialogAnswers dialogs = new DialogAnswers();
+            try
+            {
+                main.SetTabIndex(2);
+                main.Show();
+                TestPhone.Expect(2);
+                Settings(main, form =>
+                {
+                    ((TextBox[])Field(form, "txtScan"))[0].Text = photos.Replace('/', '\\');
+                    Click(form, "menuOK");
+                });
+                TestPhone.WaitForSearches(main);
+                Assert.Equal(new[] { "c.png" }, Rows(main, "lvGallery"));
+
+                string saved = File.ReadAllText("/rsevenShared/data.dat");
+                bool stayedOpen = false;
+                Settings(main, form =>
+                {
+                    ((TextBox[])Field(form, "txtScan"))[1].Text = photos.Replace('/', '\\');
+                    ((CheckBox)Field(form, "chkSchedule")).Checked = true;
+                    ((TextBox)Field(form, "txtTime")).Text = "7pm";
+                    Click(form, "menuOK");
+                    stayedOpen = form.Visible;
+                    Click(form, "menuCancel");
+                });
+                Assert.True(stayedOpen);
+                Assert.Equal(new[] { "Enter the backup time as HH:mm, e.g. 02:30." }, dialogs.Shown);
+                Assert.Equal(saved, File.ReadAllText("/rsevenShared/data.dat"));
+            }
+            finally
+            {
+                dialogs.Dispose();
                 TestPhone.Close(home);
             }
         }

@@ -168,6 +168,7 @@ namespace Belvizo.Tests
         private void Archive()
         {
             FieldInfo running = typeof(frmMain).GetField("isUploadThreadRunning", BindingFlags.NonPublic | BindingFlags.Instance);
+            TestPhone.Expect();
             this.main.StartSyncing();
             TestPhone.Pump(() => !(bool)running.GetValue(this.main));
             TestPhone.WaitForSearches(this.main);

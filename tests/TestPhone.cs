@@ -23,6 +23,50 @@ namespace Belvizo.Tests
         static TestPhone()
         {
             System.Threading.ThreadPool.SetMinThreads(64, 64);
+            frmMain.updateSyncData += Started;
+        }
+
+        // The searches report their start and their end through frmMain.updateSyncData on their
+        // own threads, so neither is missed however short a search is. Expect names the searches
+        // that an action is about to start (all seven when none is named).
+        private static readonly bool[] started = new bool[7];
+        private static readonly bool[] ended = new bool[7];
+        private static int[] expected = new int[0];
+
+        public static void Expect(params int[] kinds)
+        {
+            lock (started)
+            {
+                expected = kinds.Length > 0 ? kinds : Enumerable.Range(0, 7).ToArray();
+                foreach (int kind in expected)
+                {
+                    started[kind] = false;
+                    ended[kind] = false;
+                }
+            }
+        }
+
+        private static void Started(object sender, UpdateSyncDataEventArgs e)
+        {
+            lock (started)
+            {
+                if (e.dataType < 7 && e.processing)
+                {
+                    started[e.dataType] = true;
+                }
+            }
+        }
+
+        // Subscribed after the home screen, so that an end seen here has been sent to it too.
+        private static void Ended(object sender, UpdateSyncDataEventArgs e)
+        {
+            lock (started)
+            {
+                if (e.dataType < 7)
+                {
+                    ended[e.dataType] = !e.processing;
+                }
+            }
         }
 
         public static void Reset()
@@ -85,7 +129,11 @@ namespace Belvizo.Tests
         // Starts the program as Program.Main does and waits until the seven searches are done.
         public static frmMain Start(out frmSummary home)
         {
+            Expect();
             home = new frmSummary(new string[0]);
+            // No search can end before the message loop runs: each ends after an Invoke.
+            frmMain.updateSyncData -= Ended;
+            frmMain.updateSyncData += Ended;
             frmMain main = MainOf(home);
             home.Show();
             WaitForSearches(main);
@@ -111,10 +159,20 @@ namespace Belvizo.Tests
             System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
 
+        // Waits until each expected search has reported its start, then its end, and cleared its
+        // flag; then the home screen takes the reports that were sent to it.
         public static void WaitForSearches(frmMain main)
         {
-            Pump(() => !(main.isCallLogRunning || main.isMessagesRunning || main.isImageRunning || main.isAudioRunning
-                || main.isVideoRunning || main.isContactRunning || main.isCalendarRunning));
+            Pump(() =>
+            {
+                bool[] running = { main.isCallLogRunning, main.isMessagesRunning, main.isImageRunning, main.isAudioRunning,
+                    main.isVideoRunning, main.isContactRunning, main.isCalendarRunning };
+                lock (started)
+                {
+                    return expected.All(kind => started[kind] && ended[kind] && !running[kind]);
+                }
+            });
+            Application.DoEvents();
         }
 
         // Runs the message loop until done() holds; fails after a minute.
