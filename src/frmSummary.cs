@@ -121,13 +121,13 @@ namespace Belvizo
 
         /// <summary>
         /// Raised by frmMain's searches, often on their threads: the row is changed on the UI
-        /// thread.
+        /// thread, before the search goes on, so that a search's reports are shown in their order.
         /// </summary>
         private void frmMain_updateSyncData(object sender, UpdateSyncDataEventArgs e)
         {
             try
             {
-                this.BeginInvoke(new UpdateSyncDataHandler(UpdateSyncDataUI), new object[] { sender, e });
+                this.Invoke(new UpdateSyncDataHandler(UpdateSyncDataUI), new object[] { sender, e });
             }
             catch
             {

@@ -57,7 +57,7 @@ namespace Belvizo.Tests
             }
         }
 
-        // Subscribed after the home screen, so that an end seen here has been sent to it too.
+        // Subscribed after the home screen, so that an end seen here has been shown there too.
         private static void Ended(object sender, UpdateSyncDataEventArgs e)
         {
             lock (started)
@@ -160,7 +160,7 @@ namespace Belvizo.Tests
         }
 
         // Waits until each expected search has reported its start, then its end, and cleared its
-        // flag; then the home screen takes the reports that were sent to it.
+        // flag.
         public static void WaitForSearches(frmMain main)
         {
             Pump(() =>
@@ -172,7 +172,6 @@ namespace Belvizo.Tests
                     return expected.All(kind => started[kind] && ended[kind] && !running[kind]);
                 }
             });
-            Application.DoEvents();
         }
 
         // Runs the message loop until done() holds; fails after a minute.
