@@ -138,8 +138,8 @@ namespace Belvizo.Tests
                     Assert.Equal(2, Status(items[0]));
                     Assert.Equal(1, Status(items[1]));
                     // The summary's limit flag is set by the server's EXCEED_LIMIT answer.
-                    string[] summary = Utilities.GetAutoBackupLastItem().Split(',');
-                    Assert.Equal(new[] { "1", "0", "0", "0", "0", "3", "0", "1" }, summary.Take(7).Concat(summary.Skip(16).Take(1)));
+                    Assert.StartsWith("1,0,0,0,0,3,0,", Utilities.GetAutoBackupLastItem());
+                    Assert.Equal("1", Utilities.GetAutoBackupLastItem().Split(',')[16]);
                 }
                 finally
                 {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -15,7 +14,7 @@ namespace Belvizo.Tests
     {
         private static object Field(object owner, string name)
         {
-            return owner.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         private static void Click(object owner, string menu)
@@ -94,9 +93,7 @@ namespace Belvizo.Tests
             TestPhone.Start(out home);
             try
             {
-                object list = Field(home, "summaryList");
-                IList rows = (IList)list.GetType().GetProperty("Items").GetValue(list, null);
-                string[] lines = rows.Cast<object>().Select(row => Field(row, "line1") + ": " + Field(row, "line2")).ToArray();
+                string[] lines = ((SummaryListView)Field(home, "summaryList")).Items.Cast<ListItem>().Select(row => row.line1 + ": " + row.line2).ToArray();
                 Assert.Equal(new[]
                 {
                     "Call History: 6 items , 6 selected, 0 KB",
