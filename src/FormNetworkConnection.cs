@@ -175,6 +175,17 @@ namespace Belvizo
         }
         protected override void Dispose( bool disposing)
         {
+            if (disposing)
+            {
+                // The progress event is static, so a disposed form stops listening to it.
+                ThreadNetwork.updateProgressBar -= new UpdateProgressHandler(ThreadNetwork_updateProgress);
+                timerAnimation.Dispose();
+                if (graphics != null)
+                {
+                    graphics.Dispose();
+                }
+                appFont.Dispose();
+            }
             base.Dispose( disposing);
         }
 

@@ -135,7 +135,11 @@ namespace Belvizo
                     }
                     fsm.Dispose();
                     f.Dispose();
-                    if (img != null)
+                    pen.Dispose();
+                    ia.Dispose();
+                    // The item's own bitmap is drawn again on the next paint; only the icons
+                    // fetched for this row are disposed.
+                    if (img != null && img != li.iconImg)
                     {
                         img.Dispose();
                     }
