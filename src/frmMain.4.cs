@@ -294,10 +294,15 @@ namespace Belvizo
             try
             {
                 // The flag stops a second scan from starting while one is running. The check and
-                // the set are separate steps, not atomic.
-                if (!isMessagesRunning)
+                // the set are one step under the lock, so two threads cannot both pass.
+                bool running;
+                lock (this)
                 {
+                    running = isMessagesRunning;
                     isMessagesRunning = true;
+                }
+                if (!running)
+                {
                     isSearch[1] = true;
                     List<Messages> foundMessages = new List<Messages>();
                     try
@@ -331,6 +336,7 @@ namespace Belvizo
                         {
                             Utilities.Logging("exception raised!!!");
                         }
+                        db.CloseCn();
                         Invoke(new EventHandler(FinishThreadProcessing), new object[] { "" });
                         Invoke(new EventHandler(UpdateEmptyMessagesUI));
                     }
@@ -374,7 +380,7 @@ namespace Belvizo
             // recorded. The folder is opened twice, once for each test.
             if (((IMAPIProp)newMessageID.ParentFolder.OpenFolder()).DisplayName.ToUpper().StartsWith("SENT ITEMS") || ((IMAPIProp)newMessageID.ParentFolder.OpenFolder()).DisplayName.ToUpper().StartsWith("INBOX"))
             {
-                AddNewMessagetoBD(newMessageID.ParentFolder);
+                AddNewMessagetoBD(newMessageID);
             }
         }
 
@@ -385,18 +391,15 @@ namespace Belvizo
             MessageBox.Show(text, "New message: " + flags.ToString());
         }
 
-        private void AddNewMessagetoBD(IMAPIFolderID folderId)
+        private void AddNewMessagetoBD(IMAPIMessageID messageId)
         {
             try
             {
                 CellTower tower = CellTowerLocationProvider.GetCellTowerInfo();
                 Database db = new Database();
                 Messages msg = new Messages();
-                IMAPIFolder folder = folderId.OpenFolder();
-                // Fetches the next single message from the folder's current position and records
-                // only that one.
-                IMAPIMessage[] messages = folder.GetNextMessages(1);
-                IMAPIMessage message = messages[0];
+                // Opens the message that the event names and records only that one.
+                IMAPIMessage message = messageId.OpenMessage();
                 // Status ends as 1 (selected for archiving). The -1 set first is overwritten two
                 // lines later.
                 msg.status = -1;
@@ -561,20 +564,27 @@ namespace Belvizo
             string statusLine = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
             try
             {
-                if (!isCallLogRunning)
+                // The check and the set are one step under the lock, as in the message scan.
+                bool running;
+                lock (this)
+                {
+                    running = isCallLogRunning;
+                    isCallLogRunning = true;
+                }
+                if (!running)
                 {
                     Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CALL", ci) });
-                    isCallLogRunning = true;
                     isSearch[0] = true;
                     Utilities.Logging("start search call history");
                     Database db = new Database();
                     IntPtr handle = IntPtr.Zero;
                     int totalSize = 0;
                     int selectedCount = 0;
+                    bool capReached = false;
                     updateSyncDataValue(0, statusLine, true);
-                    // Existing call-log rows are marked first. Unless the user stops the scan,
-                    // whatever is still marked at the end is deleted, which removes entries that
-                    // are no longer on the phone.
+                    // Existing call-log rows are marked first. Unless the user stops the scan or
+                    // it reaches the cap, whatever is still marked at the end is deleted, which
+                    // removes entries that are no longer on the phone.
                     db.MarkAllForDelete("CallLog");
                     Utilities.PhoneOpenCallLog(ref handle);
                     Utilities.CALLLOGENTRY entry = default(Utilities.CALLLOGENTRY);
@@ -594,6 +604,7 @@ namespace Belvizo
                                 {
                                     MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CALL", ci));
                                     updateSyncDataValue(0, statusLine, false);
+                                    capReached = true;
                                     break;
                                 }
                                 if (_bStopSearchData)
@@ -652,8 +663,9 @@ namespace Belvizo
                                 }
                             }
                             // Marked rows are deleted only after a full pass. Deleting after a
-                            // stopped scan would remove entries that simply were not read yet.
-                            if (!_bStopSearchData)
+                            // stopped or capped scan would remove entries that simply were not
+                            // read yet.
+                            if (!_bStopSearchData && !capReached)
                             {
                                 db.DeleteMarkItems("CallLog");
                             }
@@ -672,13 +684,14 @@ namespace Belvizo
                         Utilities.PhoneCloseCallLog(handle);
                     }
                     db.CloseCn();
-                    isCallLogRunning = false;
                     Utilities.Logging("end search call history = " + Utilities.CallLogsList.Count);
-                    // Rows are added one Invoke per entry, so each add runs on the UI thread.
+                    // Rows are added one Invoke per entry, so each add runs on the UI thread. The
+                    // flag stays set until then, so no refresh clears the list being read.
                     foreach (CallLogs callLog in Utilities.CallLogsList)
                     {
                         Invoke(new EventHandler(UpdateCallLogsUI), new object[] { callLog });
                     }
+                    isCallLogRunning = false;
                     updateSyncDataValue(0, statusLine, false);
                 }
             }
@@ -693,14 +706,20 @@ namespace Belvizo
 
         private void PopulateLastCallLogsThread()
         {
-            if (!isCallLogRunning)
+            bool running;
+            lock (this)
+            {
+                running = isCallLogRunning;
+                isCallLogRunning = true;
+            }
+            if (!running)
             {
                 Invoke(new EventHandler(FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CALL", ci) });
-                isCallLogRunning = true;
                 Database db = new Database();
                 IntPtr handle = IntPtr.Zero;
                 int totalSize = 0;
                 int selectedCount = 0;
+                bool capReached = false;
                 string statusLine = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
                 // This variant rescans only when the database has unarchived call entries.
                 // Otherwise nothing is read.
@@ -720,6 +739,7 @@ namespace Belvizo
                                 {
                                     MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CALL", ci));
                                     updateSyncDataValue(0, statusLine, false);
+                                    capReached = true;
                                     break;
                                 }
                                 if (_bStopSearchData)
@@ -774,8 +794,8 @@ namespace Belvizo
                                 }
                             }
                             // As in the full scan, marked rows are deleted only when the read was
-                            // not stopped.
-                            if (!_bStopSearchData)
+                            // neither stopped nor capped.
+                            if (!_bStopSearchData && !capReached)
                             {
                                 db.DeleteMarkItems("CallLog");
                             }

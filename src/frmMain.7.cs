@@ -482,6 +482,7 @@ namespace Belvizo
                             frmDetails frm = new frmDetails(frmDetails.OpenType.CallLogs, itemProperties);
                             frm.UpdateDetailsText(txt);
                             frm.ShowDialog();
+                            frm.Dispose();
                         }
                     }
                     catch
@@ -655,6 +656,7 @@ namespace Belvizo
                             frmDetails frm = new frmDetails(frmDetails.OpenType.Contact, itemProperties);
                             frm.UpdateDetailsText(txt);
                             frm.ShowDialog();
+                            frm.Dispose();
                         }
                     }
                     catch
@@ -704,6 +706,7 @@ namespace Belvizo
                             frmDetails frm = new frmDetails(frmDetails.OpenType.Calendar, itemProperties);
                             frm.UpdateDetailsText(txt);
                             frm.ShowDialog();
+                            frm.Dispose();
                         }
                     }
                     catch

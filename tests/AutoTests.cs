@@ -75,6 +75,11 @@ namespace Belvizo.Tests
                 Database db = new Database();
                 Messages found = new Messages();
                 TestPhone.Pump(() => db.IsMessageExist("SMS-Inbox-4", ref found));
+                // One delivered before the folder's newest message is recorded as itself too.
+                File.AppendAllText(Path.Combine(TestPhone.Dir, "messages/SMS/Inbox.txt"), "\n\nId: 5\nFrom: Mary Jones <+15550177>\n"
+                    + "To: +15550100\nSubject: Sent last week\nDelivered: 2024-05-01 08:00:00\n");
+                Messages earlier = new Messages();
+                TestPhone.Pump(() => db.IsMessageExist("SMS-Inbox-5", ref earlier));
                 List<Messages> rows = new List<Messages>();
                 db.LoadMessage(rows);
                 db.CloseCn();

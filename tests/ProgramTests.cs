@@ -179,6 +179,42 @@ namespace Belvizo.Tests
             }
         }
 
+        // The call log is read from its first line and stops at 300 calls: a refresh that hits the
+        // cap keeps the stored rows of the calls it did not read, with their status.
+        [Fact]
+        public void RefreshCappedAt300CallsKeepsTheRowsOfCallsNotRead()
+        {
+            TestPhone.UseSample();
+            string log = Path.Combine(TestPhone.Dir, "calllog.txt");
+            string[] calls = File.ReadAllLines(log);
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            DialogAnswers dialogs = new DialogAnswers();
+            try
+            {
+                main.SetTabIndex(0);
+                main.Show();
+                Click(main, "menuUnselectAll");
+                File.WriteAllLines(log, Enumerable.Range(0, 300).Select(i => new DateTime(2027, 1, 1).AddMinutes(i).ToString("yyyy-MM-dd HH:mm:ss"))
+                    .Select(time => time + "|" + time + "|missed|+15550100|").Concat(calls));
+                TestPhone.Expect(0);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+                File.WriteAllLines(log, calls);
+                TestPhone.Expect(0);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+
+                Assert.Equal(new[] { "Found more than 300 calls; only these are listed." }, dialogs.Shown);
+                Assert.Equal(new bool[6], Checks(main, "lstvCallLogs"));
+            }
+            finally
+            {
+                dialogs.Dispose();
+                TestPhone.Close(home);
+            }
+        }
+
         [Fact]
         public void OpenShowsTheSelectedItemsDetails()
         {
