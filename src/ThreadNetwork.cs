@@ -153,14 +153,20 @@ namespace Belvizo
 				int	iBytesToRead	= (int)totalBytes;
 				int	iBytesRead		= 0;
                 int iTotalBytesRead = 0;
-				byte[] buffer		= new byte[totalBytes];
+				byte[] buffer		= new byte[Math.Max(totalBytes, 0)];
                 //initial values stuff
 
 				//Do reading and update values of from the thread
                 do
                 {
                     if (iTotalBytesRead >= buffer.Length)
-                        break;
+                    {
+                        //no Content-Length (-1, e.g. a chunked reply): read on until the stream ends
+                        if (totalBytes >= 0)
+                            break;
+                        Array.Resize(ref buffer, buffer.Length * 2 + 4096);
+                        iBytesToRead = buffer.Length - iTotalBytesRead;
+                    }
 
                     iBytesRead = stream.Read(buffer, iTotalBytesRead, iBytesToRead);
                     if (iBytesRead == 0)
@@ -180,7 +186,7 @@ namespace Belvizo
 				//download OK
 				if(run)
 				{
-					dataStream	= new MemoryStream(buffer, 0, buffer.Length);
+					dataStream	= new MemoryStream(buffer, 0, iTotalBytesRead);
 					listener.DownloadComplete(dataStream, type, data);
 				}
 			}
@@ -229,14 +235,20 @@ namespace Belvizo
                 int iBytesToRead = (int)totalBytes;
                 int iBytesRead = 0;
                 int iTotalBytesRead = 0;
-                byte[] buffer = new byte[totalBytes];
+                byte[] buffer = new byte[Math.Max(totalBytes, 0)];
                 //initial values stuff
 
                 //Do reading and update values of from the thread
                 do
                 {
                     if (iTotalBytesRead >= buffer.Length)
-                        break;
+                    {
+                        //no Content-Length (-1, e.g. a chunked reply): read on until the stream ends
+                        if (totalBytes >= 0)
+                            break;
+                        Array.Resize(ref buffer, buffer.Length * 2 + 4096);
+                        iBytesToRead = buffer.Length - iTotalBytesRead;
+                    }
 
                     iBytesRead = stream.Read(buffer, iTotalBytesRead, iBytesToRead);
                     if (iBytesRead == 0)
@@ -250,7 +262,7 @@ namespace Belvizo
                 } while (iBytesRead > 0);
 
                 //be dataStream as MemoryStream
-                dataStream = new MemoryStream(buffer, 0, buffer.Length);
+                dataStream = new MemoryStream(buffer, 0, iTotalBytesRead);
 
                 //close the DI
                 response.Close();
@@ -260,6 +272,8 @@ namespace Belvizo
             catch (Exception e)
             {
                 dataStream = null;
+                //a failed download releases its connection
+                CloseResp();
                 throw e;
             }
 

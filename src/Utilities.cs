@@ -3518,14 +3518,18 @@ namespace Belvizo
                                     case "data":
                                         // A nested "data" element carries groups as id and name
                                         // pairs. The id must come before the name, and each pair
-                                        // is added only once, as "id;name".
+                                        // is added only once, as "id;name". A new id starts a new
+                                        // pair, so it waits for its own name.
                                         XmlNodeList grpNodes = node2.ChildNodes;
                                         groupname = "";
                                         groupId = "";
                                         foreach (XmlNode grpNode in grpNodes)
                                         {
                                             if (grpNode.Name == @"arkibgroupid")
+                                            {
                                                 groupId = grpNode.InnerText.ToString();
+                                                groupname = "";
+                                            }
                                             if (grpNode.Name == @"groupname" && groupId.Length > 0)
                                             {
                                                 groupname = grpNode.InnerText.ToString();

@@ -5,7 +5,9 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using Belvizo;
 using Microsoft.WindowsMobile.PocketOutlook;
@@ -259,6 +261,33 @@ namespace Belvizo.Tests
             Assert.All(this.Acks().Values, lines => Assert.Single(lines));
             Assert.Equal(stored, this.ServerItems());
             Assert.Equal(2, this.dialogs.Shown.Count(t => t.Contains("Maintenance on Sunday") || t.Contains("build ")));
+        }
+
+        // Replies of other valid forms: a file sent chunked (no Content-Length) is read to its
+        // end, and two groups in one data element each keep their own name.
+        [Fact]
+        public void RepliesWithoutContentLengthOrWithGroupsInOneElementAreReadWhole()
+        {
+            byte[] file = Enumerable.Range(0, 10000).Select(i => (byte)i).ToArray();
+            string url = new Uri(Constants.URL_SERVER).GetLeftPart(UriPartial.Authority) + "/chunked/";
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(ar =>
+            {
+                HttpListenerResponse reply = listener.EndGetContext(ar).Response;
+                reply.SendChunked = true;
+                reply.OutputStream.Write(file, 0, file.Length);
+                reply.Close();
+            }, null);
+            Stream data;
+            Assert.True(new ThreadNetwork(null, url, ThreadNetwork.ConnectionType.MARKUP, null, null).BlockingDownload(out data));
+            listener.Close();
+            Assert.Equal(file, ((MemoryStream)data).ToArray());
+
+            Utilities.SetGroupList(Utilities.ParseTagXML(new MemoryStream(Encoding.UTF8.GetBytes("<response><status>SUCCESS</status><data><data>" +
+                "<arkibgroupid>5</arkibgroupid><groupname>Family</groupname><arkibgroupid>6</arkibgroupid><groupname>Work</groupname></data></data></response>"))));
+            Assert.Equal("5;Family,6;Work,", Utilities.GetUserConfigFile("[group]"));
         }
 
         [Fact]
