@@ -65,8 +65,9 @@ namespace Belvizo
 
         /// <summary>
         /// Runs a schema script, split on ';', against the existing file. Returns true if every
-        /// statement ran. The first failing statement stops the loop, so later statements in the
-        /// script are not run.
+        /// statement ran; a statement that adds a column already there is skipped and the script
+        /// goes on. Any other failing statement stops the loop, so later statements in the script
+        /// are not run.
         /// </summary>
         public bool ModifiedDatabase(string schemaFiles)
         {
@@ -88,15 +89,24 @@ namespace Belvizo
                 foreach (String strCommand in commands)
                 {
                     SqlCeCommand cmd = new SqlCeCommand(strCommand, this.cn);
-                    cmd.ExecuteNonQuery();
+                    try
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (SqlCeException ex)
+                    {
+                        if (ex.HResult != -2147217858)
+                            throw;
+                        Utilities.Logging("Coloumn already exist...");
+                    }
                     cmd.Dispose();
                 }
                 ret = true;
             }
             catch (SqlCeException ex)
             {
-                // This one HResult is treated as success and only logged. Any other SqlCeException
-                // is reported and the method returns false.
+                // This one HResult (a column already there) is skipped in the loop above. Any other
+                // SqlCeException is reported and the method returns false.
                 int errorCode = ex.HResult;
                 if (errorCode == -2147217858)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -108,6 +109,31 @@ namespace Belvizo.Tests
             }
             finally
             {
+                TestPhone.Close(home);
+            }
+        }
+
+        // A pending schema change whose first column is already there still adds the later
+        // ones, and is then deleted.
+        [Fact]
+        public void StartAppliesEachNewColumnOfAPendingSchemaChange()
+        {
+            TestPhone.UseSample();
+            string file = Path.Combine(Utilities.GetDir(), "modified.schema");
+            File.WriteAllText(file, "ALTER TABLE Contact ADD groupId nvarchar(1024);ALTER TABLE Contact ADD notes nvarchar(1024)");
+            frmSummary home;
+            TestPhone.Start(out home);
+            try
+            {
+                Assert.False(File.Exists(file));
+                SqlCeConnection cn = new SqlCeConnection("Data Source = \\privodexShared\\Belvizo.sdf;");
+                cn.Open();
+                new SqlCeCommand("SELECT notes FROM Contact", cn).ExecuteScalar();
+                cn.Close();
+            }
+            finally
+            {
+                File.Delete(file);
                 TestPhone.Close(home);
             }
         }
