@@ -1025,6 +1025,7 @@ namespace Belvizo
 				cmd.Parameters["checksum"].Value = 0;
 
                 cmd.ExecuteNonQuery();
+                cmd.Dispose();
 			}
 			catch(SqlCeException ex)
             {
@@ -1579,7 +1580,7 @@ namespace Belvizo
 			
 			try
 			{
-                parentFolder.Replace(".", "");
+                parentFolder = parentFolder.Replace(".", "");
                 
 				string strCmd = "UPDATE SMSCOUNTER SET itemId = ? where counter = "+ counter + " and parentFolder = ? and childFolder = ?";
 

@@ -1910,9 +1910,9 @@ namespace Belvizo
             Stream StreamObj = File.Open(strFilePath,FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
            
             BinaryWriter bw = new BinaryWriter(StreamObj);
-            // BinaryWriter.Write(string) writes a length prefix before the UTF-8 bytes, so the
-            // file holds more than the raw text.
-            bw.Write(binary);
+            // Written as characters (UTF-8), so the file holds the text alone, with no length
+            // prefix.
+            bw.Write(binary.ToCharArray());
             bw.Close();
             StreamObj.Close();
 
@@ -2802,8 +2802,8 @@ namespace Belvizo
          */
         internal static string ParseEncodedMimeHeader(string header)
         {
-            // Handles encoded words of the form =?charset?B|Q?text?=. The charset is read but not
-            // used: base64 bytes are always decoded as UTF-16.
+            // Handles encoded words of the form =?charset?B|Q?text?=. Base64 bytes are decoded in
+            // the declared charset.
             StringBuilder qpstringBuilder = new StringBuilder();
             Boolean inQuote = false;
 
@@ -2819,7 +2819,7 @@ namespace Belvizo
                     // The header must contain all three '?' separators; otherwise IndexOf returns
                     // -1 and Substring throws.
                     int nextPos = header.IndexOf('?', i);
-                    string charSet = header.Substring(i, nextPos - i); //useless
+                    string charSet = header.Substring(i, nextPos - i);
                     i = nextPos + 1;
 
                     nextPos = header.IndexOf('?', i);
@@ -2828,14 +2828,15 @@ namespace Belvizo
 
                     nextPos = header.IndexOf('?', i);
                     string content = header.Substring(i, nextPos - i);
-                    i = nextPos + 2;
+                    // on the final '=': the loop's increment steps past it
+                    i = nextPos + 1;
 
                     switch (encoding.ToUpper())
                     {
                         case "B": //base64 encoded
                             {
                                 byte[] datastream = Convert.FromBase64String(content);
-                                Encoding enc = Encoding.Unicode;
+                                Encoding enc = Encoding.GetEncoding(charSet);
                                 qpstringBuilder.Append(enc.GetString(datastream, 0, datastream.Length));
                                 break;
                             }
