@@ -27,7 +27,7 @@ namespace Belvizo
             try
             {
                 // A second refresh started while one is running returns at once; the flag is reset
-                // only at the end, so an exception that escapes leaves it set.
+                // at the end, or by the catch below when an exception escapes.
                 if (isContactRunning)
                 {
                     return;
@@ -48,6 +48,7 @@ namespace Belvizo
                 OutlookSession session = new OutlookSession();
                 updateSyncDataValue(5, str, true);
                 bool flag = false;
+                bool capReached = false;
                 try
                 {
                     int num3 = 0;
@@ -55,12 +56,13 @@ namespace Belvizo
                     {
                         long num4;
                         // The list is capped at 300 entries. Breaking here also skips the final
-                        // delete of marked rows, because the guard after the loop checks only the
-                        // error flag and the stop flag.
+                        // delete of marked rows, because the guard after the loop checks the cap
+                        // flag as well as the error and stop flags.
                         if (Utilities.ContactsList.Count >= 300)
                         {
                             MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CONTACT", ci));
                             updateSyncDataValue(5, str, false);
+                            capReached = true;
                             break;
                         }
                         // A user stop exits early, and the stop flag then also prevents deleting
@@ -143,9 +145,9 @@ namespace Belvizo
                             str2 = str;
                         }
                     }
-                    // The marked rows are deleted only after a full pass with no exception and no
-                    // user stop, so a partial scan never removes rows.
-                    if (!flag && !this._bStopSearchData)
+                    // The marked rows are deleted only after a full pass with no exception, no
+                    // user stop and no cap, so a partial scan never removes rows.
+                    if (!flag && !this._bStopSearchData && !capReached)
                     {
                         database.DeleteMarkItems("Contact");
                     }
@@ -191,8 +193,10 @@ namespace Belvizo
                 Utilities.Logging("end search contact = " + Utilities.ContactsList.Count);
                 isContactRunning = false;
             }
-            catch
+            catch (Exception exception3)
             {
+                isContactRunning = false;
+                Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception3.StackTrace);
             }
         }
 
@@ -421,6 +425,7 @@ namespace Belvizo
             Calendar cal = new Calendar();
             Appointment appointment = null;
             Microsoft.WindowsMobile.PocketOutlook.Task task = null;
+            OutlookSession session = null;
             ArrayList items = null;
             string syncRespNominal = null;
             string fileNamepath = Path.Combine(Utilities.GetDir(), "SyncDeleteCalendar.xml");
@@ -437,7 +442,7 @@ namespace Belvizo
             string xml = cal.downloadDeleteCalendar(syncCalendar);
             try
             {
-                OutlookSession session = new OutlookSession();
+                session = new OutlookSession();
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, 
                     ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
@@ -516,10 +521,6 @@ namespace Belvizo
                             {
                             }
                         }
-                        if (session != null)
-                        {
-                            session.Dispose();
-                        }
                         if (systemIds.Count > 0)
                         {
                             this.PrepareDeleteXMLFiles(Constants.UploadItems.Calendar, systemIds);
@@ -542,6 +543,13 @@ namespace Belvizo
             {
                 Utilities.DisplayError(Constants.ErrorLevel.ERROR, 
                     this.rm.GetString("NETWORK_NO_RESPONSE", this.ci) + exception.Message);
+            }
+            finally
+            {
+                if (session != null)
+                {
+                    session.Dispose();
+                }
             }
             return numberDownloaded;
         }
@@ -579,8 +587,8 @@ namespace Belvizo
                         Hashtable systemIds = new Hashtable();
                         foreach (object obj2 in customerlist)
                         {
-                            // A new OutlookSession is created for every item and is never disposed
-                            // here.
+                            // A new OutlookSession is created for every item and disposed when
+                            // the item is done.
                             OutlookSession session = new OutlookSession();
                             ContactDL items = (ContactDL) obj2;
                             long num2 = 0L;
@@ -633,6 +641,10 @@ namespace Belvizo
                             {
                                 continue;
                             }
+                            finally
+                            {
+                                session.Dispose();
+                            }
                         }
                         if (systemIds.Count > 0)
                         {
@@ -646,8 +658,10 @@ namespace Belvizo
                     }
                 }
             }
-            catch
+            catch (Exception exception)
             {
+                Utilities.DisplayError(Constants.ErrorLevel.ERROR, 
+                    this.rm.GetString("NETWORK_NO_RESPONSE", this.ci) + exception.Message);
             }
             // This runs even after an exception. It assumes threadNetwork was assigned, so a
             // failure before it was set would leave the previous connection referenced.

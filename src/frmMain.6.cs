@@ -135,7 +135,12 @@ namespace Belvizo
                 scheduler.SchedulerRaised += new SchedulerEventHandler(scheduler_SchedulerRaised);
                 scheduler.Start();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Any other setup failure is shown, so the user learns why the form opens
+                // without the steps that did not run (workers, tabs, scheduler).
+                Utilities.DisplayError(Constants.ErrorLevel.ERROR, ex.Message);
+            }
         }
 
         private void scheduler_SchedulerRaised(object sender, SchedulerEventArgs e)
@@ -545,7 +550,7 @@ namespace Belvizo
                         {
                             // Each server fetch is wrapped on its own, so a failed request or a
                             // parse error leaves the stored list unchanged and the next step still
-                            // runs.
+                            // runs; the catch closes a reply that a parse error left open.
                             Stream resp = RequestServerData(serverUrl, ThreadNetwork.ConnectionType.USER_SEND, command);
                             if (resp != null)
                             {
@@ -553,7 +558,7 @@ namespace Belvizo
                                 resp.Close();
                             }
                         }
-                        catch { }
+                        catch { threadNetwork.CloseResp(); }
                         formConnection.resetProgressValue();
                         if (!isUploadThreadRunning)
                         {
@@ -575,7 +580,7 @@ namespace Belvizo
                                 resp.Close();
                             }
                         }
-                        catch { }
+                        catch { threadNetwork.CloseResp(); }
                         formConnection.resetProgressValue();
                         if (!isUploadThreadRunning)
                         {
@@ -598,7 +603,7 @@ namespace Belvizo
                                 resp.Close();
                             }
                         }
-                        catch { }
+                        catch { threadNetwork.CloseResp(); }
                         formConnection.resetProgressValue();
                         if (!isUploadThreadRunning)
                         {
@@ -642,7 +647,7 @@ namespace Belvizo
                                 }
                             }
                         }
-                        catch { }
+                        catch { threadNetwork.CloseResp(); }
                     }
                 }
 
@@ -704,7 +709,7 @@ namespace Belvizo
                                 }
                             }
                         }
-                        catch { }
+                        catch { threadNetwork.CloseResp(); }
                     }
                 }
                 // The logout also receives the quota strings by ref, so the summary below is built
@@ -776,7 +781,9 @@ namespace Belvizo
                 summary.Add(groupMedia);
                 summary.Add(deletedContacts);
                 summary.Add(deletedCalendar);
-                int usedSize = !string.IsNullOrEmpty(quotaUsed) ? Convert.ToInt32(quotaUsed) : 0;
+                // The summary holds ints, so a used size beyond Int32 range (above about 2 GB) is
+                // reported as Int32.MaxValue instead of throwing and losing the whole summary.
+                int usedSize = !string.IsNullOrEmpty(quotaUsed) ? (int)Math.Min(Convert.ToInt64(quotaUsed), int.MaxValue) : 0;
                 summary.Add(usedSize);
                 // limitStatus is 0 when there is no quota issue, 1 when an upload was refused for
                 // exceeding the limit on a limited account, and 2 when usage is close to the
@@ -802,9 +809,13 @@ namespace Belvizo
                     e.Result = "Completed";
                 }
             }
-            catch { }
+            catch
+            {
+                result = false;
+            }
             finally
             {
+                db.CloseCn();
                 // Collecting after each run releases the memory used by the uploaded items on the
                 // device.
                 GC.Collect();

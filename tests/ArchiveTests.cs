@@ -148,6 +148,31 @@ namespace Belvizo.Tests
             }
         }
 
+        // An account that already holds more than 2 GB: the run still shows and saves its summary.
+        [Fact]
+        public void ArchiveToAnAccountHoldingMoreThan2GBShowsItsSummary()
+        {
+            using (TestServer server = new TestServer("alice|secret|5000000000\n"))
+            {
+                Directory.CreateDirectory(Path.Combine(server.Data, "items", "alice"));
+                using (FileStream old = File.Create(Path.Combine(server.Data, "items", "alice", "old.bin")))
+                {
+                    old.SetLength(3000000000);
+                }
+                frmSummary home;
+                Archive("alice", null, out home);
+                try
+                {
+                    Assert.StartsWith("6,6,2,2,2,3,4,", Utilities.GetAutoBackupLastItem());
+                    Assert.StartsWith("Call History: 6\r\nMessages: 6\r\n", this.answers.Shown.Last());
+                }
+                finally
+                {
+                    TestPhone.Close(home);
+                }
+            }
+        }
+
         [Fact]
         public void ServerLostMidRunStopsAtTheNextItem()
         {

@@ -112,6 +112,32 @@ namespace Belvizo.Tests
             }
         }
 
+        // A database left in the program's folder cannot be moved to the shared folder, which
+        // already holds one: the start says why the lists open without their tabs.
+        [Fact]
+        public void StartThatCannotMoveAnOldDatabaseSaysWhy()
+        {
+            TestPhone.UseSample();
+            new Database().CreateDatabase();
+            string old = Path.Combine(Utilities.GetDir(), "Belvizo.sdf");
+            File.WriteAllText(old, "");
+            DialogAnswers dialogs = new DialogAnswers();
+            frmSummary home = null;
+            try
+            {
+                TestPhone.Start(out home);
+                Assert.Equal(new[] { "The file '/privodexShared/Belvizo.sdf' already exists." }, dialogs.Shown);
+            }
+            finally
+            {
+                File.Delete(old);
+                dialogs.Dispose();
+                ((Form)Field(home, "mainForm")).Dispose();
+                home.Dispose();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            }
+        }
+
         [Fact]
         public void EachTabListsItsKindsRows()
         {
@@ -175,6 +201,41 @@ namespace Belvizo.Tests
             }
             finally
             {
+                TestPhone.Close(home);
+            }
+        }
+
+        // The contacts are read in the file's order and listed up to 300: a refresh that hits the
+        // cap keeps the stored rows of the contacts it did not read, with their status.
+        [Fact]
+        public void RefreshCappedAt300ContactsKeepsTheRowsOfContactsNotRead()
+        {
+            TestPhone.UseSample();
+            string file = Path.Combine(TestPhone.Dir, "contacts.txt");
+            string contacts = File.ReadAllText(file);
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            DialogAnswers dialogs = new DialogAnswers();
+            try
+            {
+                main.SetTabIndex(5);
+                main.Show();
+                Click(main, "menuUnselectAll");
+                File.WriteAllText(file, string.Concat(Enumerable.Range(100, 300).Select(i => "Id: " + i + "\nFileAs: Person " + i + "\n\n")) + contacts);
+                TestPhone.Expect(5);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+                File.WriteAllText(file, contacts);
+                TestPhone.Expect(5);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+
+                Assert.Equal(new[] { "Found more than 300 contacts; only these are listed." }, dialogs.Shown);
+                Assert.Equal(new bool[3], Checks(main, "lvContacts"));
+            }
+            finally
+            {
+                dialogs.Dispose();
                 TestPhone.Close(home);
             }
         }
