@@ -781,9 +781,7 @@ namespace Belvizo
                 summary.Add(groupMedia);
                 summary.Add(deletedContacts);
                 summary.Add(deletedCalendar);
-                // The summary holds ints, so a used size beyond Int32 range (above about 2 GB) is
-                // reported as Int32.MaxValue instead of throwing and losing the whole summary.
-                int usedSize = !string.IsNullOrEmpty(quotaUsed) ? (int)Math.Min(Convert.ToInt64(quotaUsed), int.MaxValue) : 0;
+                long usedSize = !string.IsNullOrEmpty(quotaUsed) ? Convert.ToInt64(quotaUsed) : 0;
                 summary.Add(usedSize);
                 // limitStatus is 0 when there is no quota issue, 1 when an upload was refused for
                 // exceeding the limit on a limited account, and 2 when usage is close to the
@@ -797,7 +795,7 @@ namespace Belvizo
                 // The summary is saved as one comma-separated string with a trailing comma, e.g.
                 // "3,0,12,...,0,0,500000,".
                 string lastItems = string.Empty;
-                foreach (int value in summary)
+                foreach (object value in summary)
                 {
                     lastItems = lastItems + value.ToString() + ",";
                 }

@@ -155,10 +155,10 @@ namespace Belvizo
             try
             {
                 ArrayList summary = (ArrayList)sender;
-                int[] v = new int[summary.Count];
+                long[] v = new long[summary.Count];
                 for (int i = 0; i < summary.Count; i++)
                 {
-                    v[i] = (int)summary[i];
+                    v[i] = Convert.ToInt64(summary[i]);
                 }
                 string media = rm.GetString("IMAGES", ci) + "/" + rm.GetString("AUDIO", ci) + "/" + rm.GetString("VIDEOS", ci);
                 string txt = rm.GetString("CALLHISTORY", ci) + ": " + v[0] + "\r\n";

@@ -148,7 +148,8 @@ namespace Belvizo.Tests
             }
         }
 
-        // An account that already holds more than 2 GB: the run still shows and saves its summary.
+        // An account that already holds more than 2 GB: the run still shows and saves its summary,
+        // with the whole used size.
         [Fact]
         public void ArchiveToAnAccountHoldingMoreThan2GBShowsItsSummary()
         {
@@ -164,7 +165,8 @@ namespace Belvizo.Tests
                 try
                 {
                     Assert.StartsWith("6,6,2,2,2,3,4,", Utilities.GetAutoBackupLastItem());
-                    Assert.StartsWith("Call History: 6\r\nMessages: 6\r\n", this.answers.Shown.Last());
+                    Assert.True(long.Parse(Utilities.GetAutoBackupLastItem().Split(',')[15]) > 3000000000);
+                    Assert.Contains("\r\nTotal: 30000", this.answers.Shown.Last());
                 }
                 finally
                 {
