@@ -56,20 +56,21 @@ namespace Belvizo
                     break;
                 case 6: //weekly
                     app.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
+                    app.RecurrencePattern.DaysOfWeekMask = 0; // the server's weekdays replace the stored ones
                     if (DLCalendar.dayMon == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Monday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Monday;
                     if (DLCalendar.dayTue == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Tuesday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Tuesday;
                     if (DLCalendar.dayWed == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Wednesday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Wednesday;
                     if (DLCalendar.dayThur == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Thursday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Thursday;
                     if (DLCalendar.dayFri == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Friday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Friday;
                     if (DLCalendar.daySat == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Saturday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Saturday;
                     if (DLCalendar.daySun == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Sunday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Sunday;
                     break;
                 case 4: //Monthly
                     app.RecurrencePattern.RecurrenceType = RecurrenceType.Monthly;
@@ -88,20 +89,21 @@ namespace Belvizo
                     break;
                 case 7: //Bi-weekly
                     app.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
+                    app.RecurrencePattern.DaysOfWeekMask = 0; // the server's weekdays replace the stored ones
                     if (DLCalendar.dayMon == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Monday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Monday;
                     if (DLCalendar.dayTue == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Tuesday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Tuesday;
                     if (DLCalendar.dayWed == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Wednesday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Wednesday;
                     if (DLCalendar.dayThur == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Thursday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Thursday;
                     if (DLCalendar.dayFri == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Friday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Friday;
                     if (DLCalendar.daySat == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Saturday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Saturday;
                     if (DLCalendar.daySun == 1)
-                        app.RecurrencePattern.DaysOfWeekMask = DaysOfWeek.Sunday;
+                        app.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Sunday;
                     app.RecurrencePattern.Interval = 2;
                     break;
             }
@@ -326,12 +328,10 @@ namespace Belvizo
                 else
                     calendar.repeatUntil = "";
 
-                // Sensitivity and categories are assigned again here and their sizes are added a
-                // second time, so a task's size counts them twice.
+                // Sensitivity and categories are assigned again here; their sizes were counted
+                // above.
                 calendar.sensitivity = (int)task.Sensitivity;
-                calendar.size += 4;
                 calendar.categories = task.Categories;
-                calendar.size += task.Categories.Length;
                 calendar.alarm = task.ReminderSet;
                 calendar.size += 1;
 
@@ -433,12 +433,12 @@ namespace Belvizo
             try
             {
                 // This flag is a re-entry guard, so a second search does nothing while one is
-                // running. It is reset only at the end of the normal path. If an exception escapes
-                // to the outer catch, the flag stays set.
+                // running. It is set before the first UI call and reset at the end of the normal
+                // path or in the outer catch.
                 if (!this.isCalendarRunning)
                 {
-                    this.Invoke(new EventHandler(this.FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CAL", ci) });
                     this.isCalendarRunning = true;
+                    this.Invoke(new EventHandler(this.FinishThreadProcessing), new object[] { rm.GetString("DEFAULT_REFRESH_CAL", ci) });
                     this.isSearch[6] = true;
 
                     Utilities.Logging("start search calendar");
@@ -452,16 +452,18 @@ namespace Belvizo
 
                     string status = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
                     String prevStatus = "";
+                    bool bCapReached = false;
+                    OutlookSession oSession = null;
 
                     try
                     {
-                        OutlookSession oSession = new OutlookSession();
+                        oSession = new OutlookSession();
 
                         AppointmentCollection pAppointments = oSession.Appointments.Items;
 
                         // Every stored Calendar row is marked first, and DeleteMarkItems runs only
-                        // after a full scan. If a stop request interrupts the scan, the marked
-                        // rows are kept, so items not reached are not deleted.
+                        // after a full scan. If a stop request or the 300 cap cuts the scan short,
+                        // the marked rows are kept, so items not reached are not deleted.
                         dBase.MarkAllForDelete("Calendar");
 
                         this.updateSyncDataValue(6, status, true);
@@ -476,6 +478,7 @@ namespace Belvizo
                             {
                                 MessageBox.Show(rm.GetString("RSEVEN_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CALENDAR", ci));
                                 this.updateSyncDataValue(6, status, false);
+                                bCapReached = true;
                                 break;
                             }
 
@@ -565,6 +568,7 @@ namespace Belvizo
                             {
                                 MessageBox.Show(rm.GetString("RSEVEN_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CALENDAR", ci));
                                 this.updateSyncDataValue(6, status, false);
+                                bCapReached = true;
                                 break;
                             }
 
@@ -637,16 +641,12 @@ namespace Belvizo
                         dBase.GetDeletedItems(ref htDeleted, "Calendar");
 
 
-                        // The cap break leaves _bStopSearchData unchanged, so marked rows are
-                        // still deleted after a scan cut short at 300 items.
-                        if (!this._bStopSearchData)
+                        // A scan cut short by a stop request or by the 300 cap keeps the marked
+                        // rows, so the rows of items it did not reach are not deleted.
+                        if (!this._bStopSearchData && !bCapReached)
                         {
                             dBase.DeleteMarkItems("Calendar");
                         }
-
-                        // The session is disposed only on success. If an exception occurs, the
-                        // catch path skips this.
-                        oSession.Dispose();
                     }
                     catch (Exception excep)
                     {
@@ -661,6 +661,11 @@ namespace Belvizo
                         
                         try
                         {
+                            // The session is disposed on every path, also after an exception.
+                            if (oSession != null)
+                            {
+                                oSession.Dispose();
+                            }
                             this.Invoke(new EventHandler(this.FinishThreadProcessing), new object[] { "" });
                             this.Invoke(new EventHandler(this.UpdateEmptyCalendarUI));
                             if (dBase != null)
@@ -677,7 +682,10 @@ namespace Belvizo
                     this.isCalendarRunning = false;
                 }
             }
-            catch { }
+            catch
+            {
+                this.isCalendarRunning = false;
+            }
         }
 
 

@@ -31,10 +31,10 @@ namespace Belvizo
 		{
 			if (!isCalendarRunning)
 			{
-				// The refresh caption goes up before the running flag is set. The flag is cleared
-				// at the end of the method, so a second call during a scan does nothing.
-				this.Invoke(new EventHandler(FinishThreadProcessing), new object[] {rm.GetString("DEFAULT_REFRESH_CAL",ci)});
+				// The running flag is set before the refresh caption goes up and cleared at the end
+				// of the method, so a second call during a scan does nothing.
 				isCalendarRunning = true;
+				this.Invoke(new EventHandler(FinishThreadProcessing), new object[] {rm.GetString("DEFAULT_REFRESH_CAL",ci)});
 				int rowCnt=0;
 				Database databaseLayer = new Database();
 				int totalSize=0;
@@ -42,9 +42,11 @@ namespace Belvizo
 				databaseLayer.OpenCn();
 				String syncStatus="0 "+rm.GetString("ITEMS",ci)+", 0 "+rm.GetString("SELECTED",ci)+", 0 "+rm.GetString("KBYTES",ci);
 				string prev_syncStatus="";
+				bool capReached=false;
+				OutlookSession objOutlookSession=null;
 				try
 				{
-					OutlookSession objOutlookSession= new OutlookSession();
+					objOutlookSession= new OutlookSession();
 
 					AppointmentCollection _appColl = objOutlookSession.Appointments.Items;
 					updateSyncDataValue(6,syncStatus,true);
@@ -59,6 +61,7 @@ namespace Belvizo
 						{
 							MessageBox.Show(rm.GetString("PRIVODEX_FOUND",ci)+300+" "+rm.GetString("FOUND_CALENDAR",ci));
 							updateSyncDataValue(6,syncStatus,false);
+							capReached=true;
 							break;
 						}
 						else if (_bStopSearchData)
@@ -132,6 +135,7 @@ namespace Belvizo
 						{
 							MessageBox.Show(rm.GetString("PRIVODEX_FOUND",ci)+300+" "+rm.GetString("FOUND_CALENDAR",ci));
 							updateSyncDataValue(6,syncStatus,false);
+							capReached=true;
 							break;
 						}
 						else if (_bStopSearchData)
@@ -183,11 +187,10 @@ namespace Belvizo
 
 					Hashtable hasDeletedItems = new Hashtable();
 					databaseLayer.GetDeletedItems(ref hasDeletedItems,"Calendar");
-					// Delete-marked rows are only purged after a full pass. A stopped scan has not
-					// seen every item, so its marks are kept.
-					if (!_bStopSearchData)
+					// Delete-marked rows are only purged after a full pass. A scan stopped or cut
+					// short at the 300 cap has not seen every item, so its marks are kept.
+					if (!_bStopSearchData && !capReached)
 						databaseLayer.DeleteMarkItems("Calendar");
-					objOutlookSession.Dispose();
 				}
 				catch (Exception ex)
 				{
@@ -201,6 +204,9 @@ namespace Belvizo
 					updateSyncDataValue(6,syncStatus,false);
 					try
 					{
+						// The session is disposed on every path, also after an exception.
+						if (objOutlookSession!=null)
+							objOutlookSession.Dispose();
 						this.Invoke(new EventHandler(FinishThreadProcessing), new object[] {""});
 						this.Invoke(new EventHandler(UpdateEmptyCalendarUI));
 						if (databaseLayer!=null)
@@ -283,7 +289,7 @@ namespace Belvizo
 			string pendingUpdates = Path.Combine(Utilities.GetDir(), "4SyncUpdate.xml");
 			if (File.Exists(pendingUpdates))
 			{
-				if (UpdateLastPendingItems(pendingUpdates,"updateDownloadedGroupItemStatus",sessionID)==false)
+				if (UpdateLastPendingItems(pendingUpdates,"updateDownloadedItemStatus",sessionID)==false)
 				{
 					return resultCnt;
 				}
@@ -407,8 +413,8 @@ namespace Belvizo
 		}
 
 		/// <summary>
-		/// Same flow as DownloadMedia, but it uses the group command and records restored files
-		/// with status 3.
+		/// Same flow as DownloadMedia, but it uses the group commands, keeps its pending
+		/// acknowledgements in 5SyncUpdate.xml and records restored files with status 3.
 		/// </summary>
 		private int DownloadGroupMedia (string sessionID)
 		{
@@ -417,7 +423,7 @@ namespace Belvizo
 			ArrayList groupFilesColl=null;
 			ArrayList updateItems = new ArrayList();
 
-			string pendingUpdates = Path.Combine(Utilities.GetDir(), "4SyncUpdate.xml");
+			string pendingUpdates = Path.Combine(Utilities.GetDir(), "5SyncUpdate.xml");
 			if (File.Exists(pendingUpdates))
 			{
 				if (UpdateLastPendingItems(pendingUpdates,"updateDownloadedGroupItemStatus",sessionID)==false)
@@ -512,7 +518,7 @@ namespace Belvizo
 							if (updateItems.Count>0)
 							{
 								string filesPath = "";
-								GenUpdateXML(updateItems, ref filesPath, 4);
+								GenUpdateXML(updateItems, ref filesPath, 5);
 								UpdateLastPendingItems(filesPath,"updateDownloadedGroupItemStatus",sessionID);
 							}
 						}

@@ -206,7 +206,12 @@ namespace Belvizo {
 											aTask.Update();
 											break;
 										default: //appointment
-											aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment(itemID);
+											try {
+												aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment(itemID);
+											}catch{
+												iDB.DeleteCalendar(aCalendar.itemID);
+												continue;
+											}
 											checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
 											if(localCalendar.checkSum != checkSum){ //different with local calendar
 												frmConflict objConflict = new frmConflict(aAppt, aCalendar, frmConflict.ConflictType.appointment);
@@ -286,11 +291,6 @@ namespace Belvizo {
 							}
 						}
 
-						// Disposed only on the successful-parse path; on network or parse failure
-						// the session is not disposed here.
-						if(m_session != null)
-							((IDisposable)m_session).Dispose();
-
 						// The pending file is sent only when at least one item was saved, so an
 						// empty download leaves no file behind.
 						if(list.Count > 0) {
@@ -308,6 +308,10 @@ namespace Belvizo {
 			catch(Exception) {
 				Utilities.DisplayError(Constants.ErrorLevel.ERROR, rm.GetString("NETWORK_NO_RESPONSE", ci));
 			}
+
+			// Disposed on every path, also after a network or parse failure.
+			if(m_session != null)
+				((IDisposable)m_session).Dispose();
 
 			return totalCalendar;
 		}
@@ -341,8 +345,9 @@ namespace Belvizo {
 			this.Invoke(new EventHandler(UpdateNetworkThreadUI), new object[1] { rm.GetString("SYNC_CALENDAR", ci) } );
 			#endregion
 			
+			OutlookSession m_session = null;
 			try {
-				OutlookSession m_session = new OutlookSession();
+				m_session = new OutlookSession();
 
 				threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, aXMLRequest);
 				if(threadNetwork.BlockingUpload(out syncStream)) {
@@ -360,12 +365,16 @@ namespace Belvizo {
 								ItemId itemID = null;
 								bool itemFound = false;
 							
-								// Rows whose ItemId cannot be built are deleted and the lookup
+								// Rows whose item cannot be opened are deleted and the lookup
 								// retried until the id is gone or resolves, so itemFound is true
 								// only for an item that still exists on the device.
 								while(iDB.IsCalendarExist(aCalendar.itemID) == true) {
 									try{
 										itemID = new ItemId((int)aCalendar.itemID);
+										if(aCalendar.calendarTypeID == 1)
+											aTask = new Microsoft.WindowsMobile.PocketOutlook.Task(itemID);
+										else
+											aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment(itemID);
 										itemFound = true;
 										break;
 									}catch{
@@ -390,6 +399,8 @@ namespace Belvizo {
                       
                       if (objDlgResult  == DialogResult.No)
                       {
+                        // The kept local item no longer stands for the server's item.
+                        iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
                         aTask = new Microsoft.WindowsMobile.PocketOutlook.Task();
                         //force to add the local item instead of downloaded item
                         m_session.Tasks.Items.Add(aTask);
@@ -416,6 +427,8 @@ namespace Belvizo {
                       
                       if(objDlgResult == DialogResult.No)
                       {
+                        // The kept local item no longer stands for the server's item.
+                        iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
                         aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment();
                         //force to add the local item instead of downloaded item
                         m_session.Appointments.Items.Add(aAppt);
@@ -481,9 +494,6 @@ namespace Belvizo {
 								}
 						} // calendarsynclist to parse each calendar to replacr
 
-						if(m_session != null)
-							((IDisposable)m_session).Dispose();
-
 						if(list.Count > 0) {
 							String aFullFile = "";
 							GenUpdateXML(list, ref aFullFile, 1);
@@ -503,6 +513,9 @@ namespace Belvizo {
 				Utilities.DisplayError(Constants.ErrorLevel.ERROR, rm.GetString("NETWORK_NO_RESPONSE", ci) + e.Message);
 			}
 
+			if(m_session != null)
+				((IDisposable)m_session).Dispose();
+
 			return totalCalendar;
 		}
 
@@ -516,40 +529,42 @@ namespace Belvizo {
 			task.Sensitivity = (Sensitivity) DLCalendar.sensitivity;
 			task.Body = HttpUtility.UrlDecode(DLCalendar.calendarDetails);
 
-			//recurrenceOnce
+			//recurrenceOnce: the server's weekdays replace the stored ones, each added below
+			if(DLCalendar.dayMon + DLCalendar.dayTue + DLCalendar.dayWed + DLCalendar.dayThur + DLCalendar.dayFri + DLCalendar.daySat + DLCalendar.daySun > 0)
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = 0;
 			if(DLCalendar.dayMon == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Monday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Monday;
 			}
 
 			if(DLCalendar.dayTue == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Tuesday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Tuesday;
 			}
 
 			if(DLCalendar.dayWed == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Wednesday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Wednesday;
 			}
 
 			if(DLCalendar.dayThur == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Thursday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Thursday;
 			}
 
 			if(DLCalendar.dayFri == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Friday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Friday;
 			}
 
 			if(DLCalendar.daySat == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Saturday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Saturday;
 			}
 
 			if(DLCalendar.daySun == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = DaysOfWeek.Sunday; //one start day
+				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Sunday;
 			}
 
 			//recurrenceMonthly

@@ -179,6 +179,42 @@ namespace Belvizo.Tests
             }
         }
 
+        // More than 300 appointments and tasks: the search lists the first 300 and keeps what it
+        // stored of the items it did not reach, so an unselected task comes back unselected.
+        [Fact]
+        public void ASearchCutShortAt300ItemsKeepsTheRest()
+        {
+            TestPhone.Reset();
+            string appointments = Path.Combine(TestPhone.Dir, "appointments.txt");
+            File.WriteAllText(Path.Combine(TestPhone.Dir, "tasks.txt"), "Subject: File the taxes\nStartDate: 2024-04-01\nDueDate: 2024-04-10\n");
+            frmSummary home;
+            frmMain main = TestPhone.Start(out home);
+            DialogAnswers dialogs = new DialogAnswers();
+            Action<int> refresh = count =>
+            {
+                File.WriteAllText(appointments, string.Concat(Enumerable.Range(1, count).Select(i => "Subject: Meeting " + i + "\nStart: 2024-06-03 09:00:00\nEnd: 2024-06-03 10:00:00\n\n")));
+                TestPhone.Expect(6);
+                Click(main, "menuRefresh");
+                TestPhone.WaitForSearches(main);
+            };
+            try
+            {
+                main.SetTabIndex(6);
+                main.Show();
+                Click(main, "menuUnselectAll");
+                refresh(300);
+                Assert.Equal(300, Utilities.CalendarList.Count);
+                refresh(299);
+                Assert.Equal("File the taxes", Utilities.CalendarList.Last().subject);
+                Assert.False(Checks(main, "lvCalendar").Last());
+            }
+            finally
+            {
+                dialogs.Dispose();
+                TestPhone.Close(home);
+            }
+        }
+
         [Fact]
         public void OpenShowsTheSelectedItemsDetails()
         {

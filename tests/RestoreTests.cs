@@ -113,7 +113,7 @@ namespace Belvizo.Tests
             return record;
         }
 
-        private static void UploadCalendar(PackedCommon common, int type, string subject, DateTime start)
+        private static void UploadCalendar(PackedCommon common, int type, string subject, DateTime start, Action<Calendar> more = null)
         {
             Calendar cal = new Calendar();
             cal.calendarTypeID = type;
@@ -124,8 +124,25 @@ namespace Belvizo.Tests
             cal.startDateTime = start;
             cal.endDateTime = start.AddHours(1);
             cal.repeatUntil = "";
+            if (more != null)
+            {
+                more(cal);
+            }
             common.typeID = (int)Constants.typeID.Calendar;
             Send(cal.PackedData(common), null);
+        }
+
+        // The server's item of that subject is changed, so that the phones that hold it get it again.
+        private void Revise(string subject)
+        {
+            string item = Directory.GetFiles(Path.Combine(this.server.Data, "items"), "*.txt", SearchOption.AllDirectories)
+                .Single(f => File.ReadAllLines(f).Contains("calendarSubject=" + subject));
+            File.AppendAllText(item, "rev=" + DateTime.Now.Ticks + "\n");
+        }
+
+        private static Appointment PhoneAppointment(string subject)
+        {
+            return Assert.Single(new OutlookSession().Appointments.Items.Cast<Appointment>(), a => a.Subject == subject);
         }
 
         private static string Picture(string path, Color color)
@@ -259,6 +276,58 @@ namespace Belvizo.Tests
             Assert.All(this.Acks().Values, lines => Assert.Single(lines));
             Assert.Equal(stored, this.ServerItems());
             Assert.Equal(2, this.dialogs.Shown.Count(t => t.Contains("Maintenance on Sunday") || t.Contains("build ")));
+        }
+
+        [Fact]
+        public void RestoredRecurrencesKeepEachWeekday()
+        {
+            PackedCommon p1 = this.Logon("alice", "secret");
+            UploadCalendar(p1, 6, "Gym", new DateTime(2026, 12, 7, 7, 0, 0), c => { c.dayMon = 1; c.dayThur = 1; });
+            UploadCalendar(p1, 7, "Choir", new DateTime(2026, 12, 8, 19, 0, 0), c => { c.dayTue = 1; c.dayFri = 1; });
+            UploadCalendar(p1, 1, "Water plants", new DateTime(2026, 12, 9, 8, 0, 0), c => { c.dayWed = 1; c.daySat = 1; });
+            this.StartSecondPhone();
+            this.Archive();
+
+            Assert.Equal(DaysOfWeek.Monday | DaysOfWeek.Thursday, PhoneAppointment("Gym").RecurrencePattern.DaysOfWeekMask);
+            Recurrence choir = PhoneAppointment("Choir").RecurrencePattern;
+            Assert.Equal(DaysOfWeek.Tuesday | DaysOfWeek.Friday, choir.DaysOfWeekMask);
+            Assert.Equal(2, choir.Interval);
+            Task task = Assert.Single(new OutlookSession().Tasks.Items.Cast<Task>());
+            Assert.Equal(RecurrenceType.Weekly, task.RecurrencePattern.RecurrenceType);
+            Assert.Equal(DaysOfWeek.Wednesday | DaysOfWeek.Saturday, task.RecurrencePattern.DaysOfWeekMask);
+        }
+
+        // A restored appointment, personal or a group member's, that was deleted on the phone since
+        // the last search comes again when the server's copy changes; one kept in a conflict
+        // ("keep both") is left to archive as an item of its own.
+        [Fact]
+        public void RestoredAppointmentsDeletedOrKeptOnThePhone()
+        {
+            PackedCommon bob = this.Logon("bob", "pw");
+            UploadCalendar(bob, 2, "Picnic", new DateTime(2026, 12, 5, 12, 0, 0), c => c.groupId = "5");
+            PackedCommon p1 = this.Logon("alice", "secret");
+            UploadCalendar(p1, 2, "Dentist", new DateTime(2026, 12, 3, 15, 0, 0));
+            this.StartSecondPhone();
+            this.Archive();
+
+            PhoneAppointment("Dentist").Delete();
+            PhoneAppointment("Picnic").Delete();
+            this.Revise("Dentist");
+            this.Revise("Picnic");
+            this.Archive();
+            Assert.Equal(new[] { "Dentist", "Picnic" }, new OutlookSession().Appointments.Items.Cast<Appointment>().Select(a => a.Subject).OrderBy(a => a));
+            Assert.DoesNotContain(this.dialogs.Shown, t => t.StartsWith("Failed"));
+
+            Appointment dentist = PhoneAppointment("Dentist");
+            dentist.Location = "Room 2";
+            dentist.Update();
+            this.Revise("Dentist");
+            this.dialogs.ConflictAnswer = DialogResult.No;
+            this.Archive();
+            Assert.Equal(1, this.dialogs.Conflicts);
+            Calendar kept = Assert.Single(Utilities.CalendarList);
+            Assert.Equal(Convert.ToInt64(dentist.ItemId.ToString()), kept.itemID);
+            Assert.Equal(0, kept.calendarID);
         }
 
         [Fact]
