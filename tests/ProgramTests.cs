@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
@@ -231,69 +232,50 @@ namespace Belvizo.Tests
             }
         }
 
-        // The call log is read from its first line and stops at 300 calls: a refresh that hits the
-        // cap keeps the stored rows of the calls it did not read, with their status.
+        // The call log, the contacts and the calendar are read in their files' order and listed
+        // up to 300: a refresh that hits the cap keeps the stored rows of the items it did not
+        // read, with their status, so the sample's unselected items come back unselected.
         [Fact]
-        public void RefreshCappedAt300CallsKeepsTheRowsOfCallsNotRead()
+        public void RefreshesCappedAt300KeepTheRowsOfItemsNotRead()
         {
             TestPhone.UseSample();
-            string log = Path.Combine(TestPhone.Dir, "calllog.txt");
-            string[] calls = File.ReadAllLines(log);
+            int[] tabs = { 0, 5, 6 };
+            string[] lists = { "lstvCallLogs", "lvContacts", "lvCalendar" };
+            int[] counts = { 6, 3, 4 };
+            string[] files = { "calllog.txt", "contacts.txt", "appointments.txt" };
+            string[] kept = files.Select(name => File.ReadAllText(Path.Combine(TestPhone.Dir, name))).ToArray();
+            IEnumerable<int> many = Enumerable.Range(100, 300);
+            string[] added =
+            {
+                string.Concat(many.Select(i => new DateTime(2027, 1, 1).AddMinutes(i).ToString("yyyy-MM-dd HH:mm:ss|yyyy-MM-dd HH:mm:ss") + "|missed|+15550100|\n")),
+                string.Concat(many.Select(i => "Id: " + i + "\nFileAs: Person " + i + "\n\n")),
+                string.Concat(many.Select(i => "Id: " + i + "\nSubject: Meeting " + i + "\nStart: 2024-06-03 09:00:00\nEnd: 2024-06-03 10:00:00\n\n")),
+            };
             frmSummary home;
             frmMain main = TestPhone.Start(out home);
             DialogAnswers dialogs = new DialogAnswers();
             try
             {
-                main.SetTabIndex(0);
                 main.Show();
-                Click(main, "menuUnselectAll");
-                File.WriteAllLines(log, Enumerable.Range(0, 300).Select(i => new DateTime(2027, 1, 1).AddMinutes(i).ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Select(time => time + "|" + time + "|missed|+15550100|").Concat(calls));
-                TestPhone.Expect(0);
-                Click(main, "menuRefresh");
-                TestPhone.WaitForSearches(main);
-                File.WriteAllLines(log, calls);
-                TestPhone.Expect(0);
-                Click(main, "menuRefresh");
-                TestPhone.WaitForSearches(main);
-
-                Assert.Equal(new[] { "Found more than 300 calls; only these are listed." }, dialogs.Shown);
-                Assert.Equal(new bool[6], Checks(main, "lstvCallLogs"));
-            }
-            finally
-            {
-                dialogs.Dispose();
-                TestPhone.Close(home);
-            }
-        }
-
-        // The contacts are read in the file's order and listed up to 300: a refresh that hits the
-        // cap keeps the stored rows of the contacts it did not read, with their status.
-        [Fact]
-        public void RefreshCappedAt300ContactsKeepsTheRowsOfContactsNotRead()
-        {
-            TestPhone.UseSample();
-            string file = Path.Combine(TestPhone.Dir, "contacts.txt");
-            string contacts = File.ReadAllText(file);
-            frmSummary home;
-            frmMain main = TestPhone.Start(out home);
-            DialogAnswers dialogs = new DialogAnswers();
-            try
-            {
-                main.SetTabIndex(5);
-                main.Show();
-                Click(main, "menuUnselectAll");
-                File.WriteAllText(file, string.Concat(Enumerable.Range(100, 300).Select(i => "Id: " + i + "\nFileAs: Person " + i + "\n\n")) + contacts);
-                TestPhone.Expect(5);
-                Click(main, "menuRefresh");
-                TestPhone.WaitForSearches(main);
-                File.WriteAllText(file, contacts);
-                TestPhone.Expect(5);
-                Click(main, "menuRefresh");
-                TestPhone.WaitForSearches(main);
-
-                Assert.Equal(new[] { "Found more than 300 contacts; only these are listed." }, dialogs.Shown);
-                Assert.Equal(new bool[3], Checks(main, "lvContacts"));
+                for (int k = 0; k < tabs.Length; k++)
+                {
+                    main.SetTabIndex(tabs[k]);
+                    Click(main, "menuUnselectAll");
+                    foreach (string text in new[] { added[k] + kept[k], kept[k] })
+                    {
+                        File.WriteAllText(Path.Combine(TestPhone.Dir, files[k]), text);
+                        TestPhone.Expect(tabs[k]);
+                        Click(main, "menuRefresh");
+                        TestPhone.WaitForSearches(main);
+                    }
+                    Assert.Equal(new bool[counts[k]], Checks(main, lists[k]));
+                }
+                Assert.Equal(new[]
+                {
+                    "Found more than 300 calls; only these are listed.",
+                    "Found more than 300 contacts; only these are listed.",
+                    "Found more than 300 calendar items; only these are listed.",
+                }, dialogs.Shown.Distinct());
             }
             finally
             {
