@@ -105,18 +105,9 @@ namespace Belvizo
             }
             catch (SqlCeException ex)
             {
-                // This one HResult (a column already there) is skipped in the loop above. Any other
-                // SqlCeException is reported and the method returns false.
-                int errorCode = ex.HResult;
-                if (errorCode == -2147217858)
-                {
-                    ret = true;
-                    Utilities.Logging("Coloumn already exist...");
-                }
-                else
-                {
-                    ShowErrors(ex, "ModifiedDatabase");
-                }
+                // A column already there is skipped in the loop above; any other SqlCeException
+                // is reported and the method returns false.
+                ShowErrors(ex, "ModifiedDatabase");
             }
             return ret;
         }
