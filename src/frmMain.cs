@@ -371,6 +371,7 @@ namespace Belvizo {
 								while(iDB.IsCalendarExist(aCalendar.itemID) == true) {
 									try{
 										itemID = new ItemId((int)aCalendar.itemID);
+										// The item opened here is the one the switch below updates.
 										if(aCalendar.calendarTypeID == 1)
 											aTask = new Microsoft.WindowsMobile.PocketOutlook.Task(itemID);
 										else
@@ -386,7 +387,6 @@ namespace Belvizo {
 								switch(aCalendar.calendarTypeID)
                 {
 									case 1: //task
-										aTask = new Microsoft.WindowsMobile.PocketOutlook.Task(itemID);
 										checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
 										oldCheckSum = aCalendar.checkSum;
 										// An oldCheckSum of 0 means no checksum has been recorded
@@ -414,7 +414,6 @@ namespace Belvizo {
 										aTask.Update();
 										break;
 									default: //appointment
-										aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment(itemID);
                     // Calculate the check sum of item from unit
 										checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
 										oldCheckSum = aCalendar.checkSum;
