@@ -1,6 +1,6 @@
 // Stand-in for OpenNETCF.Drawing.Imaging (OpenNETCF's wrapper of the Compact Framework's COM
 // imaging API), handing on to System.Drawing: an image is a Bitmap read whole from the file, a
-// thumbnail is a scaled copy, and ImageUtils gives the Bitmap back. Only what frmMain.3.cs
+// thumbnail is a scaled copy, and ImageUtils gives the Bitmap back. Only what frmMain.Media.cs
 // (UpdateImageUI) calls. Errors throw, as the caller catches them.
 using System;
 using System.Drawing;

@@ -1,5 +1,5 @@
-// Stand-in for OpenNETCF: namespaces that src/ only imports (frmMain.cs, frmMain.3.cs,
-// frmMain.5.cs) and uses nothing from. Each holds one internal placeholder so that it exists.
+// Stand-in for OpenNETCF: namespaces that src/ only imports (frmMain.cs, frmMain.Media.cs,
+// frmMain.Contacts.cs) and uses nothing from. Each holds one internal placeholder so that it exists.
 namespace OpenNETCF
 {
     internal static class NamespacePlaceholder

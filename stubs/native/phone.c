@@ -1,7 +1,7 @@
 /*
  * Stand-in for the phone's phone.dll call log API (PhoneOpenCallLog, PhoneGetCallLogEntry,
- * PhoneCloseCallLog), written from the callers in frmMain.4.cs. The call log is read from
- * calllog.txt in the device folder ($PHONE_DIR, default /phone), one call a line:
+ * PhoneCloseCallLog), written from the callers in frmMain.MessagesAndCallLogs.cs. The call log
+ * is read from calllog.txt in the device folder ($PHONE_DIR, default /phone), one call a line:
  *     start|end|direction|number|name
  * start and end are local times "YYYY-MM-DD HH:MM:SS", direction is missed, incoming or outgoing.
  * A missing file is an empty call log.
