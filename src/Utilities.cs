@@ -2046,11 +2046,11 @@ namespace Belvizo
                 if (st.Length > 0)
                 {
                     // Each group entry is "id;name". An entry with no ';' has only one part, so
-                    // split2[1] throws; a repeated id makes Hashtable.Add throw.
+                    // groupParts[1] throws; a repeated id makes Hashtable.Add throw.
                     char[] delLine = new char[] { ';' }; //belvizoGRoupID;belvizoGroupName
-                    string[] split2 = st.Split(delLine);        // one parameter
-                    if (split2[0] != null && split2[1] != null)
-                        groups.Add(split2[0], split2[1]);
+                    string[] groupParts = st.Split(delLine);        // one parameter
+                    if (groupParts[0] != null && groupParts[1] != null)
+                        groups.Add(groupParts[0], groupParts[1]);
                 }
             }
 
@@ -2070,7 +2070,7 @@ namespace Belvizo
             ArrayList slist = new ArrayList();
             string s = Utilities.GetUserConfigFile("[send]");
             char[] delimiter = new char[] { ',' };      // two parameters
-            char[] delimiter2 = new char[] { '|' };      // two parameters
+            char[] fieldDelimiter = new char[] { '|' };      // two parameters
 
             // Profiles are comma-separated and fields are separated by '|', in the order written
             // by SetSendList:
@@ -2081,55 +2081,55 @@ namespace Belvizo
             {
                 if (st.Length > 0)
                 {
-                    string[] split2 = st.Split(delimiter2);
+                    string[] fields = st.Split(fieldDelimiter);
                     Constants.SEND_PROFILE_STRUCT slstruct = new Constants.SEND_PROFILE_STRUCT();
-                    slstruct.sendid = split2[0];
-                    slstruct.servicename = split2[1];
+                    slstruct.sendid = fields[0];
+                    slstruct.servicename = fields[1];
                     try
                     {
                         // Each flag is parsed on its own; a blank or bad flag keeps the
                         // structure's default, and the rest still load.
-                        slstruct.image = Convert.ToInt32(split2[2].ToString());
+                        slstruct.image = Convert.ToInt32(fields[2].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.video = Convert.ToInt32(split2[3].ToString());
+                        slstruct.video = Convert.ToInt32(fields[3].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.audio = Convert.ToInt32(split2[4].ToString());
+                        slstruct.audio = Convert.ToInt32(fields[4].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.sms = Convert.ToInt32(split2[5].ToString());
+                        slstruct.sms = Convert.ToInt32(fields[5].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.mail = Convert.ToInt32(split2[6].ToString());
+                        slstruct.mail = Convert.ToInt32(fields[6].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.contact = Convert.ToInt32(split2[7].ToString());
+                        slstruct.contact = Convert.ToInt32(fields[7].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.calendar = Convert.ToInt32(split2[8].ToString());
+                        slstruct.calendar = Convert.ToInt32(fields[8].ToString());
                     }
                     catch { }
                     try
                     {
-                        slstruct.calllog = Convert.ToInt32(split2[9].ToString());
+                        slstruct.calllog = Convert.ToInt32(fields[9].ToString());
                     }
                     catch { }
                     // This field has no try, so a profile with fewer than 11 fields throws and
                     // stops the whole list.
-                    slstruct.albumName = split2[10].ToString();
+                    slstruct.albumName = fields[10].ToString();
 
                     slist.Add(slstruct);
 
@@ -2336,7 +2336,7 @@ namespace Belvizo
                     {
                         XmlNodeList dataNodeList = node.ChildNodes;
 
-                        foreach (XmlNode node2 in dataNodeList)
+                        foreach (XmlNode itemNode in dataNodeList)
                         {
                             bool filterAdded = false;
 
@@ -2344,10 +2344,10 @@ namespace Belvizo
                             //<contact> = conatct
                             //<calendar> - calendar events
                             //<sms> - messages
-                            if (node2.Name == @"contact")
+                            if (itemNode.Name == @"contact")
                             {
                                 //get all value in <contact> node
-                                XmlNodeList ctList = node2.ChildNodes;
+                                XmlNodeList ctList = itemNode.ChildNodes;
 
                                 ContactDL cont = null;
 
@@ -2358,14 +2358,14 @@ namespace Belvizo
                                 // A contact is expected to start with contactid, since that is
                                 // where the ContactDL object is created; item nodes before it have
                                 // no object to fill.
-                                foreach (XmlNode node4 in ctList)
+                                foreach (XmlNode fieldNode in ctList)
                                 {
                                     //get <contactid>
-                                    if (node4.Name == @"contactid")
+                                    if (fieldNode.Name == @"contactid")
                                     {
                                         cont = new ContactDL();
 
-                                        contactID = node4.InnerText.ToString();
+                                        contactID = fieldNode.InnerText.ToString();
 
                                         //filter duplicate contact 
                                         if (!arrContactCache.Contains(contactID))
@@ -2384,20 +2384,20 @@ namespace Belvizo
 
                                     }
                                     //get <item1> to <item15> 
-                                    else if (node4.Name.StartsWith(@"item"))
+                                    else if (fieldNode.Name.StartsWith(@"item"))
                                     {
-                                        XmlNodeList itemList = node4.ChildNodes;
+                                        XmlNodeList itemList = fieldNode.ChildNodes;
 
-                                        contactItemName = node4.Name;
+                                        contactItemName = fieldNode.Name;
 
                                         //get all elements from <item>
-                                        foreach (XmlNode node5 in itemList)
+                                        foreach (XmlNode detailNode in itemList)
                                         {
-                                            switch (node5.Name)
+                                            switch (detailNode.Name)
                                             {
                                                 //get <details> = value from <item>
                                                 case "details":
-                                                    contactitemValue = node5.InnerText.ToString();
+                                                    contactitemValue = detailNode.InnerText.ToString();
                                                     break;
                                             }
                                         }
@@ -2414,9 +2414,9 @@ namespace Belvizo
                                     contactList.Add(cont);
 
                             }
-                            else if (node2.Name == @"calendar")
+                            else if (itemNode.Name == @"calendar")
                             {
-                                XmlNodeList calList = node2.ChildNodes;
+                                XmlNodeList calList = itemNode.ChildNodes;
                                 Calendar cal = new Calendar();
 
                                 string strDate = "";
@@ -2424,15 +2424,15 @@ namespace Belvizo
                                 string strEndDate = "";
                                 string strEndTime = "";
 
-                                foreach (XmlNode node4 in calList)
+                                foreach (XmlNode fieldNode in calList)
                                 {
-                                    switch (node4.Name)
+                                    switch (fieldNode.Name)
                                     {
                                         case "calendarid":
                                             // Calendar ids are stored as boxed ints while contact
                                             // ids are strings, so in the shared cache, calendar id
                                             // 5 and contact id "5" do not match.
-                                            cal.calendarID = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.calendarID = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             if (!arrContactCache.Contains(cal.calendarID))
                                             {
                                                 //save calendarID to arr
@@ -2445,86 +2445,86 @@ namespace Belvizo
                                             }
                                             break;
                                         case "localid":
-                                            cal.itemID = Convert.ToInt64(node4.InnerText.ToString());
+                                            cal.itemID = Convert.ToInt64(fieldNode.InnerText.ToString());
                                             break;
                                         case "calendartypeid":
-                                            cal.calendarTypeID = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.calendarTypeID = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "calendarsubject":
-                                            cal.subject = node4.InnerText.ToString();
+                                            cal.subject = fieldNode.InnerText.ToString();
                                             break;
                                         case "calendardetails":
-                                            cal.calendarDetails = node4.InnerText.ToString();
+                                            cal.calendarDetails = fieldNode.InnerText.ToString();
                                             break;
                                         case "monday":
-                                            cal.dayMon = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayMon = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "tuesday":
-                                            cal.dayTue = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayTue = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "wednesday":
-                                            cal.dayWed = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayWed = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "thursday":
-                                            cal.dayThur = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayThur = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "friday":
-                                            cal.dayFri = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayFri = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "saturday":
-                                            cal.daySat = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.daySat = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "sunday":
-                                            cal.daySun = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.daySun = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "startdate":
-                                            strDate = node4.InnerText.ToString();
+                                            strDate = fieldNode.InnerText.ToString();
                                             break;
                                         case "starttime":
-                                            strTime = node4.InnerText.ToString();
+                                            strTime = fieldNode.InnerText.ToString();
                                             break;
                                         case "enddate":
-                                            strEndDate = node4.InnerText.ToString();
+                                            strEndDate = fieldNode.InnerText.ToString();
                                             break;
                                         case "endtime":
-                                            strEndTime = node4.InnerText.ToString();
+                                            strEndTime = fieldNode.InnerText.ToString();
                                             break;
                                         case "dayofmonth":
-                                            cal.dayOfMonth = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.dayOfMonth = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "monthofyear":
-                                            cal.monthOfYear = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.monthOfYear = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "category":
-                                            cal.categories = node4.InnerText.ToString();
+                                            cal.categories = fieldNode.InnerText.ToString();
                                             break;
                                         case "calendarstatus":
                                             try
                                             {
-                                                cal.calStatus = Convert.ToInt32(node4.InnerText.ToString());
+                                                cal.calStatus = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             }
                                             catch { cal.calStatus = 0; }
                                             break;
                                         case "calendarsensitivity":
                                             try
                                             {
-                                                cal.sensitivity = Convert.ToInt32(node4.InnerText.ToString());
+                                                cal.sensitivity = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             }
                                             catch { cal.sensitivity = 0; }
                                             break;
                                         case "alarm":
                                             // The server sends 0 or 1, which is read as an int
                                             // first and then turned into a bool.
-                                            cal.alarm = Convert.ToBoolean((Convert.ToInt32(node4.InnerText.ToString())));
+                                            cal.alarm = Convert.ToBoolean((Convert.ToInt32(fieldNode.InnerText.ToString())));
                                             break;
                                         case "repeatuntil":
-                                            cal.repeatUntil = node4.InnerText.ToString();
+                                            cal.repeatUntil = fieldNode.InnerText.ToString();
                                             break;
                                         case "checksum":
-                                            cal.checkSum = Convert.ToInt32(node4.InnerText.ToString());
+                                            cal.checkSum = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "location":
-                                            cal.location = node4.InnerText.ToString();
+                                            cal.location = fieldNode.InnerText.ToString();
                                             break;
                                     }
                                 }
@@ -2539,41 +2539,41 @@ namespace Belvizo
                                     contactList.Add(cal);
 
                             }
-                            else if (node2.Name == @"calllogs" || node2.Name == @"calllogsdetails")
+                            else if (itemNode.Name == @"calllogs" || itemNode.Name == @"calllogsdetails")
                             {
                                 //skip callog
                             }
-                            else if (node2.Name == @"sms")
+                            else if (itemNode.Name == @"sms")
                             {
-                                XmlNodeList smsList = node2.ChildNodes;
+                                XmlNodeList smsList = itemNode.ChildNodes;
                                 Messages sms = new Messages();
-                                foreach (XmlNode node4 in smsList)
+                                foreach (XmlNode fieldNode in smsList)
                                 {
-                                    switch (node4.Name)
+                                    switch (fieldNode.Name)
                                     {
                                         case "typeid":
-                                            sms.MsgDirection = node4.InnerText.ToString();
+                                            sms.MsgDirection = fieldNode.InnerText.ToString();
                                             break;
                                         case "notes":
                                             // The text fields are URL-encoded by the server and
                                             // decoded here. Messages are not checked for
                                             // duplicates, unlike media and contacts.
-                                            sms.Notes = HttpUtility.UrlDecode(node4.InnerText.ToString());
+                                            sms.Notes = HttpUtility.UrlDecode(fieldNode.InnerText.ToString());
                                             break;
                                         case "datecreated":
-                                            sms.MessageDate = node4.InnerText.ToString();
+                                            sms.MessageDate = fieldNode.InnerText.ToString();
                                             break;
                                         case "timecreated":
-                                           sms.MessageTime = node4.InnerText.ToString();
+                                           sms.MessageTime = fieldNode.InnerText.ToString();
                                             break;
                                         case "details1":
-                                           sms.Number = HttpUtility.UrlDecode(node4.InnerText.ToString());
+                                           sms.Number = HttpUtility.UrlDecode(fieldNode.InnerText.ToString());
                                             break;
                                         case "details2":
-                                            sms.Data = HttpUtility.UrlDecode(node4.InnerText.ToString());
+                                            sms.Data = HttpUtility.UrlDecode(fieldNode.InnerText.ToString());
                                             break;
                                         case "direction":
-                                            sms.MsgDirection = node4.InnerText.ToString();
+                                            sms.MsgDirection = fieldNode.InnerText.ToString();
                                             break;
                                     }
 
@@ -2582,25 +2582,25 @@ namespace Belvizo
                                 contactList.Add(sms);
 
                             }
-                            else if (node2.Name == @"media")
+                            else if (itemNode.Name == @"media")
                             {
-                                XmlNodeList mediaList = node2.ChildNodes;
+                                XmlNodeList mediaList = itemNode.ChildNodes;
                                 Gallery media = new Gallery();
-                                foreach (XmlNode node4 in mediaList)
+                                foreach (XmlNode fieldNode in mediaList)
                                 {
-                                    switch (node4.Name)
+                                    switch (fieldNode.Name)
                                     {
                                         case "allitemid":
-                                            media.allItemId = Convert.ToInt32(node4.InnerText.ToString());
+                                            media.allItemId = Convert.ToInt32(fieldNode.InnerText.ToString());
                                             break;
                                         case "type":
-                                            media.downloadType = node4.InnerText.ToString();
+                                            media.downloadType = fieldNode.InnerText.ToString();
                                             break;
                                         case "details1":
-                                            media.fileName = HttpUtility.UrlDecode(node4.InnerText.ToString());
+                                            media.fileName = HttpUtility.UrlDecode(fieldNode.InnerText.ToString());
                                             break;
                                         case "details2":
-                                            media.fullPath = HttpUtility.UrlDecode(node4.InnerText.ToString());
+                                            media.fullPath = HttpUtility.UrlDecode(fieldNode.InnerText.ToString());
                                             break;
                                     }
 
@@ -2625,8 +2625,8 @@ namespace Belvizo
                 // The stream has already been read by Load, so this logs whatever is left after
                 // the failure point and not always the whole reply.
                 StreamReader sr = new StreamReader(stream);
-                string errmsg1 = sr.ReadToEnd();
-                Utilities.Logging(errmsg1);
+                string remainingText = sr.ReadToEnd();
+                Utilities.Logging(remainingText);
                 sr.Close();
                 
             }
@@ -3246,8 +3246,8 @@ namespace Belvizo
 
             // Offset 60 of a PE file holds the offset of the "PE\0\0" header. The 4-byte signature
             // plus the machine and section count fields put the link timestamp 8 bytes past it.
-            int i = System.BitConverter.ToInt32(b, 60);
-            int secondsSince1970 = System.BitConverter.ToInt32(b, i + 8);
+            int headerOffset = System.BitConverter.ToInt32(b, 60);
+            int secondsSince1970 = System.BitConverter.ToInt32(b, headerOffset + 8);
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
             dt = dt.AddSeconds(secondsSince1970);
             // Only the whole hours of the UTC offset are added, so zones with 30- or 45-minute
@@ -3493,12 +3493,12 @@ namespace Belvizo
                             string groupname = "";
                             string groupId = "";
 
-                            foreach (XmlNode node2 in dataNodeList)
+                            foreach (XmlNode itemNode in dataNodeList)
                             {
-                                switch (node2.Name)
+                                switch (itemNode.Name)
                                 {
                                     case "tags":
-                                        XmlNodeList tagNodes = node2.ChildNodes;
+                                        XmlNodeList tagNodes = itemNode.ChildNodes;
                                         foreach (XmlNode tagNode in tagNodes)
                                         {
                                             XmlNodeList subTagNodes = tagNode.ChildNodes;
@@ -3521,7 +3521,7 @@ namespace Belvizo
                                         // pairs. The id must come before the name, and each pair
                                         // is added only once, as "id;name". A new id starts a new
                                         // pair, so it waits for its own name.
-                                        XmlNodeList grpNodes = node2.ChildNodes;
+                                        XmlNodeList grpNodes = itemNode.ChildNodes;
                                         groupname = "";
                                         groupId = "";
                                         foreach (XmlNode grpNode in grpNodes)
@@ -3548,16 +3548,16 @@ namespace Belvizo
                                     // as the tags, so callers must know which kind of request they
                                     // sent.
                                     case "image": //image url
-                                        tagResult.Add(node2.InnerText.ToString());
+                                        tagResult.Add(itemNode.InnerText.ToString());
                                         break;
                                     case "audio": //audio url
-                                        tagResult.Add(node2.InnerText.ToString());
+                                        tagResult.Add(itemNode.InnerText.ToString());
                                         break;
                                     case "video": //video url
-                                        tagResult.Add(node2.InnerText.ToString());
+                                        tagResult.Add(itemNode.InnerText.ToString());
                                         break;
                                     case "message": //connection setup message
-                                        tagResult.Add(node2.InnerText.ToString());
+                                        tagResult.Add(itemNode.InnerText.ToString());
                                         break;
 
                                 }
@@ -3608,42 +3608,42 @@ namespace Belvizo
                         // missing from the reply stays null.
                         string[] arrSetProfile = new string[11];
                         
-                        foreach (XmlNode node2 in dataNodeList)
+                        foreach (XmlNode fieldNode in dataNodeList)
                         {
-                            switch (node2.Name)
+                            switch (fieldNode.Name)
                             {
                                 case "sendid":
-                                    arrSetProfile[0] = node2.InnerText.ToString();
+                                    arrSetProfile[0] = fieldNode.InnerText.ToString();
                                     break;
                                 case "servicename":
-                                    arrSetProfile[1] = node2.InnerText.ToString();
+                                    arrSetProfile[1] = fieldNode.InnerText.ToString();
                                     break;
                                 case "image":
-                                    arrSetProfile[2] = node2.InnerText.ToString();
+                                    arrSetProfile[2] = fieldNode.InnerText.ToString();
                                     break;
                                 case "video":
-                                    arrSetProfile[3] = node2.InnerText.ToString();
+                                    arrSetProfile[3] = fieldNode.InnerText.ToString();
                                     break;
                                 case "audio":
-                                    arrSetProfile[4] = node2.InnerText.ToString();
+                                    arrSetProfile[4] = fieldNode.InnerText.ToString();
                                     break;
                                 case "sms":
-                                    arrSetProfile[5] = node2.InnerText.ToString();
+                                    arrSetProfile[5] = fieldNode.InnerText.ToString();
                                     break;
                                 case "mail":
-                                    arrSetProfile[6] = node2.InnerText.ToString();
+                                    arrSetProfile[6] = fieldNode.InnerText.ToString();
                                     break;
                                 case "contact":
-                                    arrSetProfile[7] = node2.InnerText.ToString();
+                                    arrSetProfile[7] = fieldNode.InnerText.ToString();
                                     break;
                                 case "calendar":
-                                    arrSetProfile[8] = node2.InnerText.ToString();
+                                    arrSetProfile[8] = fieldNode.InnerText.ToString();
                                     break;
                                 case "calllog":
-                                    arrSetProfile[9] = node2.InnerText.ToString();
+                                    arrSetProfile[9] = fieldNode.InnerText.ToString();
                                     break;
                                 case "name":
-                                    arrSetProfile[10] = node2.InnerText.ToString();
+                                    arrSetProfile[10] = fieldNode.InnerText.ToString();
                                     break;
                             }
 
@@ -3691,28 +3691,28 @@ namespace Belvizo
                             XmlNodeList dataNodeList = node.ChildNodes;
 
 
-                            foreach (XmlNode node2 in dataNodeList)
+                            foreach (XmlNode fieldNode in dataNodeList)
                             {
                                 try
                                 {
-                                    switch (node2.Name)
+                                    switch (fieldNode.Name)
                                     {
                                         case "sessionid":
-                                            sessionID = node2.InnerText.ToString();
+                                            sessionID = fieldNode.InnerText.ToString();
                                             break;
                                         case "userid":
                                             // The user id is saved to the data file at once, as it
                                             // is read, not when the caller decides.
-                                            SetUserId(node2.InnerText.ToString());
+                                            SetUserId(fieldNode.InnerText.ToString());
                                             break;
                                         case "fileuploadlimit":
-                                            fileuploadlimit = node2.InnerText.ToString();
+                                            fileuploadlimit = fieldNode.InnerText.ToString();
                                             break;
                                         case "totalfileuploded":
-                                            totalfileuploded = node2.InnerText.ToString();
+                                            totalfileuploded = fieldNode.InnerText.ToString();
                                             break;
                                         case "paystatus":
-                                            accStatus = node2.InnerText.ToString();
+                                            accStatus = fieldNode.InnerText.ToString();
                                             break;
                                     }
                                 }
