@@ -298,7 +298,7 @@ namespace Belvizo
         [DllImport("cellcore", EntryPoint = "lineGetGeneralInfo")]
         public static extern int lineGetGeneralInfo(System.IntPtr hLine, byte[] bytes);
         [DllImport("cellcore", EntryPoint = "lineGetGeneralInfo")]
-        public static extern int lineGetGeneralInfo(System.IntPtr hLine, ref LINEGENERALINFO lineGenerlInfo);
+        public static extern int lineGetGeneralInfo(System.IntPtr hLine, ref LINEGENERALINFO lineGeneralInfo);
         [DllImport("coredll", EntryPoint = "lineClose")]
         public static extern int lineClose(System.IntPtr hLine);
         [DllImport("coredll", EntryPoint = "lineShutdown")]
@@ -396,7 +396,7 @@ namespace Belvizo
         /// info block reports.
         /// </summary>
         public static void GetPhoneInfo(out string manufacturer, out string model, out string revision,
-                                               out string serialNumber,out string subsciberId)
+                                               out string serialNumber,out string subscriberId)
         {
             const int TAPIV1_0 = 0x00010004;
             System.IntPtr m_hLineApp; // Handle to line application. This handle is returned from lineInitializeEx and is required with most other TAPI functions
@@ -526,8 +526,8 @@ namespace Belvizo
 
             sizeOfBff = System.BitConverter.ToInt32(lineGeneralInfoBuffer, 44);
             offset = System.BitConverter.ToInt32(lineGeneralInfoBuffer, 48);
-            subsciberId = System.Text.Encoding.Unicode.GetString(lineGeneralInfoBuffer, offset, sizeOfBff);
-            subsciberId = subsciberId.Substring(0, subsciberId.IndexOf('\0'));
+            subscriberId = System.Text.Encoding.Unicode.GetString(lineGeneralInfoBuffer, offset, sizeOfBff);
+            subscriberId = subscriberId.Substring(0, subscriberId.IndexOf('\0'));
 
             // The line is closed before the TAPI session is shut down. If an earlier step throws,
             // neither call runs.
@@ -802,14 +802,14 @@ namespace Belvizo
         {
             // Each extension makes its own full walk of the tree, so a file that matches two
             // patterns is listed twice.
-            ArrayList fileName = new ArrayList();
+            ArrayList fileNames = new ArrayList();
             String searchPattern = String.Empty;
-            foreach (String extention in extName)
+            foreach (String extension in extName)
             {
-                searchPattern = "*." + extention;
-                ProcessDirectory(fileName, path, searchPattern);
+                searchPattern = "*." + extension;
+                ProcessDirectory(fileNames, path, searchPattern);
             }
-            return fileName;
+            return fileNames;
         }
 
         /// <summary>
@@ -1902,7 +1902,7 @@ namespace Belvizo
             StreamObj.Close();
         }
 
-        public static string WriteAttachemntFile(string fileName, string binary)
+        public static string WriteAttachmentFile(string fileName, string binary)
         {
             
             string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
@@ -2160,34 +2160,34 @@ namespace Belvizo
         /// Replace the Group in the config file with the new value
         /// config file = data.dat
         /// </summary>
-        public static void SetGroupList(ArrayList tag)
+        public static void SetGroupList(ArrayList groups)
         {
-            string stags = "";
-            foreach (string t in tag)
+            string sgroups = "";
+            foreach (string t in groups)
             {
-                stags = stags + t + ",";
+                sgroups = sgroups + t + ",";
             }
-            Utilities.SaveUserConfigFile("[group]", stags);
+            Utilities.SaveUserConfigFile("[group]", sgroups);
         }
 
         /// <summary>
         /// Replace the Send Profiles in the config file with the new value
         /// config file = data.dat
         /// </summary>
-        public static void SetSendList(ArrayList tag)
+        public static void SetSendList(ArrayList profiles)
         {
-            string stags = "";
+            string sprofiles = "";
             // Each element must be a string array, as built by ParseSendProfileXML. A null entry
             // in it is written as an empty field.
-            foreach (string[] sList in tag)
+            foreach (string[] sList in profiles)
             {
                 foreach (string t in sList)
                 {
-                    stags = stags + t + "|";
+                    sprofiles = sprofiles + t + "|";
                 }
-                stags = stags + ",";
+                sprofiles = sprofiles + ",";
             }
-            Utilities.SaveUserConfigFile("[send]", stags);
+            Utilities.SaveUserConfigFile("[send]", sprofiles);
         }
 
         /// <summary>
@@ -2292,16 +2292,16 @@ namespace Belvizo
         /// </summary>
         /// <param name="stream"></param> - xml data
         /// <param name="Msg"></param> - Error Message
-        /// <param name="contactList"></param> - This will contain the altered contact list
+        /// <param name="syncItems"></param> - This will contain the altered contact list
         /// <returns></returns>
-        public static bool ParseSyncItems(Stream stream, out String Msg, out ArrayList contactList)
+        public static bool ParseSyncItems(Stream stream, out String Msg, out ArrayList syncItems)
         {
             
             bool bStatus = false;
             string strDescr = "";
             // The list mixes ContactDL, Calendar, Messages and Gallery objects, so callers must
             // check the type of each item.
-            contactList = new ArrayList();
+            syncItems = new ArrayList();
 
             //arr to hold all mediaId that been altered by server side
             ArrayList arrMediaCache = new ArrayList();
@@ -2411,7 +2411,7 @@ namespace Belvizo
                                 }
 
                                 if (!filterAdded)
-                                    contactList.Add(cont);
+                                    syncItems.Add(cont);
 
                             }
                             else if (itemNode.Name == @"calendar")
@@ -2536,7 +2536,7 @@ namespace Belvizo
                                 cal.endDateTime = Convert.ToDateTime(strEndDate + " " + strEndTime);
 
                                 if (!filterAdded)
-                                    contactList.Add(cal);
+                                    syncItems.Add(cal);
 
                             }
                             else if (itemNode.Name == @"calllogs" || itemNode.Name == @"calllogsdetails")
@@ -2579,7 +2579,7 @@ namespace Belvizo
 
                                 }
 
-                                contactList.Add(sms);
+                                syncItems.Add(sms);
 
                             }
                             else if (itemNode.Name == @"media")
@@ -2609,7 +2609,7 @@ namespace Belvizo
                                 if (!arrMediaCache.Contains(media.allItemId))
                                 {
                                     arrMediaCache.Add(media.allItemId);
-                                    contactList.Add(media);
+                                    syncItems.Add(media);
                                 }
                                
                             }
@@ -3588,7 +3588,7 @@ namespace Belvizo
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(stream);
-            ArrayList tagResult = new ArrayList();
+            ArrayList profiles = new ArrayList();
 
             XmlNode responseNode = Utilities.FindChildNode(doc, @"response");
 
@@ -3651,18 +3651,18 @@ namespace Belvizo
 
                         // One array is built per "data" node, so each profile must be in its own
                         // "data" element.
-                        tagResult.Add(arrSetProfile);
+                        profiles.Add(arrSetProfile);
                         break;
 
                 }
 
             }
 
-            return tagResult;
+            return profiles;
         }
 
         public static void ParseLoginXML(Stream stream, ref bool bLogon, ref string sessionID,
-            ref string fileuploadlimit, ref string totalfileuploded, ref string accStatus)
+            ref string fileuploadlimit, ref string totalfileuploaded, ref string accStatus)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(stream);
@@ -3709,7 +3709,7 @@ namespace Belvizo
                                             fileuploadlimit = fieldNode.InnerText.ToString();
                                             break;
                                         case "totalfileuploded":
-                                            totalfileuploded = fieldNode.InnerText.ToString();
+                                            totalfileuploaded = fieldNode.InnerText.ToString();
                                             break;
                                         case "paystatus":
                                             accStatus = fieldNode.InnerText.ToString();
