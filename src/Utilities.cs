@@ -1188,8 +1188,7 @@ namespace Belvizo
         /// </summary>
         public static void SetInstalledApp()
         {
-            string strDir = GetDir();
-            SaveUserConfigFile("[App Dir]", strDir);
+            SaveUserConfigFile("[App Dir]", GetDir());
 
         }
 
@@ -1220,8 +1219,7 @@ namespace Belvizo
         /// </summary>
         public static void SetInstalledListenerApp()
         {
-            string strDir = GetDir();
-            SaveUserConfigFile("[Listener Dir]", strDir);
+            SaveUserConfigFile("[Listener Dir]", GetDir());
         }
 
         /// <summary>
@@ -1388,8 +1386,7 @@ namespace Belvizo
 
             // A type with no restore section looks up "", which every line starts with, so the
             // value comes from the first line of the file.
-            string returnPath = @"\" + GetUserConfigFile(strPath);
-            return returnPath;
+            return @"\" + GetUserConfigFile(strPath);
         }
 
         /// <summary>
@@ -1399,8 +1396,7 @@ namespace Belvizo
         /// <returns></returns>
         public static string GetServerPath()
         {
-            string ret = GetUserConfigFile("[url]");
-            return ret;
+            return GetUserConfigFile("[url]");
         }
 
         /// <summary>
@@ -1420,8 +1416,7 @@ namespace Belvizo
         /// <returns></returns>
         public static string GetDefaultLanguage()
         {
-            string strLang = GetUserConfigFile("[LANG]");
-            return strLang;
+            return GetUserConfigFile("[LANG]");
 
         }
 
@@ -1596,8 +1591,7 @@ namespace Belvizo
         {
             // A value whose Kind is Unspecified is treated as local time, which matches what
             // PocketOutlook returns.
-            DateTime dtResult = srcDateTime.ToUniversalTime();
-            return dtResult;
+            return srcDateTime.ToUniversalTime();
         }
 
         #region Formatter
@@ -1646,8 +1640,7 @@ namespace Belvizo
         /// </returns>
         public static string FormatDate(DateTime dateTime)
         {
-            string strDate = dateTime.ToString("yyyy-MM-dd");
-            return strDate;
+            return dateTime.ToString("yyyy-MM-dd");
         }
 
         /// <summary>
@@ -1661,8 +1654,7 @@ namespace Belvizo
         /// </returns>
         public static string FormatTime(DateTime dateTime)
         {
-            string strTime = dateTime.ToString("HH:mm:ss");
-            return strTime;
+            return dateTime.ToString("HH:mm:ss");
         }
 
         #endregion Formatter
@@ -2768,7 +2760,7 @@ namespace Belvizo
             for (int i = 0; i < qpstring.Length; i++)
             {
                 char srcChar = qpstring[i];
-                if (srcChar == (char)'=')
+                if (srcChar == '=')
                 {
                     // Needs two more characters after '='; with exactly one, the '=' is kept as
                     // plain text.
@@ -2811,9 +2803,9 @@ namespace Belvizo
             for (int i = 0; i < header.Length; i++)
             {
                 char srcChar = header[i];
-                if (srcChar == (char)'=')
+                if (srcChar == '=')
                     inQuote = true;
-                else if (srcChar == (char)'?' && inQuote != false)
+                else if (srcChar == '?' && inQuote != false)
                 {
                     i++;
                     // The header must contain all three '?' separators; otherwise IndexOf returns
