@@ -551,7 +551,7 @@ namespace Belvizo
             Logging("OS Version : " + Environment.OSVersion.ToString());
             // Each part of the version is compared on its own, so a build below 1235 fails the
             // test even when the major or minor number is higher.
-            if (ver.Version.Major >= 5 && ver.Version.Minor >= 2 && ver.Version.Build >= 1235)
+            if (ver.Version.Major >= Constants.OS_VERSION_MAJOR && ver.Version.Minor >= Constants.OS_VERSION_MINOR && ver.Version.Build >= Constants.OS_VERSION_BUILD)
             {
                 WM6 = true;
             }
