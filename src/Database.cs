@@ -1252,7 +1252,7 @@ namespace Belvizo
         /// write must use this, or lookups miss rows. A path with a quote and the same path without
         /// one map to the same row.
         /// </summary>
-        private string FormatedPath(string path){
+        private string FormattedPath(string path){
             string formatedPath = path.Replace("'","");
             return formatedPath;
         }
@@ -1272,7 +1272,7 @@ namespace Belvizo
 
                 try
                 {
-                    String Path = FormatedPath(bin.fullPath);
+                    String Path = FormattedPath(bin.fullPath);
                     // size is inserted as text with the current culture's number format.
                     string sqlcmd = "select * from Gallery where path = ? and size = " + bin.size;
                     SqlCeCommand cmd = new SqlCeCommand(sqlcmd, this.cn);
@@ -1322,7 +1322,7 @@ namespace Belvizo
                 string strCmd = "";
                 try
                 {
-                    String Path = FormatedPath(bin.fullPath);
+                    String Path = FormattedPath(bin.fullPath);
 
                     strCmd = "UPDATE Gallery SET " + column + " = " + value + " where path = ? and size = " + bin.size;
                     if (column.ToUpper().ToString() == "STATUS" && value == 2)
@@ -1353,7 +1353,7 @@ namespace Belvizo
 			
 			try
 			{
-                String Path = FormatedPath(bin.fullPath); 
+                String Path = FormattedPath(bin.fullPath); 
 				string strCmd = "UPDATE Gallery SET "+column+" = ? where path = ? and size = "+ bin.size;
 				SqlCeCommand cmd = new SqlCeCommand(strCmd, this.cn);
 				cmd.Parameters.Add(new SqlCeParameter(column, SqlDbType.NVarChar, 1024));
@@ -1393,7 +1393,7 @@ namespace Belvizo
                     cmd.Parameters.Add(new SqlCeParameter("size", SqlDbType.Float));
                     cmd.Parameters.Add(new SqlCeParameter("CreatedDate", SqlDbType.DateTime));
 
-                    String Path = FormatedPath(binary.fullPath);
+                    String Path = FormattedPath(binary.fullPath);
                     cmd.Parameters["path"].Value = Path;
                     cmd.Parameters["type"].Value = binary.mimeType;
                     cmd.Parameters["status"].Value = 1;
@@ -1418,7 +1418,7 @@ namespace Belvizo
         /// The value is inserted as raw SQL text, so string values must already carry their own
         /// quotes. With no WHERE clause, every UserProfile row is updated.
         /// </summary>
-        public bool UpdateUser(string colomn, string strValue)
+        public bool UpdateUser(string column, string strValue)
         {
             lock (this)
             {
@@ -1427,7 +1427,7 @@ namespace Belvizo
                 string strCmd = "";
                 try
                 {
-                    strCmd = "UPDATE UserProfile SET " + colomn + " = " + strValue;
+                    strCmd = "UPDATE UserProfile SET " + column + " = " + strValue;
                     SqlCeCommand cmd = new SqlCeCommand(strCmd, this.cn);
                     cmd.ExecuteNonQuery();
                     cmd.Dispose();
@@ -1499,7 +1499,7 @@ namespace Belvizo
             }
 		}
 
-        public bool InsertDBVersion(string verisonNo, string releaseNo)
+        public bool InsertDBVersion(string versionNo, string releaseNo)
         {
             lock (this)
             {
@@ -1512,7 +1512,7 @@ namespace Belvizo
                     cmd.Parameters.Add(new SqlCeParameter("version", SqlDbType.NVarChar, 8));
                     cmd.Parameters.Add(new SqlCeParameter("release", SqlDbType.NVarChar, 8));
 
-                    cmd.Parameters["version"].Value = verisonNo;
+                    cmd.Parameters["version"].Value = versionNo;
                     cmd.Parameters["release"].Value = releaseNo;
 
                     cmd.ExecuteNonQuery();
