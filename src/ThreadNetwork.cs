@@ -301,13 +301,13 @@ namespace Belvizo
 
                 req.ContentLength = data.Length ;
 
-                Stream sqlProductStream = req.GetRequestStream();
+                Stream requestStream = req.GetRequestStream();
                 //write the data into the stream to be send over to the server..
 
-                sqlProductStream.Write(data, 0, data.Length);
+                requestStream.Write(data, 0, data.Length);
                 UpdateProgressValue(data.Length, data.Length);
                 //close it
-                sqlProductStream.Close();
+                requestStream.Close();
                 
                 response = (HttpWebResponse)req.GetResponse();
                 //just copy the streams from response into the stream..
@@ -364,13 +364,13 @@ namespace Belvizo
 
                 req.ContentLength = data.Length;
 
-                Stream sqlProductStream = req.GetRequestStream();
+                Stream requestStream = req.GetRequestStream();
                 //write the data into the stream to be send over to the server..
 
-                sqlProductStream.Write(data, 0, data.Length);
+                requestStream.Write(data, 0, data.Length);
                 UpdateProgressValue(data.Length, data.Length);
                 //close it
-                sqlProductStream.Close();
+                requestStream.Close();
 
                 response = (HttpWebResponse)req.GetResponse();
                 Encoding enc = Encoding.GetEncoding(1252);
@@ -499,7 +499,7 @@ namespace Belvizo
             string fileFullPath = null;
             string subHeaders = null;
 
-            string[] fileAttachd = null;
+            string[] attachedFiles = null;
             bool fileAttFlag = false;
 
             foreach(string qKey in queryStr.Keys)
@@ -530,7 +530,7 @@ namespace Belvizo
                 {
                     char delimiters = ';';
                     Hashtable phoneNo = Utilities.GetContactList();
-                    bool bFlag = false;
+                    bool bContactFound = false;
 
                     try
                     {
@@ -545,7 +545,7 @@ namespace Belvizo
                                 {
                                     subHeaders += ("\r\n--" + boundary + "\r\n" +
                                     "Content-Disposition: form-data; name=\"" + qKey + "\"\r\n\r\n" + de.Key);
-                                    bFlag = true;
+                                    bContactFound = true;
                                     break;
                                 }
                             }
@@ -562,7 +562,7 @@ namespace Belvizo
                     {
                         //if current contact is invalid..
                         //just put it in as string.. 
-                        if (bFlag == false)
+                        if (bContactFound == false)
                             subHeaders += ("\r\n--" + boundary + "\r\n" +
                                     "Content-Disposition: form-data; name=\"" + qKey + "\"\r\n\r\n");
                     }
@@ -630,7 +630,7 @@ namespace Belvizo
                     try
                     {
                         string[] dummyAttachment = queryStr.Get(qKey).Split(delimiters);
-                        fileAttachd = dummyAttachment;
+                        attachedFiles = dummyAttachment;
                         fileAttFlag = true;
                     }
                     catch { }
@@ -706,25 +706,25 @@ namespace Belvizo
                     FileInfo fileInfo = null;
                     Hashtable postHeaderAtt = new Hashtable();
 
-                    foreach (string iLoop in fileAttachd)
+                    foreach (string attachmentName in attachedFiles)
                     {
                         try
                         {
-                            fileInfo = new FileInfo(Utilities.GetDir() + "\\Attachment\\" + iLoop);
+                            fileInfo = new FileInfo(Utilities.GetDir() + "\\Attachment\\" + attachmentName);
                             totBytesToSend += fileInfo.Length;
 
                             string subHeaderAtt = ("\r\n--" + boundary + "\r\n" +
                                 "Content-Disposition: form-data; name=\"attachmentFileName\"\r\n\r\n" +
-                                 iLoop);
+                                 attachmentName);
 
                             subHeaderAtt += ("\r\n--" + boundary + "\r\n" +
                                         "Content-Disposition: form-data; name=\"attachment\"; " +
-                                        "fileName=\"" + Utilities.GetDir() + "\\" + iLoop + "\"\r\n" +
+                                        "fileName=\"" + Utilities.GetDir() + "\\" + attachmentName + "\"\r\n" +
                                         "Content-Type: " + fileInfo.Extension.Substring(1) + "\r\n\r\n");
 
                             totBytesToSend += subHeaderAtt.Length;
 
-                            postHeaderAtt.Add(iLoop, subHeaderAtt);
+                            postHeaderAtt.Add(attachmentName, subHeaderAtt);
                         }
                         catch { }
                     }//end get files size
