@@ -38,8 +38,8 @@ namespace Belvizo
         /// total comes from each progress event.
         /// </summary>
         private int
-            _resetProgressValue,
-            _setMaxProgressValue;   //Cater connector
+            _progressValue,
+            _maxProgressValue;   //Cater connector
         #region Language
         ResourceManager rm;
         System.Globalization.CultureInfo ci;
@@ -60,7 +60,7 @@ namespace Belvizo
 
         public void resetProgressValue()
         {
-            _resetProgressValue = 0;
+            _progressValue = 0;
         }
 
         public int setMaxProgressValue
@@ -68,7 +68,7 @@ namespace Belvizo
             set
             {
                 //Allow connector to set the maximum value
-                _setMaxProgressValue = value;
+                _maxProgressValue = value;
             }
         }
 
@@ -92,76 +92,76 @@ namespace Belvizo
             try
             {
                 //Update progress
-                _resetProgressValue = _resetProgressValue + e.ProgressValue;                
+                _progressValue = _progressValue + e.ProgressValue;                
 
                 #region Language
-                string C_1, C_2;
-                C_1 = rm.GetString("TRANSFERING", ci);
-                C_2 = rm.GetString("OF", ci);
+                string transferringText, ofText;
+                transferringText = rm.GetString("TRANSFERING", ci);
+                ofText = rm.GetString("OF", ci);
                 #endregion
-                if (_setMaxProgressValue == 0)
+                if (_maxProgressValue == 0)
                 {//< Client applications
                     // Sizes over 1024 bytes show as whole KB with integer division; 3000 of 5000
                     // bytes shows as "2 KBYTES of 4 KBYTES".
                     if (e.TotalProgress > 1024)
                     {
-                        if (_resetProgressValue > 1024)
+                        if (_progressValue > 1024)
                         {
-                            DisplayStr = C_1 + _resetProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
-                                                C_2 + e.TotalProgress / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
+                            DisplayStr = transferringText + _progressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
+                                                ofText + e.TotalProgress / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
                         }
                         else
                         {
-                            DisplayStr = C_1 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " " +
-                                                C_2 + e.TotalProgress / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
+                            DisplayStr = transferringText + _progressValue + " " + rm.GetString("BYTES", ci) + " " +
+                                                ofText + e.TotalProgress / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
                         }
                     }
                     else
                     {
                         DisplayStr = 
-                            C_1 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " " +
-                            C_2 + e.TotalProgress + " " + rm.GetString("BYTES",ci) + " ";
+                            transferringText + _progressValue + " " + rm.GetString("BYTES", ci) + " " +
+                            ofText + e.TotalProgress + " " + rm.GetString("BYTES",ci) + " ";
                     }
                 }
                 else
                 {//> For Connector only. This where the maximum value is greater than the progressbar maximum value
-                    if (_setMaxProgressValue > 1024)
+                    if (_maxProgressValue > 1024)
                     {
                         // Once the count passes the connector's total, the count itself is shown
                         // as both numbers so the text never reads more than the whole.
-                        if (_resetProgressValue > _setMaxProgressValue)
+                        if (_progressValue > _maxProgressValue)
                         {//> Progress has ended
-                            if (_resetProgressValue > 1024)
+                            if (_progressValue > 1024)
                             {
                                 DisplayStr = 
-                                    C_1 + _resetProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
-                                    C_2 + _resetProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
+                                    transferringText + _progressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
+                                    ofText + _progressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
                             }
                             else
                             {
-                                DisplayStr = C_1 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " " +
-                                                        C_2 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " ";
+                                DisplayStr = transferringText + _progressValue + " " + rm.GetString("BYTES", ci) + " " +
+                                                        ofText + _progressValue + " " + rm.GetString("BYTES", ci) + " ";
                             }
                         }
                         else
                         {//In between                        
-                            if (_resetProgressValue > 1024)
+                            if (_progressValue > 1024)
                             {
-                                DisplayStr = C_1 + _resetProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
-                                                    C_2 + _setMaxProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
+                                DisplayStr = transferringText + _progressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " " +
+                                                    ofText + _maxProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
                             }
                             else
                             {
-                                DisplayStr = C_1 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " " +
-                                                    C_2 + _setMaxProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
+                                DisplayStr = transferringText + _progressValue + " " + rm.GetString("BYTES", ci) + " " +
+                                                    ofText + _maxProgressValue / 1024 + " " + rm.GetString("KBYTES", ci) + " ";
                             }
 
                         }
                     }
                     else
                     {
-                        DisplayStr = C_1 + _resetProgressValue + " " + rm.GetString("BYTES", ci) + " " +
-                            C_2 + _setMaxProgressValue + " " + rm.GetString("BYTES", ci) + " ";
+                        DisplayStr = transferringText + _progressValue + " " + rm.GetString("BYTES", ci) + " " +
+                            ofText + _maxProgressValue + " " + rm.GetString("BYTES", ci) + " ";
                     }
 
                 }
