@@ -590,8 +590,7 @@ namespace Belvizo
                 while (cdr.Read())
                 {
                     Messages one = new Messages();
-                    int status = Convert.ToInt32(cdr["status"].ToString());
-                    one.status = status;
+                    one.status = Convert.ToInt32(cdr["status"].ToString());
                     try { one.ItemID = cdr["itemId"].ToString(); }
                     catch {}
                     try { one.Tags = cdr["tag"].ToString(); }
@@ -1253,8 +1252,7 @@ namespace Belvizo
         /// one map to the same row.
         /// </summary>
         private string FormattedPath(string path){
-            string formatedPath = path.Replace("'","");
-            return formatedPath;
+            return path.Replace("'","");
         }
 
         /// <summary>

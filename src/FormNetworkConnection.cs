@@ -270,7 +270,7 @@ namespace Belvizo
             // Get the icon assembly 
             Assembly assembly = Assembly.GetExecutingAssembly();
             // Create an image from the new texture                     
-            Image img = new Bitmap((System.Drawing.Image)Belvizo.Properties.Resources.indeterminate);
+            Image img = new Bitmap(Belvizo.Properties.Resources.indeterminate);
 
             // Centres the sprite. The bitmap holds 8 frames stacked vertically, so the frame
             // height is one eighth of the image height.

@@ -629,8 +629,7 @@ namespace Belvizo
 
                     try
                     {
-                        string[] dummyAttachment = queryStr.Get(qKey).Split(delimiters);
-                        attachedFiles = dummyAttachment;
+                        attachedFiles = queryStr.Get(qKey).Split(delimiters);
                         fileAttFlag = true;
                     }
                     catch { }
@@ -802,7 +801,7 @@ namespace Belvizo
                 {
                     UpdateProgressEventArgs updatePerc = new UpdateProgressEventArgs();
                     updatePerc.ProgressValue = progress; //be the number of bytes downloaded
-                    updatePerc.TotalProgress = (int)total;
+                    updatePerc.TotalProgress = total;
 
                     progressHandler(this, updatePerc);
                 }
