@@ -15,8 +15,8 @@ namespace Belvizo
     {
         private int _direction;//int
 
-        private DateTime _datetime_s;
-        private DateTime _date_time_e;
+        private DateTime _startDateTime;
+        private DateTime _endDateTime;
         private long _duration;
         private int _size;
         private DateTime _archivedDate;
@@ -221,19 +221,19 @@ namespace Belvizo
         }
         public DateTime StartDateTime
         {
-            get { return _datetime_s; }
+            get { return _startDateTime; }
             set 
             {
-                _datetime_s = value;
+                _startDateTime = value;
                 _size += 8;
             }
         }
         public DateTime EndDateTime
         {
-            get { return _date_time_e; }
+            get { return _endDateTime; }
             set 
             {
-                _date_time_e = value;
+                _endDateTime = value;
                 _size += 8;
             }
         }

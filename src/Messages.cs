@@ -16,7 +16,7 @@ namespace Belvizo
         private string _recipients="";
         private DateTime _archivedDate;
         private string _recipientsNumber = "";
-        private string _messages = "";
+        private string _data = "";
         private string _date = "";
         private string _time = "";
         /// <summary>
@@ -39,16 +39,16 @@ namespace Belvizo
         private int _status = 1;
         private string _tags = "";
         private string _notes = "";
-        private List<String> _recepAddress = new List<string>();
+        private List<String> _recipientAddress = new List<string>();
         private string _cc = "";
         private string _bcc = "";
 
         public string attachFileName = "";
         /// <summary>
-        /// Recipients added through SetRecipients go here, not into _recepAddress; the string
+        /// Recipients added through SetRecipients go here, not into _recipientAddress; the string
         /// fields RecipientsNumber, cc and bcc are kept apart from this list.
         /// </summary>
-        private List<String> recep = new List<string>();
+        private List<String> recipientNames = new List<string>();
 
         /// <summary>
         /// The four cell-tower fields start as "0", not empty, and each setter adds a flat 4 to the
@@ -340,16 +340,16 @@ namespace Belvizo
 
         public List<string> GetRecipients()
         {
-            return recep;
+            return recipientNames;
         }
 
         /// <summary>
         /// Appends instead of replacing, so calling it twice with the same text stores a duplicate;
         /// the size is not changed.
         /// </summary>
-        public void SetRecipients(string recepTmp)
+        public void SetRecipients(string recipientName)
         {
-            recep.Add(recepTmp);
+            recipientNames.Add(recipientName);
         }
 
         public int size
@@ -399,13 +399,13 @@ namespace Belvizo
         {
             get
             {
-                return _messages;
+                return _data;
             }
 
             set
             {
-                _messages = value;
-                _size += _messages.Length;
+                _data = value;
+                _size += _data.Length;
             }
         }
 
