@@ -422,11 +422,11 @@ namespace Belvizo
             {
                 sMessage += "&";
                 sArr = groupId.Split(',');
-                foreach (string sTmp in sArr)
+                foreach (string sId in sArr)
                 {
-                    if (sTmp.Length > 0)
+                    if (sId.Length > 0)
                     {
-                        sMessage += "groupID=" + sTmp + "&";
+                        sMessage += "groupID=" + sId + "&";
                     }
                 }
             }
@@ -437,11 +437,11 @@ namespace Belvizo
             {
                 sMessage += "&";
                 sArr = sendId.Split(',');
-                foreach (string sTmp in sArr)
+                foreach (string sId in sArr)
                 {
-                    if (sTmp.Length > 0)
+                    if (sId.Length > 0)
                     {
-                        sMessage += "sendID=" + sTmp + "&";
+                        sMessage += "sendID=" + sId + "&";
                     }
                 }
             }
