@@ -101,9 +101,9 @@ namespace Belvizo
         /// The three per-type limits start at DEFAULT_FILE_SIZE (10 MB) and can be changed at run
         /// time, so read them rather than the default.
         /// </summary>
-        public static int maxAudioFileSize = 0xa00000;
-        public static int maxImageFileSize = 0xa00000;
-        public static int maxVideoFileSize = 0xa00000;
+        public static int maxAudioFileSize = DEFAULT_FILE_SIZE;
+        public static int maxImageFileSize = DEFAULT_FILE_SIZE;
+        public static int maxVideoFileSize = DEFAULT_FILE_SIZE;
         public const string MediaUpload = "uploadMedias";
         public const string MIME_TEXT = "text/text";
         public const string MIME_XML = "text/xml";
