@@ -189,10 +189,10 @@ namespace Belvizo
                         // Flags enum ToString gives names joined by ", ", for example "Monday,
                         // Wednesday" becomes "Monday,Wednesday". Each name then sets its day flag.
                         // The comparisons depend on the English enum names.
-                        string messageStr = app.RecurrencePattern.DaysOfWeekMask.ToString().Replace(", ", ",");
+                        string daysOfWeekStr = app.RecurrencePattern.DaysOfWeekMask.ToString().Replace(", ", ",");
                         char[] splitCharStr = { ',' };
 
-                        string[] recurringDayStr = messageStr.Split(splitCharStr);
+                        string[] recurringDayStr = daysOfWeekStr.Split(splitCharStr);
 
                         foreach (string tmpDay in recurringDayStr)
                         {
@@ -240,7 +240,7 @@ namespace Belvizo
                 if (!app.RecurrencePattern.NoEndDate)
                 {
                     calendar.repeatUntil = Utilities.FormatDate(app.RecurrencePattern.PatternEndDate);
-                    int tt = app.RecurrencePattern.Occurrences;
+                    int occurrences = app.RecurrencePattern.Occurrences;
                 }
                 else
                     calendar.repeatUntil = "";
@@ -287,10 +287,10 @@ namespace Belvizo
                 switch (task.RecurrencePattern.RecurrenceType)
                 {
                     case RecurrenceType.Weekly:
-                        string messageStr = task.RecurrencePattern.DaysOfWeekMask.ToString().Replace(", ", ",");
+                        string daysOfWeekStr = task.RecurrencePattern.DaysOfWeekMask.ToString().Replace(", ", ",");
                         char[] splitCharStr = { ',' };
 
-                        string[] recurringDayStr = messageStr.Split(splitCharStr);
+                        string[] recurringDayStr = daysOfWeekStr.Split(splitCharStr);
 
                         foreach (string tmpDay in recurringDayStr)
                         {
@@ -323,7 +323,7 @@ namespace Belvizo
                 if (!task.RecurrencePattern.NoEndDate)
                 {
                     calendar.repeatUntil = Utilities.FormatDate(task.RecurrencePattern.PatternEndDate);
-                    int tt = task.RecurrencePattern.Occurrences;
+                    int occurrences = task.RecurrencePattern.Occurrences;
                 }
                 else
                     calendar.repeatUntil = "";

@@ -185,8 +185,8 @@ namespace Belvizo
 						}
 					}
 
-					Hashtable hasDeletedItems = new Hashtable();
-					databaseLayer.GetDeletedItems(ref hasDeletedItems,"Calendar");
+					Hashtable deletedItems = new Hashtable();
+					databaseLayer.GetDeletedItems(ref deletedItems,"Calendar");
 					// Delete-marked rows are only purged after a full pass. A scan stopped or cut
 					// short at the 300 cap has not seen every item, so its marks are kept.
 					if (!_bStopSearchData && !capReached)
@@ -294,14 +294,14 @@ namespace Belvizo
 					return resultCnt;
 				}
 			}
-			string output="";
+			string parseError="";
 			string cmd = Utilities.prepareRestoreCommand("downloadMedias",sessionID);
 			threadNetwork = new ThreadNetwork(this,Constants.URL_SERVER,ThreadNetwork.ConnectionType.MARKUP,null,cmd);
 			try
 			{				
 				if (threadNetwork.BlockingUpload(out responseStream))
 				{					
-					if (Utilities.ParseSyncItems(responseStream, out output, out filesColl))
+					if (Utilities.ParseSyncItems(responseStream, out parseError, out filesColl))
 					{
 						// The listing response is closed before responseStream is reused for each
 						// file download.
@@ -356,17 +356,17 @@ namespace Belvizo
 									// database only if missing. Scans list only status 0 and 1, so
 									// a restored file is not offered for archiving again.
 									Database databaseLayer = new Database();
-									FileInfo fileInto = new FileInfo(fileNameRestore);
+									FileInfo fileInfo = new FileInfo(fileNameRestore);
 									Gallery gallery = new Gallery();
-									gallery.fileName = fileInto.Name;
+									gallery.fileName = fileInfo.Name;
 									gallery.fullPath = fileNameRestore;
-									gallery.size = fileInto.Length;
+									gallery.size = fileInfo.Length;
 									// A file name without an extension makes Substring throw. That
 									// ends the download loop, and only the files already done are
 									// reported.
-									gallery.mimeType = fileInto.Extension.Substring(1);
-									gallery.size = fileInto.Length;
-									gallery.CreatedDate = fileInto.CreationTime;
+									gallery.mimeType = fileInfo.Extension.Substring(1);
+									gallery.size = fileInfo.Length;
+									gallery.CreatedDate = fileInfo.CreationTime;
 									gallery.typeID=12;
 									if (!databaseLayer.IsBinaryExist(ref gallery))
 									{
@@ -401,7 +401,7 @@ namespace Belvizo
 					}
 					else
 					{
-						Utilities.DisplayError(Constants.ErrorLevel.ERROR,output);
+						Utilities.DisplayError(Constants.ErrorLevel.ERROR,parseError);
 					}
 				}
 				threadNetwork.CloseResp();
@@ -431,7 +431,7 @@ namespace Belvizo
 					return resultCnt;
 				}
 			}
-			string output="";
+			string parseError="";
 			string cmd = Utilities.prepareRestoreCommand("downloadGroupMedias",sessionID);
 			threadNetwork = new ThreadNetwork(this,Constants.URL_SERVER,ThreadNetwork.ConnectionType.MARKUP,
 										      null, cmd);
@@ -439,7 +439,7 @@ namespace Belvizo
 			{
 				if (threadNetwork.BlockingUpload(out responseStream))
 				{
-					if (Utilities.ParseSyncItems(responseStream, out output, out groupFilesColl))
+					if (Utilities.ParseSyncItems(responseStream, out parseError, out groupFilesColl))
 					{
 						if (responseStream!=null)
 							responseStream.Close();
@@ -486,14 +486,14 @@ namespace Belvizo
 									fileStream= File.Open(fileNameRestore,FileMode.Create,FileAccess.Write,FileShare.ReadWrite);
 									Utilities.ReadWriteStream(responseStream,fileStream);
 									Database databaseLayer = new Database();
-									FileInfo fileInto = new FileInfo(fileNameRestore);
+									FileInfo fileInfo = new FileInfo(fileNameRestore);
 									Gallery gallery = new Gallery();
-									gallery.fileName = fileInto.Name;
+									gallery.fileName = fileInfo.Name;
 									gallery.fullPath = fileNameRestore;
-									gallery.size = fileInto.Length;
-									gallery.mimeType = fileInto.Extension.Substring(1);
-									gallery.size = fileInto.Length;
-									gallery.CreatedDate = fileInto.CreationTime;
+									gallery.size = fileInfo.Length;
+									gallery.mimeType = fileInfo.Extension.Substring(1);
+									gallery.size = fileInfo.Length;
+									gallery.CreatedDate = fileInfo.CreationTime;
 									gallery.typeID=12;
 									if (!databaseLayer.IsBinaryExist(ref gallery))
 									{
@@ -525,7 +525,7 @@ namespace Belvizo
 					}
 					else
 					{
-						Utilities.DisplayError(Constants.ErrorLevel.ERROR,output);
+						Utilities.DisplayError(Constants.ErrorLevel.ERROR,parseError);
 					}
 				}
 				threadNetwork.CloseResp();
@@ -563,7 +563,7 @@ namespace Belvizo
 						// stop flag are checked per file.
 						fileNameArray = Utilities.SearchAllFile(Utilities.GetPath(Constants.BinaryType.IMAGE),Constants.image_ext);
 						updateSyncDataValue(2,syncStatus,true);
-						foreach (string extension in fileNameArray)
+						foreach (string filePath in fileNameArray)
 						{ 
 							// Each file has its own try, so one unreadable file is skipped without
 							// ending the scan.
@@ -580,14 +580,14 @@ namespace Belvizo
 									updateSyncDataValue(2,syncStatus,false);
 									break;
 								}
-								FileInfo fileInto = new FileInfo(extension);
+								FileInfo fileInfo = new FileInfo(filePath);
 								Gallery gallery = new Gallery();
-								gallery.fileName = fileInto.Name;
-								gallery.fullPath = extension;
-								gallery.size = fileInto.Length;
-								gallery.mimeType = fileInto.Extension.Substring(1);
-								gallery.size = fileInto.Length;
-								gallery.CreatedDate = fileInto.CreationTime;
+								gallery.fileName = fileInfo.Name;
+								gallery.fullPath = filePath;
+								gallery.size = fileInfo.Length;
+								gallery.mimeType = fileInfo.Extension.Substring(1);
+								gallery.size = fileInfo.Length;
+								gallery.CreatedDate = fileInfo.CreationTime;
 								gallery.typeID=12;
 								gallery.status=-1;
 								bool isExist = databaseLayer.IsBinaryExist(ref gallery);
@@ -746,7 +746,7 @@ namespace Belvizo
 					this.Invoke(new EventHandler(FinishThreadProcessing), new object[] {rm.GetString("DEFAULT_REFRESH_VIDEO",ci)});
 					fileNameArray = Utilities.SearchAllFile(Utilities.GetPath(Constants.BinaryType.VIDEO),Constants.video_ext);
 					updateSyncDataValue(4,syncStatus,true);
-					foreach (string extension in fileNameArray)
+					foreach (string filePath in fileNameArray)
 					{
 						try
 						{
@@ -761,14 +761,14 @@ namespace Belvizo
 								updateSyncDataValue(4,syncStatus,false);
 								break;
 							}
-							FileInfo fileInto = new FileInfo(extension);
+							FileInfo fileInfo = new FileInfo(filePath);
 							Gallery gallery = new Gallery();
-							gallery.fileName = fileInto.Name;
-							gallery.fullPath = extension;
-							gallery.size = fileInto.Length;
-							gallery.mimeType = fileInto.Extension.Substring(1);
-							gallery.size = fileInto.Length;
-							gallery.CreatedDate = fileInto.CreationTime;
+							gallery.fileName = fileInfo.Name;
+							gallery.fullPath = filePath;
+							gallery.size = fileInfo.Length;
+							gallery.mimeType = fileInfo.Extension.Substring(1);
+							gallery.size = fileInfo.Length;
+							gallery.CreatedDate = fileInfo.CreationTime;
 							// Videos are stored with typeID 10. Images use 12 and audio uses 11.
 							gallery.typeID=10;
 							gallery.status=-1;
@@ -883,7 +883,7 @@ namespace Belvizo
 						this.Invoke(new EventHandler(FinishThreadProcessing), new object[] {rm.GetString("DEFAULT_REFRESH_AUDIO",ci)});
 						fileNameArray = Utilities.SearchAllFile(Utilities.GetPath(Constants.BinaryType.AUDIO),Constants.audio_ext);
 						updateSyncDataValue(3,syncStatus,true);
-						foreach (string extension in fileNameArray)
+						foreach (string filePath in fileNameArray)
 						{
 							try
 							{
@@ -898,17 +898,17 @@ namespace Belvizo
 									updateSyncDataValue(3,syncStatus,false);
 									break;
 								}
-								FileInfo fileInto = new FileInfo(extension);
+								FileInfo fileInfo = new FileInfo(filePath);
 								Gallery gallery = new Gallery();
 								// Files whose names start with VC_ (any case) are skipped before
 								// any database work. They also do not count toward the 300 cap.
-								if (true == fileInto.Name.ToUpper().StartsWith("VC_")) continue;
-								gallery.fileName = fileInto.Name;
-								gallery.fullPath = extension;
-								gallery.size = fileInto.Length;
-								gallery.mimeType = fileInto.Extension.Substring(1);
-								gallery.size = fileInto.Length;
-								gallery.CreatedDate = fileInto.CreationTime;
+								if (true == fileInfo.Name.ToUpper().StartsWith("VC_")) continue;
+								gallery.fileName = fileInfo.Name;
+								gallery.fullPath = filePath;
+								gallery.size = fileInfo.Length;
+								gallery.mimeType = fileInfo.Extension.Substring(1);
+								gallery.size = fileInfo.Length;
+								gallery.CreatedDate = fileInfo.CreationTime;
 								// Audio is stored with typeID 11.
 								gallery.typeID=11;
 								gallery.status=-1;
