@@ -665,7 +665,7 @@ namespace Belvizo
 					// at width 240 gives height 180. A 480x640 image would need 320, so if the
 					// client height is 268, height becomes 268 and width 268*480/640 = 201.
 					height = width * imgInfo.Height / imgInfo.Width;
-					if ((long)height>this.ClientRectangle.Height)
+					if (height>this.ClientRectangle.Height)
 					{
 						height = (uint)this.ClientRectangle.Height;
 						width = height * imgInfo.Width / imgInfo.Height;

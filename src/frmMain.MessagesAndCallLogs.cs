@@ -370,7 +370,7 @@ namespace Belvizo
         private void smsStore_FolderEvent(IMAPIFolderID newFolderID, IMAPIFolderID oldFolderID, EEventMask flags)
         {
             IMAPIFolder folder = newFolderID.OpenFolder();
-            MessageBox.Show(((IMAPIProp)folder).DisplayName, "Folder event: " + flags.ToString());
+            MessageBox.Show(folder.DisplayName, "Folder event: " + flags.ToString());
         }
 
         private void smsStore_MessageEvent(IMAPIMessageID newMessageID, IMAPIMessageID oldMessageID, EEventMask messageFlags)
@@ -378,7 +378,7 @@ namespace Belvizo
             newMessageID.OpenMessage();
             // Only new messages in folders whose names start with SENT ITEMS or INBOX are
             // recorded. The folder is opened twice, once for each test.
-            if (((IMAPIProp)newMessageID.ParentFolder.OpenFolder()).DisplayName.ToUpper().StartsWith("SENT ITEMS") || ((IMAPIProp)newMessageID.ParentFolder.OpenFolder()).DisplayName.ToUpper().StartsWith("INBOX"))
+            if (newMessageID.ParentFolder.OpenFolder().DisplayName.ToUpper().StartsWith("SENT ITEMS") || newMessageID.ParentFolder.OpenFolder().DisplayName.ToUpper().StartsWith("INBOX"))
             {
                 AddNewMessagetoBD(newMessageID);
             }
@@ -430,7 +430,7 @@ namespace Belvizo
                     IMAPIFolder folder = folderId.OpenFolder();
                     // Folder names are upper-cased so the INBOX / SENT ITEMS test ignores case.
                     string folderName = folder.ToString().ToUpper();
-                    string storeName = ((IMAPIProp)folder.ParentFolder.Parent).DisplayName.ToUpper();
+                    string storeName = folder.ParentFolder.Parent.DisplayName.ToUpper();
                     if (folderName == "INBOX" || folderName == "SENT ITEMS")
                     {
                         // Messages are fetched in ascending delivery order. Each one is inserted

@@ -187,9 +187,9 @@ namespace Belvizo {
                         // new row.
                         if (objDlgResult == DialogResult.No) {
                           //store the local item with conflict checksum immediately                  
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "status", 2);
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "checksum", checkSum);
+                          iDB.UpdateCalendar(aCalendar.itemID, "status", 2);
+                          iDB.UpdateCalendar(aCalendar.itemID, "calendarid", 0);
+                          iDB.UpdateCalendar(aCalendar.itemID, "checksum", checkSum);
 
                           aTask = new Microsoft.WindowsMobile.PocketOutlook.Task();
                           //force to add the local item instead of downloaded item
@@ -222,9 +222,9 @@ namespace Belvizo {
                         // into a new appointment.
                         if (objDlgResult == DialogResult.No) {
                           //store the local item with conflict checksum immediately                  
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "status", 2);
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
-                          iDB.UpdateCalendar((long)aCalendar.itemID, "checksum", checkSum);
+                          iDB.UpdateCalendar(aCalendar.itemID, "status", 2);
+                          iDB.UpdateCalendar(aCalendar.itemID, "calendarid", 0);
+                          iDB.UpdateCalendar(aCalendar.itemID, "checksum", checkSum);
 
                           aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment();
                           //force to add the local item instead of downloaded item
@@ -311,7 +311,7 @@ namespace Belvizo {
 
 			// Disposed on every path, also after a network or parse failure.
 			if(m_session != null)
-				((IDisposable)m_session).Dispose();
+				m_session.Dispose();
 
 			return totalCalendar;
 		}
@@ -400,7 +400,7 @@ namespace Belvizo {
                       if (objDlgResult  == DialogResult.No)
                       {
                         // The kept local item no longer stands for the server's item.
-                        iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
+                        iDB.UpdateCalendar(aCalendar.itemID, "calendarid", 0);
                         aTask = new Microsoft.WindowsMobile.PocketOutlook.Task();
                         //force to add the local item instead of downloaded item
                         m_session.Tasks.Items.Add(aTask);
@@ -427,7 +427,7 @@ namespace Belvizo {
                       if(objDlgResult == DialogResult.No)
                       {
                         // The kept local item no longer stands for the server's item.
-                        iDB.UpdateCalendar((long)aCalendar.itemID, "calendarid", 0);
+                        iDB.UpdateCalendar(aCalendar.itemID, "calendarid", 0);
                         aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment();
                         //force to add the local item instead of downloaded item
                         m_session.Appointments.Items.Add(aAppt);
@@ -513,7 +513,7 @@ namespace Belvizo {
 			}
 
 			if(m_session != null)
-				((IDisposable)m_session).Dispose();
+				m_session.Dispose();
 
 			return totalCalendar;
 		}
@@ -530,52 +530,52 @@ namespace Belvizo {
 
 			//recurrenceOnce: the server's weekdays replace the stored ones, each added below
 			if(DLCalendar.dayMon + DLCalendar.dayTue + DLCalendar.dayWed + DLCalendar.dayThur + DLCalendar.dayFri + DLCalendar.daySat + DLCalendar.daySun > 0)
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask = 0;
+				task.RecurrencePattern.DaysOfWeekMask = 0;
 			if(DLCalendar.dayMon == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Monday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Monday;
 			}
 
 			if(DLCalendar.dayTue == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Tuesday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Tuesday;
 			}
 
 			if(DLCalendar.dayWed == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Wednesday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Wednesday;
 			}
 
 			if(DLCalendar.dayThur == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Thursday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Thursday;
 			}
 
 			if(DLCalendar.dayFri == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Friday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Friday;
 			}
 
 			if(DLCalendar.daySat == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Saturday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Saturday;
 			}
 
 			if(DLCalendar.daySun == 1) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Weekly;
-				((Recurrence)(task.RecurrencePattern)).DaysOfWeekMask |= DaysOfWeek.Sunday;
+				task.RecurrencePattern.DaysOfWeekMask |= DaysOfWeek.Sunday;
 			}
 
 			//recurrenceMonthly
 			if(DLCalendar.dayOfMonth > 0) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Monthly;
-				((Recurrence)(task.RecurrencePattern)).DayOfMonth = (int)DLCalendar.dayOfMonth; //one start day
+				task.RecurrencePattern.DayOfMonth = DLCalendar.dayOfMonth; //one start day
 			}
 
 			//recurrenceYearly
 			if(DLCalendar.monthOfYear > 0) {
 				task.RecurrencePattern.RecurrenceType = RecurrenceType.Yearly;
-				((Recurrence)(task.RecurrencePattern)).MonthOfYear = (Month)DLCalendar.monthOfYear;
+				task.RecurrencePattern.MonthOfYear = (Month)DLCalendar.monthOfYear;
 			}
 		}
 		#endregion
