@@ -182,10 +182,10 @@ namespace Belvizo
 
                 switch (calendar.recurringType)
                 {
-                    case 0: //daily
+                    case (int)RecurrenceType.Daily: //daily
                         calendar.calendarTypeID = 3;
                         break;
-                    case 1: //weekly
+                    case (int)RecurrenceType.Weekly: //weekly
                         // Flags enum ToString gives names joined by ", ", for example "Monday,
                         // Wednesday" becomes "Monday,Wednesday". Each name then sets its day flag.
                         // The comparisons depend on the English enum names.
@@ -220,11 +220,11 @@ namespace Belvizo
                         else
                             calendar.calendarTypeID = 6;
                         break;
-                    case 2: //Monthly
+                    case (int)RecurrenceType.Monthly: //Monthly
                         calendar.calendarTypeID = 4;
                         calendar.dayOfMonth = app.RecurrencePattern.DayOfMonth;
                         break;
-                    case 5: //Yearly
+                    case (int)RecurrenceType.Yearly: //Yearly
                         calendar.calendarTypeID = 5;
                         calendar.dayOfMonth = app.RecurrencePattern.DayOfMonth;
                         calendar.monthOfYear = (int)app.RecurrencePattern.MonthOfYear;
@@ -262,14 +262,14 @@ namespace Belvizo
 
                 calendar.size += app.Body.Length;
 
-                calendar.checkSum = Utilities.CalcCalendarCheckSum(app, 0);
+                calendar.checkSum = Utilities.CalcCalendarCheckSum(app, (int)Constants.CalendarTypeID.APPOINTMENT);
             }
             else //Task
             {
                 Task task = (Task)appObject;
 
                 // Type 1 marks a task. AssignAppointmentItems has no case for it.
-                calendar.calendarTypeID = 1;
+                calendar.calendarTypeID = (int)Constants.CalendarTypeID.TASK;
                 calendar.itemID = Convert.ToInt64(task.ItemId.ToString());
                 calendar.subject = task.Subject;
                 calendar.size += task.Subject.Length;
@@ -348,7 +348,7 @@ namespace Belvizo
                 calendar.startDateTime = task.StartDate;
                 calendar.endDateTime = task.DueDate;
 
-                calendar.checkSum = Utilities.CalcCalendarCheckSum(task, 1);
+                calendar.checkSum = Utilities.CalcCalendarCheckSum(task, (int)Constants.CalendarTypeID.TASK);
 
             }
         }
@@ -492,7 +492,7 @@ namespace Belvizo
 
                             Int64 itmID = Convert.ToInt64(app.ItemId.ToString());
                             calendar.status = EVENT_STATUS_NOT_SYNC;
-                            int checksum = Utilities.CalcCalendarCheckSum(app, 0);
+                            int checksum = Utilities.CalcCalendarCheckSum(app, (int)Constants.CalendarTypeID.APPOINTMENT);
 
                             bool bCalendarExist = dBase.IsCalendarExist(itmID, ref calendar);
 
@@ -582,7 +582,7 @@ namespace Belvizo
 
                             Int64 itmID = Convert.ToInt64(task.ItemId.ToString());
                             calendar.status = EVENT_STATUS_NOT_SYNC;
-                            int checksum = Utilities.CalcCalendarCheckSum(task, 1);
+                            int checksum = Utilities.CalcCalendarCheckSum(task, (int)Constants.CalendarTypeID.TASK);
 
                             bool bCalendarExist = dBase.IsCalendarExist(itmID, ref calendar);
 

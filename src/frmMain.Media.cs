@@ -74,10 +74,10 @@ namespace Belvizo
 						// The Outlook item id is turned into a long through its string form and
 						// used as the database key.
 						long itemID = System.Convert.ToInt64(item.ItemId.ToString()); 
-						calendar.status=-1;
+						calendar.status=EVENT_STATUS_NOT_SYNC;
 						// The second argument says which kind of item is checksummed: 0 for an
 						// appointment, 1 for a task.
-						int checkSum = Utilities.CalcCalendarCheckSum(item,0); 
+						int checkSum = Utilities.CalcCalendarCheckSum(item,(int)Constants.CalendarTypeID.APPOINTMENT); 
 						bool isExist = databaseLayer.IsCalendarExist(itemID,ref calendar);
 						// A new item is stored with its current checksum and starts as status 1,
 						// which means selected for archiving.
@@ -146,9 +146,9 @@ namespace Belvizo
 
 						Calendar calendar = new Calendar();
 						long itemID = System.Convert.ToInt64(item.ItemId.ToString());
-						calendar.status = -1;
+						calendar.status = EVENT_STATUS_NOT_SYNC;
 
-						int checkSum = Utilities.CalcCalendarCheckSum(item,1); 
+						int checkSum = Utilities.CalcCalendarCheckSum(item,(int)Constants.CalendarTypeID.TASK); 
 						bool isExist = databaseLayer.IsCalendarExist(itemID,ref calendar);
 						if (!isExist)
 						{
@@ -367,7 +367,7 @@ namespace Belvizo
 									gallery.mimeType = fileInfo.Extension.Substring(1);
 									gallery.size = fileInfo.Length;
 									gallery.CreatedDate = fileInfo.CreationTime;
-									gallery.typeID=12;
+									gallery.typeID=(int)Constants.typeID.Image;
 									if (!databaseLayer.IsBinaryExist(ref gallery))
 									{
 										databaseLayer.InsertBinary(gallery);
@@ -494,7 +494,7 @@ namespace Belvizo
 									gallery.mimeType = fileInfo.Extension.Substring(1);
 									gallery.size = fileInfo.Length;
 									gallery.CreatedDate = fileInfo.CreationTime;
-									gallery.typeID=12;
+									gallery.typeID=(int)Constants.typeID.Image;
 									if (!databaseLayer.IsBinaryExist(ref gallery))
 									{
 										databaseLayer.InsertBinary(gallery);
@@ -588,7 +588,7 @@ namespace Belvizo
 								gallery.mimeType = fileInfo.Extension.Substring(1);
 								gallery.size = fileInfo.Length;
 								gallery.CreatedDate = fileInfo.CreationTime;
-								gallery.typeID=12;
+								gallery.typeID=(int)Constants.typeID.Image;
 								gallery.status=-1;
 								bool isExist = databaseLayer.IsBinaryExist(ref gallery);
 								if (!isExist)
@@ -770,7 +770,7 @@ namespace Belvizo
 							gallery.size = fileInfo.Length;
 							gallery.CreatedDate = fileInfo.CreationTime;
 							// Videos are stored with typeID 10. Images use 12 and audio uses 11.
-							gallery.typeID=10;
+							gallery.typeID=(int)Constants.typeID.Video;
 							gallery.status=-1;
 							bool isExist = databaseLayer.IsBinaryExist(ref gallery);
 							if (!isExist)
@@ -910,7 +910,7 @@ namespace Belvizo
 								gallery.size = fileInfo.Length;
 								gallery.CreatedDate = fileInfo.CreationTime;
 								// Audio is stored with typeID 11.
-								gallery.typeID=11;
+								gallery.typeID=(int)Constants.typeID.Audio;
 								gallery.status=-1;
 								bool isExist = databaseLayer.IsBinaryExist(ref gallery);
 								if (!isExist)

@@ -165,14 +165,14 @@ namespace Belvizo {
 									}
 
 									switch(aCalendar.calendarTypeID) {
-										case 1: //task
+										case (int)Constants.CalendarTypeID.TASK: //task
 											try {
 												aTask = new Microsoft.WindowsMobile.PocketOutlook.Task(itemID);
 											}catch{
 												iDB.DeleteCalendar(aCalendar.itemID);
 												continue;
 											}
-											checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+											checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 											// Here the comparison is against the checksum stored
 											// in the local database, not the one sent by the
 											// server, so any difference raises the conflict
@@ -201,7 +201,7 @@ namespace Belvizo {
 											// reported checksum matches the item as it now looks
 											// on the device, not as it looked before the download.
 											AssignTaskItems(ref aTask, aCalendar);
-											checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+											checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 											pocketOutlookItemID = Convert.ToInt64(aTask.ItemId.ToString());
 											aTask.Update();
 											break;
@@ -212,7 +212,7 @@ namespace Belvizo {
 												iDB.DeleteCalendar(aCalendar.itemID);
 												continue;
 											}
-											checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+											checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 											if(localCalendar.checkSum != checkSum){ //different with local calendar
 												frmConflict objConflict = new frmConflict(aAppt, aCalendar, frmConflict.ConflictType.appointment);
 												DialogResult objDlgResult = objConflict.ShowDialog();
@@ -234,7 +234,7 @@ namespace Belvizo {
 											}
                       
 											AssignAppointmentItems(ref aAppt, aCalendar);
-											checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+											checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 											pocketOutlookItemID = Convert.ToInt64(aAppt.ItemId.ToString());
 											aAppt.Update();
 											break;
@@ -246,13 +246,13 @@ namespace Belvizo {
 								if(!itemUpdated) {
 									switch(aCalendar.calendarTypeID)
                   {
-										case 1: //task
+										case (int)Constants.CalendarTypeID.TASK: //task
 											aTask = new Microsoft.WindowsMobile.PocketOutlook.Task();											
 											// Adding before assigning gives the task its ItemId;
 											// Update() then saves the assigned fields.
 											m_session.Tasks.Items.Add(aTask);
 											AssignTaskItems(ref aTask, aCalendar);
-											checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+											checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 											
                       pocketOutlookItemID = Convert.ToInt64(aTask.ItemId.ToString());
 											aTask.Update();
@@ -261,7 +261,7 @@ namespace Belvizo {
 											aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment();											
 											m_session.Appointments.Items.Add(aAppt);
 											AssignAppointmentItems(ref aAppt, aCalendar);
-											checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+											checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 											
 											pocketOutlookItemID = Convert.ToInt64(aAppt.ItemId.ToString());
 											aAppt.Update();
@@ -372,7 +372,7 @@ namespace Belvizo {
 									try{
 										itemID = new ItemId((int)aCalendar.itemID);
 										// The item opened here is the one the switch below updates.
-										if(aCalendar.calendarTypeID == 1)
+										if(aCalendar.calendarTypeID == (int)Constants.CalendarTypeID.TASK)
 											aTask = new Microsoft.WindowsMobile.PocketOutlook.Task(itemID);
 										else
 											aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment(itemID);
@@ -386,8 +386,8 @@ namespace Belvizo {
 								if(itemFound) {
 								switch(aCalendar.calendarTypeID)
                 {
-									case 1: //task
-										checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+									case (int)Constants.CalendarTypeID.TASK: //task
+										checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 										oldCheckSum = aCalendar.checkSum;
 										// An oldCheckSum of 0 means no checksum has been recorded
 										// for this item, so it is overwritten without asking; only
@@ -408,14 +408,14 @@ namespace Belvizo {
                       }
 										}
 										AssignTaskItems(ref aTask, aCalendar);
-										checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+										checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 										pocketOutlookItemID = Convert.ToInt64(aTask.ItemId.ToString());
 
 										aTask.Update();
 										break;
 									default: //appointment
                     // Calculate the check sum of item from unit
-										checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+										checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 										oldCheckSum = aCalendar.checkSum;
 										// Same rule as for tasks: zero skips the conflict dialog,
 										// and any other mismatch lets the user keep the local
@@ -436,7 +436,7 @@ namespace Belvizo {
 										}
 
 										AssignAppointmentItems(ref aAppt, aCalendar);
-										checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+										checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 										pocketOutlookItemID = Convert.ToInt64(aAppt.ItemId.ToString());
 
 										aAppt.Update();
@@ -448,14 +448,14 @@ namespace Belvizo {
 								else {
 									switch(aCalendar.calendarTypeID)
                   {
-									  case 1: //task
+									  case (int)Constants.CalendarTypeID.TASK: //task
 											// New items are filled in before being added to the
 											// session, unlike the group path, which adds first and
 											// assigns afterwards; Add assigns the ItemId that is
 											// read next.
 											aTask = new Microsoft.WindowsMobile.PocketOutlook.Task();											
 											AssignTaskItems(ref aTask, aCalendar);
-										  checkSum = Utilities.CalcCalendarCheckSum(aTask, 1);
+										  checkSum = Utilities.CalcCalendarCheckSum(aTask, (int)Constants.CalendarTypeID.TASK);
 											m_session.Tasks.Items.Add(aTask);
                       
 											pocketOutlookItemID = Convert.ToInt64(aTask.ItemId.ToString());
@@ -464,7 +464,7 @@ namespace Belvizo {
 											aAppt = new Microsoft.WindowsMobile.PocketOutlook.Appointment();
 
 											AssignAppointmentItems(ref aAppt, aCalendar);
-										  checkSum = Utilities.CalcCalendarCheckSum(aAppt, 0);
+										  checkSum = Utilities.CalcCalendarCheckSum(aAppt, (int)Constants.CalendarTypeID.APPOINTMENT);
 											m_session.Appointments.Items.Add(aAppt);
 									
 											pocketOutlookItemID = Convert.ToInt64(aAppt.ItemId.ToString());
