@@ -28,10 +28,10 @@ namespace Belvizo
                 // Integer division by 1000: 25,600 bytes gives 25 and shows "25 Kb". Anything
                 // under 1000 bytes gives 0, so the raw byte count is shown instead, e.g. "999
                 // Bytes".
-                int isKb = g_totalSize / 1000;
-                if (isKb > 0)
+                int sizeKb = g_totalSize / 1000;
+                if (sizeKb > 0)
                 {
-                    confirmationMsg = rm.GetString("START_ARCHIVING", ci) + " " + totalSelected + " " + rm.GetString("ITEMS", ci) + " (" + isKb + " Kb) " + rm.GetString("WITH_RSEVEN", ci);
+                    confirmationMsg = rm.GetString("START_ARCHIVING", ci) + " " + totalSelected + " " + rm.GetString("ITEMS", ci) + " (" + sizeKb + " Kb) " + rm.GetString("WITH_RSEVEN", ci);
                 }
                 else
                 {
@@ -514,11 +514,11 @@ namespace Belvizo
                                 string strRecipients = "";
                                 // Empty entries are skipped, and each kept entry is followed by a
                                 // comma, e.g. "A,B,".
-                                foreach (string Digit in recipients)
+                                foreach (string recipient in recipients)
                                 {
-                                    if (Digit.Length > 0)
+                                    if (recipient.Length > 0)
                                     {
-                                        strRecipients += Digit.ToString() + ",";
+                                        strRecipients += recipient.ToString() + ",";
                                     }
                                 }
 
