@@ -41,27 +41,27 @@ namespace Belvizo
                 // would delete rows for contacts that still exist, or none at all.
                 database.MarkAllForDelete("Contact");
                 Utilities.Logging("start search contact");
-                int num = 0;
-                int num2 = 0;
-                string str = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
-                string str2 = "";
+                int totalSize = 0;
+                int selectedCount = 0;
+                string statusText = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
+                string lastStatusText = "";
                 OutlookSession session = new OutlookSession();
-                updateSyncDataValue(5, str, true);
-                bool flag = false;
+                updateSyncDataValue(5, statusText, true);
+                bool failed = false;
                 bool capReached = false;
                 try
                 {
-                    int num3 = 0;
-                    foreach (Contact contact2 in session.Contacts.Items)
+                    int insertIndex = 0;
+                    foreach (Contact contact in session.Contacts.Items)
                     {
-                        long num4;
+                        long itemId;
                         // The list is capped at 300 entries. Breaking here also skips the final
                         // delete of marked rows, because the guard after the loop checks the cap
                         // flag as well as the error and stop flags.
                         if (Utilities.ContactsList.Count >= 300)
                         {
                             MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CONTACT", ci));
-                            updateSyncDataValue(5, str, false);
+                            updateSyncDataValue(5, statusText, false);
                             capReached = true;
                             break;
                         }
@@ -69,19 +69,19 @@ namespace Belvizo
                         // rows that were not visited.
                         if (this._bStopSearchData)
                         {
-                            updateSyncDataValue(5, str, false);
+                            updateSyncDataValue(5, statusText, false);
                             break;
                         }
-                        contact2.GetHashCode();
+                        contact.GetHashCode();
                         Contacts items = new Contacts();
                         // The ItemId is read through its string form and parsed into a long, the
                         // key used for database rows.
-                        items.itemID = num4 = Convert.ToInt64(contact2.ItemId.ToString());
+                        items.itemID = itemId = Convert.ToInt64(contact.ItemId.ToString());
                         // Every contact is counted as a fixed 1000 bytes, so the kilobyte figure
                         // equals the number of selected contacts. For example, 37 selected gives
                         // 37000 / 1000 = 37 KB.
                         items.size = 0x3e8;
-                        items.name = contact2.FileAs;
+                        items.name = contact.FileAs;
                         // -1 means not yet classified. IsContactExist is expected to fill status
                         // and checkSum from the stored row.
                         items.status = -1;
@@ -89,8 +89,8 @@ namespace Belvizo
                         // photo.
                         try
                         {
-                            Size size = contact2.Picture.Size;
-                            if ((size.Height > 0) && (contact2.Picture.Width > 0))
+                            Size size = contact.Picture.Size;
+                            if ((size.Height > 0) && (contact.Picture.Width > 0))
                             {
                                 items.isPhotoExist = true;
                             }
@@ -100,54 +100,54 @@ namespace Belvizo
                         }
                         // The current checksum is compared with the stored one to find local edits
                         // since the last sync.
-                        int num5 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
-                        bool flag2 = database.IsContactExist(num4, ref items);
+                        int checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(contact));
+                        bool flag2 = database.IsContactExist(itemId, ref items);
                         if (!flag2)
                         {
-                            database.InsertContacts(num4);
-                            database.UpdateContact(num4, "checksum", Convert.ToInt32(num5));
+                            database.InsertContacts(itemId);
+                            database.UpdateContact(itemId, "checksum", Convert.ToInt32(checksum));
                             // Status 1 means selected for upload, and 0 means known but not
                             // selected; both are listed. Status 2 means already synced.
                             items.status = 1;
                         }
                         if ((items.status < 2) && (items.status > -1))
                         {
-                            // num3 counts only the contacts inserted in this run, so they go in
+                            // insertIndex counts only the contacts inserted in this run, so they go in
                             // from the front of the list in scan order, ahead of anything already
                             // there.
-                            Utilities.ContactsList.Insert(num3, items);
+                            Utilities.ContactsList.Insert(insertIndex, items);
                             this.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
-                            num3++;
+                            insertIndex++;
                         }
-                        else if (((items.status == 2) && (num5 != items.checkSum)) && (items.checkSum > 0))
+                        else if (((items.status == 2) && (checksum != items.checkSum)) && (items.checkSum > 0))
                         {
-                            Utilities.ContactsList.Insert(num3, items);
+                            Utilities.ContactsList.Insert(insertIndex, items);
                             // The status goes back to 1 in memory before the UI is updated, so the
                             // row appears checked.
                             items.status = 1;
-                            database.UpdateContact(num4, "status", 1);
-                            database.UpdateContact(num4, "checksum", Convert.ToInt32(num5));
+                            database.UpdateContact(itemId, "status", 1);
+                            database.UpdateContact(itemId, "checksum", Convert.ToInt32(checksum));
                             this.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
-                            num3++;
+                            insertIndex++;
                         }
                         if (items.status == 1)
                         {
-                            num += items.size;
-                            num2++;
+                            totalSize += items.size;
+                            selectedCount++;
                         }
-                        str = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + num2 + " " + rm.GetString("SELECTED", ci) + ", " + (num / 0x3e8) + " " + rm.GetString("KBYTES", ci);
+                        statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 0x3e8) + " " + rm.GetString("KBYTES", ci);
                         // The status text is refreshed only when the count is a multiple of 10 and
                         // the text has changed, to cut the number of UI calls; the finally block
                         // posts the last value.
-                        if ((str2 != str) && ((Utilities.ContactsList.Count % 10) == 0))
+                        if ((lastStatusText != statusText) && ((Utilities.ContactsList.Count % 10) == 0))
                         {
-                            updateSyncDataValue(5, str, true);
-                            str2 = str;
+                            updateSyncDataValue(5, statusText, true);
+                            lastStatusText = statusText;
                         }
                     }
                     // The marked rows are deleted only after a full pass with no exception, no
                     // user stop and no cap, so a partial scan never removes rows.
-                    if (!flag && !this._bStopSearchData && !capReached)
+                    if (!failed && !this._bStopSearchData && !capReached)
                     {
                         database.DeleteMarkItems("Contact");
                     }
@@ -156,24 +156,24 @@ namespace Belvizo
                 {
                     // Setting the flag here has no effect on the guard above, since that guard has
                     // already run; it records the failure only.
-                    flag = true;
+                    failed = true;
                     Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[SQL contact Exception Error]\n");
                 }
                 catch (OutOfMemoryException exception)
                 {
-                    flag = true;
+                    failed = true;
                     Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "Memory Low : [Contact items]\n" + exception.StackTrace);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    flag = true;
-                    Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception2.StackTrace);
+                    failed = true;
+                    Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception.StackTrace);
                 }
                 finally
                 {
                     // Runs on every exit path, including the 300 limit and a user stop, so the
                     // progress indicator always ends up turned off.
-                    updateSyncDataValue(5, str, false);
+                    updateSyncDataValue(5, statusText, false);
                     if (session != null)
                     {
                         session.Dispose();
@@ -193,10 +193,10 @@ namespace Belvizo
                 Utilities.Logging("end search contact = " + Utilities.ContactsList.Count);
                 isContactRunning = false;
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
                 isContactRunning = false;
-                Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception3.StackTrace);
+                Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception.StackTrace);
             }
         }
 
@@ -209,27 +209,27 @@ namespace Belvizo
                 // Replays the contacts recorded in the local database instead of enumerating the
                 // whole Outlook store, and lists them without reading checksums or photos.
                 Database database = new Database();
-                int num = 0;
-                int num2 = 0;
-                string str = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
+                int totalSize = 0;
+                int selectedCount = 0;
+                string statusText = "0 " + rm.GetString("ITEMS", ci) + ", 0 " + rm.GetString("SELECTED", ci) + ", 0 " + rm.GetString("KBYTES", ci);
                 OutlookSession session = new OutlookSession();
-                updateSyncDataValue(5, str, true);
+                updateSyncDataValue(5, statusText, true);
                 try
                 {
                     ArrayList syncItemsFromDB = new ArrayList();
                     database.GetSyncItemsFromDB(Constants.UploadItems.Contacts, ref syncItemsFromDB);
                     int count = 0;
-                    foreach (Contacts contacts2 in syncItemsFromDB)
+                    foreach (Contacts storedContact in syncItemsFromDB)
                     {
                         if (Utilities.ContactsList.Count >= 300)
                         {
                             MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + 300 + " " + rm.GetString("FOUND_CONTACT", ci));
-                            updateSyncDataValue(5, str, false);
+                            updateSyncDataValue(5, statusText, false);
                             break;
                         }
                         if (this._bStopSearchData)
                         {
-                            updateSyncDataValue(5, str, false);
+                            updateSyncDataValue(5, statusText, false);
                             break;
                         }
                         try
@@ -237,10 +237,10 @@ namespace Belvizo
                             // PocketOutlook ItemId takes an int, so a stored itemID above
                             // Int32.MaxValue throws here and that row is skipped by the catch
                             // below.
-                            ItemId itemId = new ItemId(Convert.ToInt32(contacts2.itemID));
+                            ItemId itemId = new ItemId(Convert.ToInt32(storedContact.itemID));
                             Contacts items = new Contacts();
                             Contact contact = new Contact(itemId);
-                            items.itemID = contacts2.itemID;
+                            items.itemID = storedContact.itemID;
                             items.name = contact.FileAs;
                             items.size = 0x3e8;
                             Utilities.ContactsList.Insert(count, items);
@@ -250,10 +250,10 @@ namespace Belvizo
                             // otherwise the selected count and size stay at zero.
                             if (items.status == 1)
                             {
-                                num += items.size;
-                                num2++;
+                                totalSize += items.size;
+                                selectedCount++;
                             }
-                            str = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + num2 + " " + rm.GetString("SELECTED", ci) + ", " + (num / 0x3e8) + " " + rm.GetString("KBYTES", ci);
+                            statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 0x3e8) + " " + rm.GetString("KBYTES", ci);
                             continue;
                         }
                         catch
@@ -272,13 +272,13 @@ namespace Belvizo
                 {
                     Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "Memory Low : [Contact items]\n" + exception.StackTrace);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception2.StackTrace);
+                    Utilities.DisplayError(Constants.ErrorLevel.CRITICAL, "[Contact items Error]\n" + exception.StackTrace);
                 }
                 finally
                 {
-                    updateSyncDataValue(5, str, false);
+                    updateSyncDataValue(5, statusText, false);
                     if (session != null)
                     {
                         session.Dispose();
@@ -295,12 +295,12 @@ namespace Belvizo
                 }
                 // The list rows are added only after the loop finishes, so the UI fills in one
                 // pass instead of row by row.
-                updateSyncDataValue(5, str, false);
+                updateSyncDataValue(5, statusText, false);
                 // Every entry in the shared ContactsList is pushed again, including entries left
                 // over from earlier runs, because the list is not cleared here.
-                foreach (Contacts contacts3 in Utilities.ContactsList)
+                foreach (Contacts listedContact in Utilities.ContactsList)
                 {
-                    this.Invoke(new EventHandler(UpdateContactUI), new object[] { contacts3 });
+                    this.Invoke(new EventHandler(UpdateContactUI), new object[] { listedContact });
                 }
                 isContactRunning = false;
             }
@@ -359,9 +359,9 @@ namespace Belvizo
             StreamWriter writer = new StreamWriter(stream);
             filePath = path;
             writer.WriteLine("<data>");
-            foreach (object obj2 in listUp)
+            foreach (object item in listUp)
             {
-                Hashtable hashtable = (Hashtable) obj2;
+                Hashtable hashtable = (Hashtable) item;
                 if ((syncType == 0) || (syncType == 2))
                 {
                     writer.WriteLine("<contact>");
@@ -376,12 +376,12 @@ namespace Belvizo
                 }
                 // item64 is held back and written after the other fields, so it is always the last
                 // child element whatever order the hashtable enumerates in.
-                string str2 = "0";
+                string item64Value = "0";
                 foreach (DictionaryEntry entry in hashtable)
                 {
                     if (entry.Key.ToString() == "item64")
                     {
-                        str2 = entry.Value.ToString();
+                        item64Value = entry.Value.ToString();
                         continue;
                     }
                     // Keys and values are written without XML escaping, so a value containing < or
@@ -391,7 +391,7 @@ namespace Belvizo
                 }
                 if (hashtable.ContainsKey("item64"))
                 {
-                    string str4 = "<item64>" + str2 + "</item64>";
+                    string str4 = "<item64>" + item64Value + "</item64>";
                     writer.WriteLine(str4);
                 }
                 if ((syncType == 0) || (syncType == 2))
@@ -454,37 +454,37 @@ namespace Belvizo
                             downloadStream.Close();
                         }
                         Hashtable systemIds = new Hashtable();
-                        foreach (object obj2 in items)
+                        foreach (object item in items)
                         {
                             try
                             {
-                                cal = (Calendar) obj2;
+                                cal = (Calendar) item;
                                 ItemId itemid = null;
                                 itemid = new ItemId((int) cal.itemID);
-                                int num3 = 0;
-                                int num4 = 0;
-                                bool flag = true;
+                                int checksum = 0;
+                                int serverChecksum = 0;
+                                bool deleteItem = true;
                                 int calendarTypeID = cal.calendarTypeID;
                                 // Type 1 is a task and every other type is an appointment, and
                                 // each is opened and checksummed as that kind.
                                 if (calendarTypeID == 1)
                                 {
                                     task = new Microsoft.WindowsMobile.PocketOutlook.Task(itemid);
-                                    num3 = Utilities.CalcCalendarCheckSum(task, 1);
-                                    num4 = cal.checkSum;
+                                    checksum = Utilities.CalcCalendarCheckSum(task, 1);
+                                    serverChecksum = cal.checkSum;
                                     // A checksum mismatch means the item changed locally, so the
                                     // user is asked before it is deleted. Matching checksums
                                     // delete without asking.
-                                    if (((num3 != num4) && (DialogResult.No == 
+                                    if (((checksum != serverChecksum) && (DialogResult.No == 
                                         MessageBox.Show(this.rm.GetString("TRY_DELETE_CAL", 
                                             this.ci) + task.Subject.ToString() + 
                                             ", Do you wish to continue?", "Delete Calendar", 
                                             MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, 
                                             MessageBoxDefaultButton.Button1))))
                                     {
-                                        flag = false;
+                                        deleteItem = false;
                                     }
-                                    if (flag)
+                                    if (deleteItem)
                                     {
                                         this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + task.Subject.ToString() });
                                         task.Delete();
@@ -497,18 +497,18 @@ namespace Belvizo
                                 else
                                 {
                                     appointment = new Appointment(itemid);
-                                    num3 = Utilities.CalcCalendarCheckSum(appointment, 0);
-                                    num4 = cal.checkSum;
-                                    if (((num3 != num4) && (DialogResult.No == 
+                                    checksum = Utilities.CalcCalendarCheckSum(appointment, 0);
+                                    serverChecksum = cal.checkSum;
+                                    if (((checksum != serverChecksum) && (DialogResult.No == 
                                         MessageBox.Show(this.rm.GetString("TRY_DELETE_CAL", 
                                             this.ci) + appointment.Subject.ToString() + 
                                             ", Do you wish to continue?", "Delete Calendar", 
                                             MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, 
                                             MessageBoxDefaultButton.Button1))))
                                     {
-                                        flag = false;
+                                        deleteItem = false;
                                     }
-                                    if (flag)
+                                    if (deleteItem)
                                     {
                                         this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + appointment.Subject.ToString() });
                                         appointment.Delete();
@@ -561,70 +561,70 @@ namespace Belvizo
         private int DownloadDeletedContact(string sessionID)
         {
             int numberDownloaded = 0;
-            PackedData.PackedCommon syncCalendar = new PackedData.PackedCommon();
+            PackedData.PackedCommon syncContact = new PackedData.PackedCommon();
             Contacts contact = new Contacts();
             Stream downloadStream = null;
-            ArrayList customerlist = null;
+            ArrayList contactList = null;
             string syncRespNominal = null;
             string fileNamepath = Path.Combine(Utilities.GetDir(), "SyncDeleteContacts.xml");
             if ((File.Exists(fileNamepath) && !UpdateLastPendingItems(fileNamepath, "updateContactAsDeleted", sessionID)))
             {
                 return numberDownloaded;
             }
-            syncCalendar.sessionID = sessionID;
-            string xml = PackedData.PackedContacts.downloadDeleteContats(syncCalendar);
+            syncContact.sessionID = sessionID;
+            string xml = PackedData.PackedContacts.downloadDeleteContats(syncContact);
             try
             {
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
                 {
-                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out customerlist))
+                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out contactList))
                     {
                         if (downloadStream != null)
                         {
                             downloadStream.Close();
                         }
                         Hashtable systemIds = new Hashtable();
-                        foreach (object obj2 in customerlist)
+                        foreach (object item in contactList)
                         {
                             // A new OutlookSession is created for every item and disposed when
                             // the item is done.
                             OutlookSession session = new OutlookSession();
-                            ContactDL items = (ContactDL) obj2;
-                            long num2 = 0L;
+                            ContactDL items = (ContactDL) item;
+                            long localId = 0L;
                             try
                             {
                                 // item1 holds the device ItemId. A value that is missing or does
                                 // not parse skips the item.
-                                num2 = Convert.ToInt64(items.itemsContact["item1"].ToString());
-                                int deviceItemID = Convert.ToInt32(num2);
+                                localId = Convert.ToInt64(items.itemsContact["item1"].ToString());
+                                int deviceItemID = Convert.ToInt32(localId);
                                 try
                                 {
-                                    int num4 = 0;
-                                    int num5 = 0;
-                                    bool flag = true;
+                                    int serverChecksum = 0;
+                                    int checksum = 0;
+                                    bool deleteItem = true;
                                     ItemId itemid = new ItemId(deviceItemID);
-                                    Microsoft.WindowsMobile.PocketOutlook.Contact contact2 = new Contact(itemid);
-                                    num5 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
+                                    Microsoft.WindowsMobile.PocketOutlook.Contact deviceContact = new Contact(itemid);
+                                    checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
                                     Hashtable itemsContact = items.itemsContact;
                                     if (itemsContact["item64"] != null)
                                     {
-                                        num4 = Convert.ToInt32(itemsContact["item64"].ToString());
+                                        serverChecksum = Convert.ToInt32(itemsContact["item64"].ToString());
                                     }
                                     // A local checksum of 0 is treated as unknown, so the contact
                                     // is deleted without asking.
-                                    if (((num5 != num4) && (num5 != 0)))
+                                    if (((checksum != serverChecksum) && (checksum != 0)))
                                     {
-                                        DialogResult result = MessageBox.Show(this.rm.GetString("TRY_DELETE", this.ci) + contact2.FileAs.ToString(), "privodex.com", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                                        DialogResult result = MessageBox.Show(this.rm.GetString("TRY_DELETE", this.ci) + deviceContact.FileAs.ToString(), "privodex.com", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                                         if (DialogResult.No == result)
                                         {
-                                            flag = false;
+                                            deleteItem = false;
                                         }
                                     }
-                                    if (flag)
+                                    if (deleteItem)
                                     {
-                                        this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + contact2.FileAs.ToString() });
-                                        contact2.Delete();
+                                        this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("DELETE", this.ci) + deviceContact.FileAs.ToString() });
+                                        deviceContact.Delete();
                                         numberDownloaded++;
                                     }
                                     // This is recorded whether or not the contact was deleted. If
@@ -673,7 +673,7 @@ namespace Belvizo
         /// Sets a contact's picture from the given URL. An empty URL clears the picture by setting
         /// empty.JPG from the program directory. It always returns an empty string.
         /// </summary>
-        private string DownloadContactPhoto(string sessionID, string url, Microsoft.WindowsMobile.PocketOutlook.Contact items)
+        private string DownloadContactPhoto(string sessionID, string url, Microsoft.WindowsMobile.PocketOutlook.Contact contact)
         {
             string str = string.Empty;
             Stream downloadStream = null;
@@ -692,7 +692,7 @@ namespace Belvizo
                             FileShare.ReadWrite);
                         Utilities.ReadWriteStream(downloadStream, toStream);
                         toStream.Close();
-                        items.SetPicture(path);
+                        contact.SetPicture(path);
                         if (File.Exists(path))
                         {
                             File.Delete(path);
@@ -701,9 +701,9 @@ namespace Belvizo
                 }
                 else
                 {
-                    Utilities.Logging("Remove contact photo for : " + items.FileAs.ToString() + "\r\n" + url);
+                    Utilities.Logging("Remove contact photo for : " + contact.FileAs.ToString() + "\r\n" + url);
                     string directoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-                    items.SetPicture(directoryName + @"\empty.JPG");
+                    contact.SetPicture(directoryName + @"\empty.JPG");
                 }
             }
             catch
@@ -725,10 +725,10 @@ namespace Belvizo
         {
             Stream downloadStream = null;
             int numberDownloaded = 0;
-            bool flag = false;
+            bool overwriteAll = false;
             PackedData.PackedCommon syncContact = new PackedData.PackedCommon();
             Contacts contact = new Contacts();
-            ArrayList customerlist = null;
+            ArrayList contactList = null;
             ArrayList downloadList = new ArrayList();
             string syncRespNominal = null;
             Belvizo.Database db = new Belvizo.Database();
@@ -751,36 +751,36 @@ namespace Belvizo
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
                 {
-                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out customerlist))
+                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out contactList))
                     {
                         if (downloadStream != null)
                         {
                             downloadStream.Close();
                         }
                         OutlookSession session;
-                        Microsoft.WindowsMobile.PocketOutlook.Contact contact2;
-                        int num2;
-                        int num3;
-                        bool flag2;
+                        Microsoft.WindowsMobile.PocketOutlook.Contact deviceContact;
+                        int serverChecksum;
+                        int checksum;
+                        bool recordItem;
                         ContactDL items;
-                        long num4;
-                        int num5 = 0;
+                        long localId;
+                        int linkedId = 0;
                         ItemId itemid;
-                        Microsoft.WindowsMobile.PocketOutlook.Contact contact3;
+                        Microsoft.WindowsMobile.PocketOutlook.Contact serverContact;
                         DialogResult result;
-                        string str3;
-                        foreach (object obj2 in customerlist)
+                        string photoUrl;
+                        foreach (object item in contactList)
                         {
                             session = new OutlookSession();
-                            contact2 = null;
-                            num2 = 0;
-                            num3 = 0;
-                            flag2 = true;
-                            items = (ContactDL) obj2;
-                            num4 = 0L;
+                            deviceContact = null;
+                            serverChecksum = 0;
+                            checksum = 0;
+                            recordItem = true;
+                            items = (ContactDL) item;
+                            localId = 0L;
                             try
                             {
-                                num4 = Convert.ToInt64(items.itemsContact["item1"].ToString());
+                                localId = Convert.ToInt64(items.itemsContact["item1"].ToString());
                                 bool isNewContact = false;
                                 // A linked ID whose device contact no longer exists has its
                                 // database row removed, and the loop then runs again and falls
@@ -788,133 +788,133 @@ namespace Belvizo
                                 // instead of an error.
                                 while (true)
                                 {
-                                    if (!db.IsContactExist(num4))
+                                    if (!db.IsContactExist(localId))
                                     {
-                                        contact2 = new Microsoft.WindowsMobile.PocketOutlook.Contact();
-                                        PackedData.PackedContacts.ContactLookup(ref contact2, ref num2, items.itemsContact);
-                                        session.Contacts.Items.Add(contact2);
-                                        num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
+                                        deviceContact = new Microsoft.WindowsMobile.PocketOutlook.Contact();
+                                        PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
+                                        session.Contacts.Items.Add(deviceContact);
+                                        checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
                                         // The ItemId exists only after the Add call, so the
                                         // database row is keyed by the new local ID.
-                                        num4 = Convert.ToInt64(contact2.ItemId.ToString());
-                                        db.InsertContacts(num4);
+                                        localId = Convert.ToInt64(deviceContact.ItemId.ToString());
+                                        db.InsertContacts(localId);
                                         isNewContact = true;
                                         break;
                                     }
-                                    num5 = Convert.ToInt32(num4);
+                                    linkedId = Convert.ToInt32(localId);
                                     try
                                     {
-                                        itemid = new ItemId(num5);
-                                        contact2 = new Microsoft.WindowsMobile.PocketOutlook.Contact(itemid);
+                                        itemid = new ItemId(linkedId);
+                                        deviceContact = new Microsoft.WindowsMobile.PocketOutlook.Contact(itemid);
                                         break;
                                     }
                                     catch
                                     {
-                                        db.DeleteContact(num4);
+                                        db.DeleteContact(localId);
                                     }
                                 }
                                 if (!isNewContact)
                                 {
-                                    num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
-                                    // contact3 is an unsaved copy of the server version, used only
+                                    checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
+                                    // serverContact is an unsaved copy of the server version, used only
                                     // to show the conflict and, if the user picks No, to add it as
                                     // a separate contact.
-                                    contact3 = new Microsoft.WindowsMobile.PocketOutlook.Contact();
-                                    PackedData.PackedContacts.ContactLookup(ref contact3, ref num2, items.itemsContact);
-                                    // ContactLookup puts the server checksum in num2. A difference
+                                    serverContact = new Microsoft.WindowsMobile.PocketOutlook.Contact();
+                                    PackedData.PackedContacts.ContactLookup(ref serverContact, ref serverChecksum, items.itemsContact);
+                                    // ContactLookup puts the server checksum in serverChecksum. A difference
                                     // from the local checksum means both sides changed, and a
                                     // server checksum of 0 is treated as unknown, so there is no
                                     // conflict.
-                                    if (num3 != num2 && num2 != 0)
+                                    if (checksum != serverChecksum && serverChecksum != 0)
                                     {
-                                        // flag is set once the user cancels a conflict dialog.
+                                        // overwriteAll is set once the user cancels a conflict dialog.
                                         // From then on, every later conflict in this run is
                                         // resolved by overwriting the local contact without
                                         // asking.
-                                        if (!flag)
+                                        if (!overwriteAll)
                                         {
-                                            frmConflict conflict = new frmConflict(contact2, contact3, frmConflict.ConflictType.contact);
+                                            frmConflict conflict = new frmConflict(deviceContact, serverContact, frmConflict.ConflictType.contact);
                                             result = conflict.ShowDialog();
                                             // Yes means the server version overwrites the local
                                             // contact. No means both are kept, with the server
                                             // copy added as a new contact.
                                             if (DialogResult.Yes == result)
                                             {
-                                                PackedData.PackedContacts.ContactLookup(ref contact2, ref num2, items.itemsContact);
-                                                contact2.Update();
-                                                num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
-                                                // num5 holds the linked ID, so the row key is
+                                                PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
+                                                deviceContact.Update();
+                                                checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
+                                                // linkedId holds the linked ID, so the row key is
                                                 // unchanged; the value goes back through Int32,
                                                 // which the ItemId constructor already required.
-                                                num4 = Convert.ToInt64(num5);
+                                                localId = Convert.ToInt64(linkedId);
                                             }
                                             else if (DialogResult.No == result)
                                             {
-                                                session.Contacts.Items.Add(contact3);
-                                                num4 = Convert.ToInt64(contact3.ItemId.ToString());
-                                                // From here on num4 names the new copy, so the
+                                                session.Contacts.Items.Add(serverContact);
+                                                localId = Convert.ToInt64(serverContact.ItemId.ToString());
+                                                // From here on localId names the new copy, so the
                                                 // server contactid is linked to that copy instead of
                                                 // the original.
-                                                db.InsertContacts(num4);
+                                                db.InsertContacts(localId);
                                                 // The photo and the checksum below are the copy's.
-                                                contact2 = contact3;
-                                                num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
+                                                deviceContact = serverContact;
+                                                checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
                                             }
                                             else
                                             {
-                                                flag = true;
+                                                overwriteAll = true;
                                             }
                                         }
                                         else
                                         {
-                                            PackedData.PackedContacts.ContactLookup(ref contact2, ref num2, items.itemsContact);
-                                            contact2.Update();
-                                            num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
-                                            num4 = Convert.ToInt64(num5);
+                                            PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
+                                            deviceContact.Update();
+                                            checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
+                                            localId = Convert.ToInt64(linkedId);
                                         }
                                     }
                                     else
                                     {
-                                        PackedData.PackedContacts.ContactLookup(ref contact2, ref num2, items.itemsContact);
-                                        contact2.Update();
-                                        num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
-                                        num4 = Convert.ToInt64(num5);
+                                        PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
+                                        deviceContact.Update();
+                                        checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
+                                        localId = Convert.ToInt64(linkedId);
                                     }
                                 }
                                 if (items.itemsContact["item99"] != null)
                                 {
-                                    str3 = items.itemsContact["item99"].ToString();
-                                    this.DownloadContactPhoto(sessionID, str3, contact2);
+                                    photoUrl = items.itemsContact["item99"].ToString();
+                                    this.DownloadContactPhoto(sessionID, photoUrl, deviceContact);
                                     // Setting the picture changes the checksum, so it is computed
                                     // again. Otherwise the next scan would see the contact as
                                     // locally changed and upload it again.
-                                    num3 = Convert.ToInt32(Utilities.CalcContactCheckSum(contact2));
+                                    checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
                                 }
-                                else if (contact2.Picture != null)
+                                else if (deviceContact.Picture != null)
                                 {
                                     Utilities.Logging("item99-1 = null");
                                     string root = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
-                                    contact2.SetPicture(root + @"\empty.JPG");
+                                    deviceContact.SetPicture(root + @"\empty.JPG");
                                     Utilities.Logging("item99 = null");
                                 }
-                                // flag2 is never cleared in this method, so every contact
+                                // recordItem is never cleared in this method, so every contact
                                 // processed without an exception is recorded.
-                                if (flag2)
+                                if (recordItem)
                                 {
-                                    Hashtable hashtable3 = new Hashtable();
+                                    Hashtable hashtable = new Hashtable();
                                     // These values become the XML reply. item64 is written last by
                                     // GenUpdateXML.
-                                    hashtable3["contactid"] = items.contactId;
-                                    hashtable3["item1"] = num4;
-                                    hashtable3["item64"] = num3;
-                                    db.UpdateContact(num4, "contactid", items.contactId);
+                                    hashtable["contactid"] = items.contactId;
+                                    hashtable["item1"] = localId;
+                                    hashtable["item64"] = checksum;
+                                    db.UpdateContact(localId, "contactid", items.contactId);
                                     // Status 2 marks the contact as synced, so the next scan shows
                                     // it again only if its checksum changes.
-                                    db.UpdateContact(num4, "status", 2);
-                                    db.UpdateContact(num4, "checksum", num3);
+                                    db.UpdateContact(localId, "status", 2);
+                                    db.UpdateContact(localId, "checksum", checksum);
                                     numberDownloaded++;
-                                    downloadList.Add(hashtable3);
-                                    this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("ADDING", this.ci) + contact2.FileAs.ToString() });
+                                    downloadList.Add(hashtable);
+                                    this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { this.rm.GetString("ADDING", this.ci) + deviceContact.FileAs.ToString() });
                                 }
                             }
                             catch (NullReferenceException)
@@ -932,11 +932,11 @@ namespace Belvizo
                         }
                         if (downloadList.Count > 0)
                         {
-                            string str2 = "";
+                            string path = "";
                             // syncType 0 writes 0SyncUpdate.xml, the same file checked at the
                             // start, so a failed send is retried on the next run.
-                            this.GenUpdateXML(downloadList, ref str2, 0);
-                            this.UpdateLastPendingItems(str2, "updateContactLocalID", sessionID);
+                            this.GenUpdateXML(downloadList, ref path, 0);
+                            this.UpdateLastPendingItems(path, "updateContactLocalID", sessionID);
                         }
                     }
                     else
