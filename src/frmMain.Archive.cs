@@ -958,7 +958,7 @@ namespace Belvizo
             {
                 if (lvContacts.Items[i].Checked)
                 {
-                    Contacts cont = Utilities.ContactsList[i] as Contacts;
+                    Contacts cont = Utilities.ContactsList[i];
                     uploadList.Add(cont);
                 }
             }
@@ -969,7 +969,7 @@ namespace Belvizo
             {
                 if (lstvCallLogs.Items[i].Checked)
                 {
-                    CallLogs call = Utilities.CallLogsList[i] as CallLogs;
+                    CallLogs call = Utilities.CallLogsList[i];
                     uploadList.Add(call);
                 }
             }
@@ -982,7 +982,7 @@ namespace Belvizo
                 if (lvMessages.Items[j - i].Checked)
                 {
 
-                    Messages msg = Utilities.MessageList[j - i] as Messages;
+                    Messages msg = Utilities.MessageList[j - i];
 
                     uploadList.Add(msg);
                 }
@@ -992,7 +992,7 @@ namespace Belvizo
             {
                 if (lvGallery.Items[i].Checked)
                 {
-                    Gallery img = Utilities.ImageList[i] as Gallery;
+                    Gallery img = Utilities.ImageList[i];
                     uploadList.Add(img);
                 }
             }
@@ -1002,7 +1002,7 @@ namespace Belvizo
             {
                 if (lvAudio.Items[i].Checked)
                 {
-                    Gallery audio = Utilities.AudioList[i] as Gallery;
+                    Gallery audio = Utilities.AudioList[i];
                     uploadList.Add(audio);
                 }
             }
@@ -1011,7 +1011,7 @@ namespace Belvizo
             {
                 if (lvVideo.Items[i].Checked)
                 {
-                    Gallery video = Utilities.VideoList[i] as Gallery;
+                    Gallery video = Utilities.VideoList[i];
                     uploadList.Add(video);
                 }
             }
@@ -1020,7 +1020,7 @@ namespace Belvizo
             {
                 if (lvCalendar.Items[i].Checked)
                 {
-                    Calendar cal = Utilities.CalendarList[i] as Calendar;
+                    Calendar cal = Utilities.CalendarList[i];
                     uploadList.Add(cal);
                 }
             }

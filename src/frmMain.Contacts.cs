@@ -101,11 +101,10 @@ namespace Belvizo
                         // The current checksum is compared with the stored one to find local edits
                         // since the last sync.
                         int checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(contact));
-                        bool flag2 = database.IsContactExist(itemId, ref items);
-                        if (!flag2)
+                        if (!database.IsContactExist(itemId, ref items))
                         {
                             database.InsertContacts(itemId);
-                            database.UpdateContact(itemId, "checksum", Convert.ToInt32(checksum));
+                            database.UpdateContact(itemId, "checksum", checksum);
                             // Status 1 means selected for upload, and 0 means known but not
                             // selected; both are listed. Status 2 means already synced.
                             items.status = 1;
@@ -126,7 +125,7 @@ namespace Belvizo
                             // row appears checked.
                             items.status = 1;
                             database.UpdateContact(itemId, "status", 1);
-                            database.UpdateContact(itemId, "checksum", Convert.ToInt32(checksum));
+                            database.UpdateContact(itemId, "checksum", checksum);
                             this.Invoke(new EventHandler(UpdateContactUI), new object[] { items });
                             insertIndex++;
                         }
@@ -386,13 +385,11 @@ namespace Belvizo
                     }
                     // Keys and values are written without XML escaping, so a value containing < or
                     // & makes the file malformed.
-                    string str3 = "<" + entry.Key.ToString() + ">" + entry.Value.ToString() + "</" + entry.Key.ToString() + ">";
-                    writer.WriteLine(str3);
+                    writer.WriteLine("<" + entry.Key.ToString() + ">" + entry.Value.ToString() + "</" + entry.Key.ToString() + ">");
                 }
                 if (hashtable.ContainsKey("item64"))
                 {
-                    string str4 = "<item64>" + item64Value + "</item64>";
-                    writer.WriteLine(str4);
+                    writer.WriteLine("<item64>" + item64Value + "</item64>");
                 }
                 if ((syncType == 0) || (syncType == 2))
                 {
@@ -464,10 +461,9 @@ namespace Belvizo
                                 int checksum = 0;
                                 int serverChecksum = 0;
                                 bool deleteItem = true;
-                                int calendarTypeID = cal.calendarTypeID;
                                 // Type 1 is a task and every other type is an appointment, and
                                 // each is opened and checksummed as that kind.
-                                if (calendarTypeID == 1)
+                                if (cal.calendarTypeID == 1)
                                 {
                                     task = new Microsoft.WindowsMobile.PocketOutlook.Task(itemid);
                                     checksum = Utilities.CalcCalendarCheckSum(task, 1);
@@ -846,7 +842,7 @@ namespace Belvizo
                                                 // linkedId holds the linked ID, so the row key is
                                                 // unchanged; the value goes back through Int32,
                                                 // which the ItemId constructor already required.
-                                                localId = Convert.ToInt64(linkedId);
+                                                localId = linkedId;
                                             }
                                             else if (DialogResult.No == result)
                                             {
@@ -870,7 +866,7 @@ namespace Belvizo
                                             PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
                                             deviceContact.Update();
                                             checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
-                                            localId = Convert.ToInt64(linkedId);
+                                            localId = linkedId;
                                         }
                                     }
                                     else
@@ -878,7 +874,7 @@ namespace Belvizo
                                         PackedData.PackedContacts.ContactLookup(ref deviceContact, ref serverChecksum, items.itemsContact);
                                         deviceContact.Update();
                                         checksum = Convert.ToInt32(Utilities.CalcContactCheckSum(deviceContact));
-                                        localId = Convert.ToInt64(linkedId);
+                                        localId = linkedId;
                                     }
                                 }
                                 if (items.itemsContact["item99"] != null)

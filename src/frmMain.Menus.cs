@@ -518,7 +518,7 @@ namespace Belvizo
                                 {
                                     if (recipient.Length > 0)
                                     {
-                                        strRecipients += recipient.ToString() + ",";
+                                        strRecipients += recipient + ",";
                                     }
                                 }
 
