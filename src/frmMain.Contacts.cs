@@ -463,10 +463,10 @@ namespace Belvizo
                                 bool deleteItem = true;
                                 // Type 1 is a task and every other type is an appointment, and
                                 // each is opened and checksummed as that kind.
-                                if (cal.calendarTypeID == 1)
+                                if (cal.calendarTypeID == (int)Constants.CalendarTypeID.TASK)
                                 {
                                     task = new Microsoft.WindowsMobile.PocketOutlook.Task(itemid);
-                                    checksum = Utilities.CalcCalendarCheckSum(task, 1);
+                                    checksum = Utilities.CalcCalendarCheckSum(task, (int)Constants.CalendarTypeID.TASK);
                                     serverChecksum = cal.checkSum;
                                     // A checksum mismatch means the item changed locally, so the
                                     // user is asked before it is deleted. Matching checksums
@@ -493,7 +493,7 @@ namespace Belvizo
                                 else
                                 {
                                     appointment = new Appointment(itemid);
-                                    checksum = Utilities.CalcCalendarCheckSum(appointment, 0);
+                                    checksum = Utilities.CalcCalendarCheckSum(appointment, (int)Constants.CalendarTypeID.APPOINTMENT);
                                     serverChecksum = cal.checkSum;
                                     if (((checksum != serverChecksum) && (DialogResult.No == 
                                         MessageBox.Show(this.rm.GetString("TRY_DELETE_CAL", 
