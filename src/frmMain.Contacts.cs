@@ -424,7 +424,7 @@ namespace Belvizo
             Microsoft.WindowsMobile.PocketOutlook.Task task = null;
             OutlookSession session = null;
             ArrayList items = null;
-            string syncRespNominal = null;
+            string parseError = null;
             string fileNamepath = Path.Combine(Utilities.GetDir(), "SyncDeleteCalendar.xml");
             // A delete file left from an earlier run must be confirmed with the server first. If
             // that fails, this call does nothing, so the same deletions are not reported twice.
@@ -444,7 +444,7 @@ namespace Belvizo
                     ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
                 {
-                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out items))
+                    if (Utilities.ParseSyncItems(downloadStream, out parseError, out items))
                     {
                         if (downloadStream != null)
                         {
@@ -528,7 +528,7 @@ namespace Belvizo
                     }
                     else
                     {
-                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, syncRespNominal);
+                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, parseError);
                     }
                 }
                 // This is not reached when parsing throws into the catch below, so in that case
@@ -561,7 +561,7 @@ namespace Belvizo
             Contacts contact = new Contacts();
             Stream downloadStream = null;
             ArrayList contactList = null;
-            string syncRespNominal = null;
+            string parseError = null;
             string fileNamepath = Path.Combine(Utilities.GetDir(), "SyncDeleteContacts.xml");
             if ((File.Exists(fileNamepath) && !UpdateLastPendingItems(fileNamepath, "updateContactAsDeleted", sessionID)))
             {
@@ -574,7 +574,7 @@ namespace Belvizo
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
                 {
-                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out contactList))
+                    if (Utilities.ParseSyncItems(downloadStream, out parseError, out contactList))
                     {
                         if (downloadStream != null)
                         {
@@ -650,7 +650,7 @@ namespace Belvizo
                     }
                     else
                     {
-                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, syncRespNominal);
+                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, parseError);
                     }
                 }
             }
@@ -726,7 +726,7 @@ namespace Belvizo
             Contacts contact = new Contacts();
             ArrayList contactList = null;
             ArrayList downloadList = new ArrayList();
-            string syncRespNominal = null;
+            string parseError = null;
             Belvizo.Database db = new Belvizo.Database();
             string fileNamepath = Path.Combine(Utilities.GetDir(), "0SyncUpdate.xml");
             this.Invoke(new EventHandler(this.UpdateNetworkThreadUI), new object[] { 
@@ -747,7 +747,7 @@ namespace Belvizo
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);
                 if (this.threadNetwork.BlockingUpload(out downloadStream))
                 {
-                    if (Utilities.ParseSyncItems(downloadStream, out syncRespNominal, out contactList))
+                    if (Utilities.ParseSyncItems(downloadStream, out parseError, out contactList))
                     {
                         if (downloadStream != null)
                         {
@@ -937,7 +937,7 @@ namespace Belvizo
                     }
                     else
                     {
-                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, syncRespNominal);
+                        Utilities.DisplayError(Constants.ErrorLevel.ERROR, parseError);
                     }
                 }
                 this.threadNetwork.CloseResp();
