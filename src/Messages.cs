@@ -229,12 +229,12 @@ namespace Belvizo
         /// Returns the live list, so changes the caller makes show up in this message and are not
         /// counted in the size.
         /// </summary>
-        public List<Object> GetAttachement()
+        public List<Object> GetAttachments()
         {
             return _attachment;
         }
 
-        public void AddAttachement(Object attachment)
+        public void AddAttachment(Object attachment)
         {
             _attachment.Add(attachment);
         }

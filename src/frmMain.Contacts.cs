@@ -568,7 +568,7 @@ namespace Belvizo
                 return numberDownloaded;
             }
             syncContact.sessionID = sessionID;
-            string xml = PackedData.PackedContacts.downloadDeleteContats(syncContact);
+            string xml = PackedData.PackedContacts.downloadDeleteContacts(syncContact);
             try
             {
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);
@@ -741,7 +741,7 @@ namespace Belvizo
                 return numberDownloaded;
             }
             syncContact.sessionID = sessionID;
-            string xml = PackedData.PackedContacts.downloadContats(syncContact);
+            string xml = PackedData.PackedContacts.downloadContacts(syncContact);
             try
             {
                 this.threadNetwork = new ThreadNetwork(this, Constants.URL_SERVER, ThreadNetwork.ConnectionType.MARKUP, null, xml);

@@ -534,7 +534,7 @@ namespace Belvizo
                             txt += rm.GetString("DATE", ci) + itemProperties.MessageDate + "\r\n";
                             txt += rm.GetString("TIME", ci) + itemProperties.MessageTime + "\r\n";
 
-                            System.Collections.Generic.List<object> attachments = itemProperties.GetAttachement();
+                            System.Collections.Generic.List<object> attachments = itemProperties.GetAttachments();
                             // When this is null the attachment section is left out entirely.
                             if (attachments != null)
                             {

@@ -36,12 +36,12 @@ namespace PackedData
             "Birthday", "Anniversary"                                                               // item55-56
         };
 
-        public static string downloadContats(PackedCommon common)
+        public static string downloadContacts(PackedCommon common)
         {
             return DownloadRequest(Constants.downloadContacts, common);
         }
 
-        public static string downloadDeleteContats(PackedCommon common)
+        public static string downloadDeleteContacts(PackedCommon common)
         {
             return DownloadRequest(Constants.downloadContactsMarkedForDeleted, common);
         }
