@@ -181,7 +181,7 @@ namespace Belvizo
         private void FormNetworkConnection_CancelDownloadHandler(object sender, CancelDownloadEventArgs e)
         {
             // Cancelling from the progress form runs the same handler as the menu item.
-            menuItem10_Click(null, null);
+            menuHome_Click(null, null);
         }
 
         // To handle changing of tab

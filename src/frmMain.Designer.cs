@@ -25,8 +25,8 @@ namespace Belvizo
         {
             this.components = new System.ComponentModel.Container();
             this.mainMenu = new System.Windows.Forms.MainMenu();
-            this.menuItem10 = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.menuHome = new System.Windows.Forms.MenuItem();
+            this.menuMenu = new System.Windows.Forms.MenuItem();
             this.menuOpen = new System.Windows.Forms.MenuItem();
             this.menuSelect = new System.Windows.Forms.MenuItem();
             this.menuSelectAll = new System.Windows.Forms.MenuItem();
@@ -71,20 +71,20 @@ namespace Belvizo
             // 
             // mainMenu
             // 
-            this.mainMenu.MenuItems.Add(this.menuItem10);
-            this.mainMenu.MenuItems.Add(this.menuItem1);
+            this.mainMenu.MenuItems.Add(this.menuHome);
+            this.mainMenu.MenuItems.Add(this.menuMenu);
             // 
-            // menuItem10
+            // menuHome
             // 
-            this.menuItem10.Click += new System.EventHandler(this.menuItem10_Click);
+            this.menuHome.Click += new System.EventHandler(this.menuHome_Click);
             // 
-            // menuItem1
+            // menuMenu
             // 
-            this.menuItem1.MenuItems.Add(this.menuOpen);
-            this.menuItem1.MenuItems.Add(this.menuSelect);
-            this.menuItem1.MenuItems.Add(this.menuShowArchived);
-            this.menuItem1.MenuItems.Add(this.menuRefresh);
-            this.menuItem1.MenuItems.Add(this.menuSettings);
+            this.menuMenu.MenuItems.Add(this.menuOpen);
+            this.menuMenu.MenuItems.Add(this.menuSelect);
+            this.menuMenu.MenuItems.Add(this.menuShowArchived);
+            this.menuMenu.MenuItems.Add(this.menuRefresh);
+            this.menuMenu.MenuItems.Add(this.menuSettings);
             // 
             // menuOpen
             // 

@@ -73,9 +73,9 @@ namespace Belvizo
 
             if (result == DialogResult.Yes)
             {
-                // This switches menuItem10 into cancel mode. menuItem10_Click compares its text
+                // This switches menuHome into cancel mode. menuHome_Click compares its text
                 // against the same resource string.
-                menuItem10.Text = rm.GetString("CANCEL", ci);
+                menuHome.Text = rm.GetString("CANCEL", ci);
                 // InitScreen already creates this form. The null check covers only a call made
                 // before that.
                 if (formConnection == null)
@@ -86,7 +86,7 @@ namespace Belvizo
                 formConnection.Show();
                 formConnection.SetStatusText(rm.GetString("ARCHIVING_WAIT", ci));
                 formConnection.Text = rm.GetString("ARCHIVING_WAIT", ci);
-                // The flag is set before the worker starts. menuItem10_Click clears it on cancel.
+                // The flag is set before the worker starts. menuHome_Click clears it on cancel.
                 isUploadThreadRunning = true;
                 // The value false is handed to the worker as its argument.
                 mBW.RunWorkerAsync(false);
@@ -192,8 +192,8 @@ namespace Belvizo
                 this.Text = "Rseven 1.0.9";
 
 
-                menuItem1.Text = rm.GetString("MENU", ci);
-                menuItem10.Text = rm.GetString("HOME", ci);
+                menuMenu.Text = rm.GetString("MENU", ci);
+                menuHome.Text = rm.GetString("HOME", ci);
                 menuOpen.Text = rm.GetString("OPEN", ci);
                 menuRefresh.Text = rm.GetString("REFRESH", ci);
                 menuSelect.Text = rm.GetString("SELECT", ci);
@@ -235,7 +235,7 @@ namespace Belvizo
         {
         }
 
-        private void menuItem10_Click(object sender, EventArgs e)
+        private void menuHome_Click(object sender, EventArgs e)
         {
             try
             {
@@ -243,7 +243,7 @@ namespace Belvizo
                 // CANCEL string while archiving, and this comparison decides between cancelling
                 // and going home. If the text is set anywhere else, or the resource value changes,
                 // this test changes with it.
-                if (menuItem10.Text == rm.GetString("CANCEL", ci))
+                if (menuHome.Text == rm.GetString("CANCEL", ci))
                 {
                     // Cancelling stops the network thread first, then clears the running flag and
                     // asks the worker to cancel. The worker only stops when it checks for

@@ -101,7 +101,7 @@ namespace Belvizo
             try
             {
                 isUploadThreadRunning = false;
-                menuItem10.Text = rm.GetString("HOME", ci);
+                menuHome.Text = rm.GetString("HOME", ci);
                 PopFormStack(null, null);
                 SetHeaderTitle(null);
                 scheduler.Start();

@@ -29,14 +29,14 @@ namespace Belvizo {
 		public bool isContactRunning;
 		private System.ComponentModel.IContainer components;
 		private MainMenu mainMenu;
-		private MenuItem menuItem1;
+		private MenuItem menuMenu;
 		private MenuItem menuOpen;
 		private MenuItem menuSelect;
 		private MenuItem menuSelectAll;
 		private MenuItem menuUnselectAll;
 		private MenuItem menuToggleSelect;
 		private MenuItem menuShowArchived;
-		private MenuItem menuItem10;
+		private MenuItem menuHome;
 		private Panel panelCallLogs;
 		private ListView lstvCallLogs;
 		private Panel panelMessages;
