@@ -264,12 +264,12 @@ namespace Belvizo
                     }
                     // Processing stops once 300 checked messages have been added. Unchecked
                     // messages do not count toward this cap.
-                    if (selectedCount == 300)
+                    if (selectedCount == Constants.MAX_MSG_COUNTER)
                     {
                         MessageBox.Show(rm.GetString("PRIVODEX_FOUND", ci) + selectedCount + " " + rm.GetString("FOUND_MESSAGE", ci));
                         // This line is overwritten by the summary line after the loop, so the cap
                         // message built here does not reach updateSyncDataValue.
-                        msgLine2 = selectedCount + " " + rm.GetString("ITEMS", ci) + ", " + 300 + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 1000) + " " + rm.GetString("KBYTES", ci);
+                        msgLine2 = selectedCount + " " + rm.GetString("ITEMS", ci) + ", " + Constants.MAX_MSG_COUNTER + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 1000) + " " + rm.GetString("KBYTES", ci);
                         break;
                     }
                     if (_bStopSearchData)
