@@ -80,7 +80,7 @@ namespace Belvizo
                         // Every contact is counted as a fixed 1000 bytes, so the kilobyte figure
                         // equals the number of selected contacts. For example, 37 selected gives
                         // 37000 / 1000 = 37 KB.
-                        items.size = 0x3e8;
+                        items.size = 1000;
                         items.name = contact.FileAs;
                         // -1 means not yet classified. IsContactExist is expected to fill status
                         // and checkSum from the stored row.
@@ -134,7 +134,7 @@ namespace Belvizo
                             totalSize += items.size;
                             selectedCount++;
                         }
-                        statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 0x3e8) + " " + rm.GetString("KBYTES", ci);
+                        statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 1000) + " " + rm.GetString("KBYTES", ci);
                         // The status text is refreshed only when the count is a multiple of 10 and
                         // the text has changed, to cut the number of UI calls; the finally block
                         // posts the last value.
@@ -241,7 +241,7 @@ namespace Belvizo
                             Contact contact = new Contact(itemId);
                             items.itemID = storedContact.itemID;
                             items.name = contact.FileAs;
-                            items.size = 0x3e8;
+                            items.size = 1000;
                             Utilities.ContactsList.Insert(count, items);
                             count++;
                             // items is freshly created and its status is never assigned in this
@@ -252,7 +252,7 @@ namespace Belvizo
                                 totalSize += items.size;
                                 selectedCount++;
                             }
-                            statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 0x3e8) + " " + rm.GetString("KBYTES", ci);
+                            statusText = Utilities.ContactsList.Count + " " + rm.GetString("ITEMS", ci) + " , " + selectedCount + " " + rm.GetString("SELECTED", ci) + ", " + (totalSize / 1000) + " " + rm.GetString("KBYTES", ci);
                             continue;
                         }
                         catch
