@@ -144,11 +144,11 @@ namespace PackedData
             if (ids != null && ids.Length > 0)
             {
                 sMessage += "&";
-                foreach (string sTmp in ids.Split(','))
+                foreach (string sId in ids.Split(','))
                 {
-                    if (sTmp.Length > 0)
+                    if (sId.Length > 0)
                     {
-                        sMessage += key + "=" + sTmp + "&";
+                        sMessage += key + "=" + sId + "&";
                     }
                 }
             }
