@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Belvizo;
 using Xunit;
@@ -25,11 +24,6 @@ namespace Belvizo.Tests
         public void Dispose()
         {
             this.answers.Dispose();
-        }
-
-        private static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         private static List<object> Items()
@@ -64,7 +58,7 @@ namespace Belvizo.Tests
             }
             TestPhone.Expect();
             main.StartSyncing();
-            TestPhone.Pump(() => !(bool)Field(main, "isUploadThreadRunning"));
+            TestPhone.Pump(() => !(bool)TestPhone.Field(main, "isUploadThreadRunning"));
             TestPhone.WaitForSearches(main);
         }
 
@@ -190,7 +184,7 @@ namespace Belvizo.Tests
                     items = Items();
                     // Opening the lists (frmMain's Load) builds the progress form.
                     main.Show();
-                    Label status = (Label)Field(Field(main, "formConnection"), "labelDisplayText");
+                    Label status = (Label)TestPhone.Field(TestPhone.Field(main, "formConnection"), "labelDisplayText");
                     status.TextChanged += delegate
                     {
                         if (status.Text.StartsWith("Upload : "))

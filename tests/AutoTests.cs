@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using Belvizo;
 using Xunit;
@@ -29,7 +28,7 @@ namespace Belvizo.Tests
                 frmSummary home;
                 frmMain main = TestPhone.Start(out home);
                 DialogAnswers dialogs = new DialogAnswers();
-                Schedule scheduler = (Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+                Schedule scheduler = (Schedule)TestPhone.Field(main, "scheduler");
                 int raised = 0;
                 scheduler.SchedulerRaised += delegate { raised++; };
                 try

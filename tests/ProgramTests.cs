@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Belvizo;
 using Xunit;
@@ -14,26 +13,21 @@ namespace Belvizo.Tests
     // from the phone's files; then frmMain's tabs and menus as the user works them.
     public class ProgramTests
     {
-        private static object Field(object owner, string name)
-        {
-            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
         private static void Click(object owner, string menu)
         {
-            ((MenuItem)Field(owner, menu)).PerformClick();
+            ((MenuItem)TestPhone.Field(owner, menu)).PerformClick();
         }
 
         // Each row as the list view shows it: its text, with the second column after " | ".
         private static string[] Rows(frmMain main, string list)
         {
-            return ((ListView)Field(main, list)).Items.Cast<ListViewItem>()
+            return ((ListView)TestPhone.Field(main, list)).Items.Cast<ListViewItem>()
                 .Select(item => string.Join(" | ", item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text))).ToArray();
         }
 
         private static bool[] Checks(frmMain main, string list)
         {
-            return ((ListView)Field(main, list)).Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
+            return ((ListView)TestPhone.Field(main, list)).Items.Cast<ListViewItem>().Select(item => item.Checked).ToArray();
         }
 
         // Chooses Open with a row selected; returns the shown details' title and text ("picture"
@@ -42,7 +36,7 @@ namespace Belvizo.Tests
         {
             main.SetTabIndex(tab);
             main.Show();
-            ((ListView)Field(main, list)).Items[row].Selected = true;
+            ((ListView)TestPhone.Field(main, list)).Items[row].Selected = true;
             string details = null;
             EventHandler idle = delegate
             {
@@ -95,7 +89,7 @@ namespace Belvizo.Tests
             TestPhone.Start(out home);
             try
             {
-                string[] lines = ((SummaryListView)Field(home, "summaryList")).Items.Cast<ListItem>().Select(row => row.line1 + ": " + row.line2).ToArray();
+                string[] lines = ((SummaryListView)TestPhone.Field(home, "summaryList")).Items.Cast<ListItem>().Select(row => row.line1 + ": " + row.line2).ToArray();
                 Assert.Equal(new[]
                 {
                     "Call History: 6 items , 6 selected, 0 KB",
@@ -159,7 +153,7 @@ namespace Belvizo.Tests
             {
                 File.Delete(old);
                 dialogs.Dispose();
-                ((Form)Field(home, "mainForm")).Dispose();
+                ((Form)TestPhone.Field(home, "mainForm")).Dispose();
                 home.Dispose();
                 System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             }
@@ -216,7 +210,7 @@ namespace Belvizo.Tests
                 Click(main, "menuSelectAll");
                 Assert.Equal(new[] { true, true, true, true }, Checks(main, "lvCalendar"));
                 Assert.Equal(new[] { 1, 1, 1, 1 }, statuses());
-                ((ListView)Field(main, "lvCalendar")).Items[2].Selected = true;
+                ((ListView)TestPhone.Field(main, "lvCalendar")).Items[2].Selected = true;
                 Click(main, "menuToggleSelect");
                 Assert.Equal(new[] { true, true, false, true }, Checks(main, "lvCalendar"));
 
@@ -326,7 +320,7 @@ namespace Belvizo.Tests
                 TestPhone.Expect(2);
                 Settings(main, form =>
                 {
-                    ((TextBox[])Field(form, "txtScan"))[0].Text = photos.Replace('/', '\\');
+                    ((TextBox[])TestPhone.Field(form, "txtScan"))[0].Text = photos.Replace('/', '\\');
                     Click(form, "menuOK");
                 });
                 TestPhone.WaitForSearches(main);
@@ -336,9 +330,9 @@ namespace Belvizo.Tests
                 bool stayedOpen = false;
                 Settings(main, form =>
                 {
-                    ((TextBox[])Field(form, "txtScan"))[1].Text = photos.Replace('/', '\\');
-                    ((CheckBox)Field(form, "chkSchedule")).Checked = true;
-                    ((TextBox)Field(form, "txtTime")).Text = "7pm";
+                    ((TextBox[])TestPhone.Field(form, "txtScan"))[1].Text = photos.Replace('/', '\\');
+                    ((CheckBox)TestPhone.Field(form, "chkSchedule")).Checked = true;
+                    ((TextBox)TestPhone.Field(form, "txtTime")).Text = "7pm";
                     Click(form, "menuOK");
                     stayedOpen = form.Visible;
                     Click(form, "menuCancel");

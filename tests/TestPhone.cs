@@ -140,9 +140,15 @@ namespace Belvizo.Tests
             return main;
         }
 
+        // A private field of one of the program's objects, as the tests read it.
+        public static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         private static frmMain MainOf(frmSummary home)
         {
-            return (frmMain)typeof(frmSummary).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(home);
+            return (frmMain)Field(home, "mainForm");
         }
 
         // Ends the program as leaving it does: the forms close and its schedule stops, so that
@@ -150,7 +156,7 @@ namespace Belvizo.Tests
         public static void Close(frmSummary home)
         {
             frmMain main = MainOf(home);
-            ((Schedule)typeof(frmMain).GetField("scheduler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Stop();
+            ((Schedule)Field(main, "scheduler")).Stop();
             home.Close();
             home.Dispose();
             main.Dispose();
